@@ -1,7 +1,6 @@
 using Alnolin.DBSpecial.Domain.Helper;
 using Alnolin.DBSpecial.Helper;
 using Alnolin.Shared;
-using Alnolin.Shared.FehlerHandling;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using BJ.ExtensionContainers.System;
 using Alnolin.Agenta.Shared;
 using Alnolin.Shared;
 using Microsoft.Extensions.Options;

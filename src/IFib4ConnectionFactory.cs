@@ -1,7 +1,5 @@
 using System.Data;
 using System.Threading.Tasks;
-using Alnolin.Agenta.AgentaDB;
-using Alnolin.Fib4.DB;
 using Alnolin.Shared;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;

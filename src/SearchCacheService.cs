@@ -1,5 +1,4 @@
 using System.Data;
-using Alnolin.Zalvetia.Shared.Connection;
 using BJ.DB;
 using BJ.Collections;
 using System.Diagnostics;

@@ -1,0 +1,9 @@
+namespace Alnolin.Shared;
+
+public class GenericUser
+{
+    /// <summary>The employee id of the user.</summary>
+    public decimal MAID { get; set; }
+    public string Username { get; set; } = "";
+    public List<Rolle> Rollen { get; set; } = [];
+}
