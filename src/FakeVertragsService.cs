@@ -1,7 +1,6 @@
 using Alnolin.Agenta.Vertrag;
 using Alnolin.Agenta.Vertragssuche;
 using Alnolin.Agenta.Shared;
-using Alnolin.DMS.Shared;
 using Alnolin.Fib4.Shared;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -18,15 +18,6 @@ namespace Alnolin.Agenta.DB
         private partial class DetailsCreator
         {
             /// <summary>
-            /// Numeric contract ids. They are joined with commas into the IN list of every select.
-            /// </summary>
-            private decimal[] Ids;
-            private IDbConnection Connection;
-            private IDbTransaction Transaction;
-            private VertragsService VertragsService;
-            private IRisikenService RisikenService;
-            private VertragsDto[] dtos;
-            /// <summary>
             /// Used for several interest-product DTO types that share one table. T only decides
             /// which DTO class is created for each row.
             /// </summary>

@@ -1,6 +1,5 @@
 using BJ.DB;
 using Alnolin.Agenta;
-using Alnolin.Agenta.Risiken;
 using Alnolin.Agenta.Shared;
 using Alnolin.Agenta.Vertrag;
 using Alnolin.Shared;

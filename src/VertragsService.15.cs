@@ -1,13 +1,6 @@
 using BJ.DB;
-using BJ.Extensions;
-using bjoernj;
-using Alnolin.Agenta.AVB;
-using Alnolin.Agenta.Common;
-using Alnolin.Agenta.Contracts;
-using Alnolin.Agenta.Service;
 using Alnolin.Agenta.Shared;
 using Alnolin.Agenta.Vertrag;
-using FIB.DB;
 using Microsoft.Extensions.Logging;
 using _Foerderungsarten = Alnolin.Agenta.Vertrag.FrvRvDto.Foerderungsarten;
 

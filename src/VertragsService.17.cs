@@ -2,23 +2,8 @@ using System;
 using BJ.DB;
 using Dapper;
 using Alnolin.Agenta;
-using Alnolin.Agenta.DB.VAAwareTableNames;
 using Alnolin.Agenta.Vertrag;
-using Alnolin.Agenta.Vertrag.CollectionClasses;
-using Alnolin.Dapper;
-using Alnolin.DBSpecial.Domain;
-using Alnolin.DBSpecial.Persistence;
-using Alnolin.DBSpecial.Service;
-using Alnolin.DMS.Shared.Objects;
-using Alnolin.Fib4.Shared.DTOs;
-using Alnolin.Fib4.Shared.Enums;
-using Alnolin.Fib4.Shared.User;
 using Alnolin.Shared;
-using Alnolin.Shared.Expressions;
-using Alnolin.Shared.Styles.Colors;
-using Alnolin.Shared.Utility;
-using Alnolin.Shared.Validation;
-using Alnolin.Tariffs;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;
 using System.Collections.Frozen;
@@ -28,10 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Alnolin.Agenta.DB;
 
-public partial class VertragsService(SQLParameters sqlParameters,
-                             MandantenMapper mandantenMapper,
-                             IOptions<TariffSettings> tariffSettings,
-                             IDBVerarbeitungsstatusService verarbeitungsstatusService) : DataService<VertragsDto>(sqlParameters, mandantenMapper, tariffSettings, verarbeitungsstatusService), IVertragsService
+public partial class VertragsService : DataService<VertragsDto>, IVertragsService
 {
     private partial class DetailsCreator
     {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BJ.DB;
 using Alnolin.Agenta.Shared;
 using Alnolin.Agenta.Vertrag;
-using static Alnolin.Agenta.Vertrag.SharedExtensionsChecks;
 
 namespace Alnolin.Agenta.DB;
 

@@ -324,7 +324,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         }
     }
 
-    public new async Task<VertragsDto> Create(VertragsDto v)
+    public async Task<VertragsDto> Create(VertragsDto v)
     {
         NormalizeVertragsdaten(v);
         using SqlCommand cmd = Connection.NewCommand("INSERT INTO Vertraege ([Kunden],[Person],[Antragsnummer],[Policenummer],[Produkte],[Beginndatum],[Einheiten]," +
@@ -335,8 +335,8 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
             "von_weitervermittelt,von_weitervermittelt_Datum) " +
             "VALUES (@kndrn,@persrn,@antrgnr,@plcnr,@prdr,@bgn,@einht,@end,@antr,@altplc,@mand,@beitrg,@gwevtrg,@zw,@drtvrmttlg,@zlg,1,@gen," +
             "'0','1',@Dynamik,@Waehrung,@Bemerkung,@Kennzeichen,@Sicherungsobergrenze,@Weitervermittlung,'0',null,0,@v_weiterverm_am " +
-            "); SELECT SCOPE_IDENTITY()", "@kndrn", v.KundenId, "@persrn", v.VPersonId, "@antrgnr", v.Antragsnummer ?? "", "@plcnr", v.Policenummer == null ? "" : v.Policenummer,
-            "@prdr", v.ProduktId, "@bgn", v.Beginndatum, "@einht", v.Einheiten, "@end", v.EndeDatum, "@antr", v.Antragsdatum, "@altplc", v.AltePolicenummer, "@mand", usvc.Current.Mandant.ID,
+            "); SELECT SCOPE_IDENTITY()", "@kndrn", v.VertraegeKID, "@persrn", v.VNID, "@antrgnr", v.Antragsnummer ?? "", "@plcnr", v.Policenummer == null ? "" : v.Policenummer,
+            "@prdr", v.ProduktID, "@bgn", v.Beginndatum, "@einht", v.Einheiten, "@end", v.EndeDatum, "@antr", v.Antragsdatum, "@altplc", v.AltePolicenummer, "@mand", usvc.Current.Mandant.ID,
             "@beitrg", v.Beitrag, "@gwevtrg", v.Gewerbe ? "1" : "0", "@zw", v.Zahlweise, "@drtvrmttlg", v.DirektVermittlung ? "1" : "0", "@zlg", v.MitZahlungsquittierung ? "1" : "0",
             "@gen", v.Generalagentur ? "1" : "0", "@Dynamik", v.Dynamik, "@Waehrung", v.Waehrung, "@Bemerkung", v.Bemerkung, "@Kennzeichen", v.Kennzeichen ?? "", "@Sicherungsobergrenze", v.Sicherungsobergrenze,
             "@Weitervermittlung", v.Weitervermittlung ? "1" : "0", "@v_weiterverm_am", v.WeitervermittlungAm);
@@ -358,8 +358,8 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
             " WHERE ID=@id";
         // Unlike Create, Save passes DirektVermittlung and MitZahlungsquittierung as raw booleans,
         // not as "1" or "0". Save also sets fields that Create leaves at fixed values.
-        await Connection.ExecuteNonQueryAsync(updateQuery, "@kndrn", v.KundenId, "@psn", v.VPersonId, "@anrnr", v.Antragsnummer ?? "", "@plcnr", v.Policenummer == null ? "" : v.Policenummer,
-            "@prdr", v.ProduktId, "@bgn", v.Beginndatum, "@einht", v.Einheiten, "@end", v.EndeDatum, "@antr", v.Antragsdatum, "@altplcnr", v.AltePolicenummer, "@beitrg", v.Beitrag, "@gwevtrg", v.Gewerbe ? "1" : "0", "@zw", v.Zahlweise, "@drtvrmttlg", v.DirektVermittlung,
+        await Connection.ExecuteNonQueryAsync(updateQuery, "@kndrn", v.VertraegeKID, "@psn", v.VNID, "@anrnr", v.Antragsnummer ?? "", "@plcnr", v.Policenummer == null ? "" : v.Policenummer,
+            "@prdr", v.ProduktID, "@bgn", v.Beginndatum, "@einht", v.Einheiten, "@end", v.EndeDatum, "@antr", v.Antragsdatum, "@altplcnr", v.AltePolicenummer, "@beitrg", v.Beitrag, "@gwevtrg", v.Gewerbe ? "1" : "0", "@zw", v.Zahlweise, "@drtvrmttlg", v.DirektVermittlung,
             "@zlg", v.MitZahlungsquittierung, "@gen", v.Generalagentur ? "1" : "0", "@Weitervermittlung", v.Weitervermittlung ? "1" : "0", "@Dynamik", v.Dynamik,
             "@Waehrung", v.Waehrung, "@Bemerkung", v.Bemerkung, "@Kennzeichen", v.Kennzeichen ?? "", "@Sicherungsobergrenze", v.Sicherungsobergrenze,
             "@VertragGehoertZuMarketing", v.VertragGehoertZuMarketing, "@NVM_MNr", v.NvmMnr, "@id", v.Id, "@Weitervermittlung_am", v.WeitervermittlungAm

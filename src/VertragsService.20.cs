@@ -5,19 +5,16 @@ using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
 using BJ.DB;
-using Alnolin.Agenta.Leistungsfall;
 using Alnolin.Agenta.Shared;
 using Alnolin.Agenta.Vertrag;
-using Alnolin.Fib4.Model;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
-using static Alnolin.DMS.Shared.DMSConstants;
 
 namespace Alnolin.Agenta.DB
 {
 	public partial class VertragsService : DataService<VertragsDto>, IVertragsService
 	{
-		public override async Task<VertragsDto?> Add(VertragsDto v)
+		public async Task<VertragsDto?> Add(VertragsDto v)
 		{
 			// The new contract is stored under the Mandant of the first role of type Mandant held
 			// by the signed-in user.

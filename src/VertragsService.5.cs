@@ -7,7 +7,6 @@ using BJ.DB;
 using Alnolin.Shared;
 using Alnolin.Agenta.Shared;
 using Alnolin.Agenta.Vertrag;
-using Alnolin.DMS.Shared;
 
 namespace Alnolin.Agenta.DB;
 

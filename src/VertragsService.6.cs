@@ -12,9 +12,6 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 {
     private partial class DetailsCreator
     {
-        private decimal[] Ids;
-        private IDbConnection Connection;
-        private VertragsDto[] dtos;
 
         /// <summary>
         /// Loads the machinery contracts for Ids together with their property sites. The sites are

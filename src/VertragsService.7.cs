@@ -1,7 +1,6 @@
 using BJ.Collections;
 using BJ.DB;
 using Alnolin.Agenta.Vertrag;
-using Alnolin.DBSpecial.Infrastructure.Persistence;
 using System;
 
 namespace Alnolin.Agenta.DB

@@ -3,14 +3,12 @@ using BJ.DB;
 using BJ.Collections;
 using Microsoft.Extensions.Options;
 using System.Runtime.InteropServices;
-using static Alnolin.Agenta.Vertrag;
+using Alnolin.Agenta.Vertrag;
 using static Alnolin.Agenta.Shared.BUZ;
 using static Alnolin.Agenta.Vertrag.GFVDto;
 using Microsoft.Data.SqlClient;
-using Alnolin.DMS.Shared;
 using Alnolin.Agenta.Shared;
 using System.Numerics;
-using Alnolin.Agenta.Datei;
 using System.Text.Encodings.Web;
 
 namespace Alnolin.Agenta.DB

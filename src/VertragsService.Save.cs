@@ -1,15 +1,6 @@
 namespace Alnolin.Agenta.DB {
     using System;
     using BJ.DB;
-    using Alnolin.Agenta.Asset;
-    using Alnolin.Agenta.DBSpecial;
-    using Alnolin.Agenta.FLV;
-    using Alnolin.Agenta.ILV;
-    using Alnolin.Agenta.KFZ;
-    using Alnolin.Agenta.Krankenversicherung;
-    using Alnolin.Agenta.LV;
-    using Alnolin.Agenta.SV;
-    using Alnolin.Agenta.UV;
     using Alnolin.Agenta.Vertrag;
 
     /// <summary>

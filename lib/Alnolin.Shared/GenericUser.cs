@@ -1,3 +1,5 @@
+using Alnolin.Fib4.Shared;
+
 namespace Alnolin.Shared;
 
 public class GenericUser
@@ -6,4 +8,6 @@ public class GenericUser
     public decimal MAID { get; set; }
     public string Username { get; set; } = "";
     public List<Rolle> Rollen { get; set; } = [];
+    /// <summary>The client the user works in.</summary>
+    public Mandant? Mandant { get; set; }
 }

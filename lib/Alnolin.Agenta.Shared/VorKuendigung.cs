@@ -1,0 +1,5 @@
+namespace Alnolin.Agenta.Shared;
+
+public enum VorKuendigung
+{
+}

@@ -1,0 +1,7 @@
+using Alnolin.Agenta.Shared;
+
+namespace Alnolin.Agenta.Vertrag;
+
+public class KVBDto : KVDto
+{
+}

@@ -1,0 +1,25 @@
+using Alnolin.Agenta.Shared;
+
+namespace Alnolin.Agenta.Vertrag;
+
+public class RVDto : FrvRvDto
+{
+    public decimal? AblaufLst { get; set; }
+    public decimal BeginnZahlung { get; set; }
+    public decimal? BeguenstigtLeben { get; set; }
+    public FrvRvDto.Foerderungsarten Foerderungsart { get; set; }
+    public decimal? GarRente { get; set; }
+    public decimal? GesRente { get; set; }
+    public long LVID { get; set; }
+    public FrvRvDto.Rentendynamiken RentenDynamik { get; set; }
+    public int? Rentengarantiezeit { get; set; }
+    public int? Rentensteigerung { get; set; }
+    public decimal? RueckKauf { get; set; }
+    public FrvRvDto.LeistungenSparphase? TodAnsparphase { get; set; }
+    public FrvRvDto.LeistungenRente? TodRentenbezug { get; set; }
+    public string? Ueberschussverwendung { get; set; }
+    public Risiken? VPRisiken { get; set; }
+    public decimal? VersSumme { get; set; }
+    public string? Verwendungszweck { get; set; }
+    public decimal? Witwenrente { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Alnolin.Agenta;
+
+public class SparteNotFoundException : Exception
+{
+}

@@ -1,0 +1,8 @@
+using Alnolin.Agenta.Shared;
+
+namespace Alnolin.Fib4.Shared;
+
+public class ExplorerExportauftrag
+{
+    public List<Fib4SuchErgebnisDto> Ergebnisse { get; set; } = [];
+}
