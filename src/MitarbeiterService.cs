@@ -4,7 +4,6 @@ using BJ;
 using BJ.DB;
 using BJ.Chronos;
 using BJ.Collections;
-using BJ.Models;
 
 using System.Data;
 using Alnolin.Agenta.Shared;
