@@ -2,7 +2,6 @@ using BJ.DB;
 using BJ.Collections;
 using Alnolin.Agenta.Abrechnung;
 using Alnolin.Agenta.Shared;
-using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
 using Microsoft.Extensions.Options;
 using System;

@@ -1,7 +1,6 @@
 using BJ.DB;
 using BJ.Collections;
 using Alnolin.Agenta.Shared;
-using Alnolin.Fib4.Shared;
 using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
