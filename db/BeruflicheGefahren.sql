@@ -1,0 +1,4 @@
+-- BeruflicheGefahren: the setup list of occupational hazards.
+CREATE TABLE BeruflicheGefahren (
+    Bezeichnung nvarchar(100)
+);

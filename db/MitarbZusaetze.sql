@@ -1,0 +1,4 @@
+-- MitarbZusaetze: the setup list of employee extras.
+CREATE TABLE MitarbZusaetze (
+    Art nvarchar(50)
+);
