@@ -1,0 +1,265 @@
+// Stand-in for SQL Server: rewrites the code's T-SQL into PostgreSQL 15 SQL at execution time.
+// Works outside string literals and comments (they are masked first), by regular expressions and
+// parenthesis matching. The functions and operators that stay as they are (GETDATE, ISNULL, +, ...)
+// are created in PostgreSQL by compat.sql.
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace SqlServerStandIn;
+
+public static class TSqlTranslator
+{
+    const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+    const char Mark = '\u0001';
+
+    public static string Translate(string sql)
+    {
+        var literals = new List<string>();
+        string s = Mask(sql, literals);
+
+        s = Regex.Replace(s, @"\[([^\]\r\n]+)\]", m => "\"" + m.Groups[1].Value.ToLowerInvariant() + "\"");
+        s = Regex.Replace(s, @"(\bdbo|""dbo"")\s*\.\s*", "", I);
+        s = Regex.Replace(s, @"\bSET\s+NOCOUNT\s+(ON|OFF)\s*;?", "", I);
+        s = Regex.Replace(s, @"\bWITH\s*\(\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK)(\s*,\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK))*\s*\)", "", I);
+        s = Regex.Replace(s, @"\bOPTION\s*\(\s*RECOMPILE\s*\)", "", I);
+        s = Regex.Replace(s, @"\bSET\s+IDENTITY_INSERT\s+([\w""]+)\s+ON\b", "", I);
+        s = Regex.Replace(s, @"\bSET\s+IDENTITY_INSERT\s+([\w""]+)\s+OFF\b",
+            m => $"CALL tsql_identity_sync('{m.Groups[1].Value.Trim('"').ToLowerInvariant()}')", I);
+        s = Regex.Replace(s, @"(?<=[-+(,=*/<>]\s*|\bTHEN\s+|\bELSE\s+|\bSELECT\s+)CHAR\s*\(", "chr(", I);
+        s = Regex.Replace(s, @"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", m => $"{m.Groups[1].Value.ToLowerInvariant()}('{m.Groups[2].Value.ToLowerInvariant()}',", I);
+        s = Regex.Replace(s, @"\bINSERT\s+(?!INTO\b)(?=[\w""#])", "INSERT INTO ", I);
+        s = Regex.Replace(s, @"\bDELETE\s+(?!FROM\b)([\w"".#]+)(?=\s*(\bWHERE\b|;|$))", "DELETE FROM $1", I);
+        s = Regex.Replace(s, @"\bEXEC(UTE)?\s+([\w"".]+)\s*([^;]*)", m =>
+            $"SELECT * FROM {m.Groups[2].Value}({Regex.Replace(m.Groups[3].Value.TrimEnd(), @"@(\w+)\s*=(?!=)", "$1 => ")})", I);
+        s = Output(s);
+        s = Calls(s, "TRY_CAST", a => SplitAs(a[0]) is var (x, t) && Regex.IsMatch(t, @"^(decimal|numeric|int|bigint|smallint|money|float)", I)
+            ? $"CAST(try_cast_numeric(({x})::text) AS {Type(t)})" : null);
+        s = Calls(s, "CAST", a => SplitAs(a[0]) is var (x, t) ? $"CAST({x} AS {Type(t)})" : null);
+        s = Calls(s, "CONVERT", a => a.Count == 3 && Regex.IsMatch(a[0], @"^\s*n?(var)?char\b", I)
+            ? $"tsql_convert_varchar({a[1]}, {a[2]})"
+            : a.Count >= 2 ? $"CAST({a[1]} AS {Type(a[0])})" : null);
+        s = Apply(s);
+        s = Top(s);
+        s = CreateTable(s);
+
+        return Unmask(s, literals);
+    }
+
+    // --- literals and comments --------------------------------------------------------------
+
+    static string Mask(string sql, List<string> literals)
+    {
+        var sb = new StringBuilder(sql.Length);
+        for (int i = 0; i < sql.Length; i++)
+        {
+            char c = sql[i];
+            if (c == '\'' || (c == 'N' && i + 1 < sql.Length && sql[i + 1] == '\'' && (i == 0 || !IsWord(sql[i - 1]))))
+            {
+                int start = c == 'N' ? i + 1 : i, j = start + 1;
+                while (j < sql.Length && !(sql[j] == '\'' && (j + 1 >= sql.Length || sql[j + 1] != '\''))) j += sql[j] == '\'' ? 2 : 1;
+                literals.Add(sql[start..Math.Min(j + 1, sql.Length)]);
+                sb.Append(Mark).Append(literals.Count - 1).Append(Mark);
+                i = j;
+            }
+            else if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-')
+            {
+                while (i < sql.Length && sql[i] != '\n') i++;
+                sb.Append('\n');
+            }
+            else if (c == '/' && i + 1 < sql.Length && sql[i + 1] == '*')
+            {
+                int j = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                i = j < 0 ? sql.Length : j + 1;
+                sb.Append(' ');
+            }
+            else sb.Append(c);
+        }
+        return sb.ToString();
+    }
+
+    static string Unmask(string s, List<string> literals) =>
+        Regex.Replace(s, Mark + @"(\d+)" + Mark, m => literals[int.Parse(m.Groups[1].Value)]);
+
+    static bool IsWord(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '#';
+
+    // --- parentheses ------------------------------------------------------------------------
+
+    /// <summary>Index of the parenthesis that closes the one at <paramref name="open"/>, or -1.</summary>
+    static int Close(string s, int open)
+    {
+        for (int i = open, depth = 0; i < s.Length; i++)
+        {
+            if (s[i] == '(') depth++;
+            else if (s[i] == ')' && --depth == 0) return i;
+        }
+        return -1;
+    }
+
+    /// <summary>End of the (sub)query that starts at <paramref name="from"/>: its closing parenthesis, a ';' or the end.</summary>
+    static int QueryEnd(string s, int from)
+    {
+        for (int i = from, depth = 0; i < s.Length; i++)
+        {
+            if (s[i] == '(') depth++;
+            else if (s[i] == ')' && --depth < 0) return i;
+            else if (s[i] == ';' && depth == 0) return i;
+        }
+        return s.Length;
+    }
+
+    static List<string> SplitTop(string s, char sep = ',')
+    {
+        var parts = new List<string>();
+        int depth = 0, start = 0;
+        for (int i = 0; i < s.Length; i++)
+        {
+            if (s[i] == '(') depth++;
+            else if (s[i] == ')') depth--;
+            else if (s[i] == sep && depth == 0) { parts.Add(s[start..i]); start = i + 1; }
+        }
+        parts.Add(s[start..]);
+        return parts;
+    }
+
+    /// <summary>Rewrites every call name(...), innermost and rightmost first; rewrite returns null to keep a call.</summary>
+    static string Calls(string s, string name, Func<List<string>, string?> rewrite)
+    {
+        var matches = Regex.Matches(s, $@"(?<![\w.""]){name}\s*\(", I).Reverse();
+        foreach (Match m in matches)
+        {
+            int open = m.Index + m.Length - 1, close = Close(s, open);
+            if (close < 0) continue;
+            string? r = rewrite(SplitTop(s[(open + 1)..close]));
+            if (r != null) s = s[..m.Index] + r + s[(close + 1)..];
+        }
+        return s;
+    }
+
+    static (string, string)? SplitAs(string arg)
+    {
+        var m = Regex.Matches(arg, @"\bAS\b", I).LastOrDefault(m => Balanced(arg[..m.Index]));
+        return m == null ? null : (arg[..m.Index].Trim(), arg[(m.Index + 2)..].Trim());
+    }
+
+    static bool Balanced(string s) => s.Count(c => c == '(') == s.Count(c => c == ')');
+
+    // --- statement shapes -------------------------------------------------------------------
+
+    /// <summary>SELECT [DISTINCT] TOP n / TOP (n) -> LIMIT n at the end of the enclosing (sub)query.</summary>
+    static string Top(string s)
+    {
+        var top = new Regex(@"(\bSELECT\s+(DISTINCT\s+)?)TOP\s*(\(\s*([^()]+?)\s*\)|(\d+|@\w+))\s*", I);
+        for (Match m = top.Match(s); m.Success; m = top.Match(s))
+        {
+            string n = m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value;
+            int end = QueryEnd(s, m.Index + m.Length);
+            s = s[..m.Index] + m.Groups[1].Value + s[(m.Index + m.Length)..end].TrimEnd() + " LIMIT " + n + s[end..];
+        }
+        return s;
+    }
+
+    /// <summary>OUTER APPLY x alias -> LEFT JOIN LATERAL x alias ON true; CROSS APPLY -> CROSS JOIN LATERAL.</summary>
+    static string Apply(string s)
+    {
+        var apply = new Regex(@"\b(OUTER|CROSS)\s+APPLY\s+", I);
+        for (Match m = apply.Match(s); m.Success; m = apply.Match(s))
+        {
+            bool outer = m.Groups[1].Value.Equals("OUTER", StringComparison.OrdinalIgnoreCase);
+            int i = m.Index + m.Length;
+            var name = Regex.Match(s[i..], @"^[\w"".]*\s*");
+            int close = Close(s, i + name.Length);
+            if (close < 0) break;
+            var alias = Regex.Match(s[(close + 1)..], @"^\s*(AS\s+)?(\w+|""[^""]+"")(\s*\([^()]*\))?", I);
+            int end = close + 1 + alias.Length;
+            s = s[..m.Index] + (outer ? "LEFT JOIN LATERAL " : "CROSS JOIN LATERAL ") + s[i..end] + (outer ? " ON true" : "") + s[end..];
+        }
+        return s;
+    }
+
+    /// <summary>INSERT ... OUTPUT INSERTED.a, INSERTED.b VALUES/SELECT ... -> INSERT ... VALUES/SELECT ... RETURNING a, b.</summary>
+    static string Output(string s)
+    {
+        var output = new Regex(@"\bOUTPUT\s+(INSERTED\.[\w""]+(\s*,\s*INSERTED\.[\w""]+)*)\s*", I);
+        for (Match m = output.Match(s); m.Success; m = output.Match(s))
+        {
+            int end = QueryEnd(s, m.Index + m.Length);
+            string cols = Regex.Replace(m.Groups[1].Value, @"INSERTED\.", "", I);
+            s = s[..m.Index] + s[(m.Index + m.Length)..end].TrimEnd() + " RETURNING " + cols + s[end..];
+        }
+        return s;
+    }
+
+    // --- DDL and types ----------------------------------------------------------------------
+
+    static readonly (string TSql, string Pg)[] Types =
+    [
+        (@"n?(var)?char\s*\(\s*max\s*\)|n?text", "text"),
+        (@"n?(var)?char\s*\(\s*\d+\s*\)|sysname", "citext"),
+        (@"n?varchar", "varchar"),
+        (@"nchar", "char"),
+        (@"bit", "boolean"),
+        (@"(small)?datetime2?(\s*\(\s*\d+\s*\))?", "timestamp"),
+        (@"money", "numeric(19,4)"),
+        (@"smallmoney", "numeric(10,4)"),
+        (@"uniqueidentifier", "uuid"),
+        (@"varbinary\s*\(\s*(max|\d+)\s*\)|varbinary|image", "bytea"),
+        (@"tinyint", "smallint"),
+        (@"float(\s*\(\s*\d+\s*\))?", "double precision"),
+        (@"decimal", "numeric"),
+    ];
+
+    /// <summary>Maps a T-SQL type name (with its size) to PostgreSQL; other text stays as it is.
+    /// Sized text columns (ddl) become citext, to compare case-insensitively as SQL Server does.</summary>
+    public static string Type(string t, bool ddl = false)
+    {
+        t = t.Trim();
+        foreach (var (tsql, pg) in Types)
+        {
+            if (pg == "citext" && !ddl) continue;
+            var m = Regex.Match(t, $@"^({tsql})(?![\w(])", I);
+            if (m.Success) return pg + t[m.Length..];
+        }
+        return t;
+    }
+
+    /// <summary>CREATE TABLE: column types mapped, IDENTITY through a sequence, CLUSTERED and ON [PRIMARY] dropped.</summary>
+    static string CreateTable(string s)
+    {
+        var create = new Regex(@"\bCREATE\s+TABLE\s+([\w"".#]+)\s*\(", I);
+        int from = 0;
+        for (Match m = create.Match(s, from); m.Success; m = create.Match(s, from))
+        {
+            string table = m.Groups[1].Value, schema = table.Contains('.') ? table[..(table.LastIndexOf('.') + 1)] : "";
+            string tableName = table[schema.Length..].Trim('"').ToLowerInvariant();
+            int open = m.Index + m.Length - 1, close = Close(s, open);
+            if (close < 0) break;
+            var before = new StringBuilder();
+            var after = new StringBuilder();
+            var cols = SplitTop(s[(open + 1)..close]).Select(def =>
+            {
+                var c = Regex.Match(def, @"^\s*(""[^""]+""|\w+)\s+(.*)$", I | RegexOptions.Singleline);
+                if (!c.Success || Regex.IsMatch(c.Groups[1].Value, @"^(CONSTRAINT|PRIMARY|UNIQUE|FOREIGN|CHECK|INDEX)$", I))
+                    return Regex.Replace(def, @"\b(NON)?CLUSTERED\b", "", I);
+                string col = c.Groups[1].Value, rest = c.Groups[2].Value;
+                var typeEnd = Regex.Match(rest, @"^""?\w+""?(\s*\([^()]*\))?", I);
+                string type = Type(typeEnd.Value.Replace("\"", ""), ddl: true);
+                rest = rest[typeEnd.Length..];
+                var ident = Regex.Match(rest, @"\bIDENTITY\s*(\(\s*(-?\d+)\s*,\s*(-?\d+)\s*\))?", I);
+                if (ident.Success)
+                {
+                    string seq = $"{schema}\"{tableName}_{col.Trim('"').ToLowerInvariant()}_seq\"";
+                    before.Append($"CREATE SEQUENCE {seq}" + (ident.Groups[1].Success ? $" START {ident.Groups[2].Value} INCREMENT {ident.Groups[3].Value}" : "") + ";\n");
+                    after.Append($";\nALTER SEQUENCE {seq} OWNED BY {table}.{col.ToLowerInvariant()}");
+                    rest = rest[..ident.Index] + $"DEFAULT nextval('{seq}')" + rest[(ident.Index + ident.Length)..];
+                }
+                return $"\n  {col} {type}{Regex.Replace(rest, @"\b(NON)?CLUSTERED\b", "", I)}";
+            }).ToList();
+            string rebuilt = before + s[m.Index..(open + 1)] + string.Join(",", cols) + "\n)";
+            var tail = Regex.Match(s[(close + 1)..], @"^\s*ON\s+(""primary""|PRIMARY)", I);
+            int next = close + 1 + (tail.Success ? tail.Length : 0);
+            s = s[..m.Index] + rebuilt + after + s[next..];
+            from = m.Index + rebuilt.Length + after.Length;
+        }
+        return s;
+    }
+}
