@@ -71,7 +71,8 @@ public sealed class StandInDatabase : IFib4ConnectionFactory, IDisposable
     }
 
     /// <summary>
-    /// The database that each fresh one copies: compat.sql, then db/*.sql in name order. It is named
+    /// The database that each fresh one copies: compat.sql, then db/*.sql (the tables) and db/objects/*.sql (views, functions,
+    /// procedures), each in name order. It is named
     /// after a hash of those files, so it is built once for each version of the schema.
     /// </summary>
     static string Template()
@@ -80,8 +81,9 @@ public sealed class StandInDatabase : IFib4ConnectionFactory, IDisposable
         {
             if (template != null) return template;
             var scripts = new List<(string Name, string Sql)> { ("compat.sql", Compat()) };
-            scripts.AddRange(Directory.GetFiles(DbFolder(), "*.sql").OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal)
-                .Select(f => (Path.GetFileName(f), File.ReadAllText(f))));
+            foreach (string folder in new[] { DbFolder(), Path.Combine(DbFolder(), "objects") })
+                scripts.AddRange(Directory.GetFiles(folder, "*.sql").OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal)
+                    .Select(f => (Path.GetFileName(f), File.ReadAllText(f))));
             string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("\0", scripts.Select(s => s.Name + "\0" + s.Sql)))))[..16].ToLowerInvariant();
             string name = "agenta_tpl_" + hash;
             using var admin = new NpgsqlConnection(Server("postgres"));
