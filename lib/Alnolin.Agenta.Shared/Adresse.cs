@@ -1,25 +1,23 @@
 using System.Data;
+using BJ.DB;
 
 namespace Alnolin.Agenta.Shared;
 
-/// <summary>A postal address.</summary>
 public class Adresse
 {
-    public string? Strasse { get; set; }
-    public string? Hausnummer { get; set; }
-    public string? Postleitzahl { get; set; }
-    public string? Ort { get; set; }
-    public string? Landeskennzeichen { get; set; }
+    public string Strasse { get; set; } = "";
+    public string Hausnummer { get; set; } = "";
+    public string Postleitzahl { get; set; } = "";
+    public string Ort { get; set; } = "";
+    public string Landeskennzeichen { get; set; } = "";
 
-    /// <summary>Reads the columns Strasse, Hausnummer, Postleitzahl, Ort and Landeskennzeichen of a row; DBNull gives null.</summary>
-    public static Adresse LoadFromDataRow(DataRow row) => new()
+    /// <summary>The address from the columns Strasse, Hausnummer, Postleitzahl, Ort and Landeskennzeichen of a row.</summary>
+    public static Adresse LoadFromDataRow(DataRow r) => new()
     {
-        Strasse = Text(row, "Strasse"),
-        Hausnummer = Text(row, "Hausnummer"),
-        Postleitzahl = Text(row, "Postleitzahl"),
-        Ort = Text(row, "Ort"),
-        Landeskennzeichen = Text(row, "Landeskennzeichen"),
+        Strasse = r.fs("Strasse"),
+        Hausnummer = r.fs("Hausnummer"),
+        Postleitzahl = r.fs("Postleitzahl"),
+        Ort = r.fs("Ort"),
+        Landeskennzeichen = r.fs("Landeskennzeichen"),
     };
-
-    private static string? Text(DataRow row, string column) => row[column] is DBNull ? null : row[column].ToString();
 }
