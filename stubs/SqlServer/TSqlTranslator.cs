@@ -20,6 +20,7 @@ public static class TSqlTranslator
         s = Regex.Replace(s, @"\[([^\]\r\n]+)\]", m => "\"" + m.Groups[1].Value.ToLowerInvariant() + "\"");
         s = Regex.Replace(s, @"(\bdbo|""dbo"")\s*\.\s*", "", I);
         s = Regex.Replace(s, @"\bSET\s+NOCOUNT\s+(ON|OFF)\s*;?", "", I);
+        s = CreateRoutine(s);
         s = Regex.Replace(s, @"\bWITH\s*\(\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK)(\s*,\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK))*\s*\)", "", I);
         s = Regex.Replace(s, @"\bOPTION\s*\(\s*RECOMPILE\s*\)", "", I);
         s = Regex.Replace(s, @"\bSET\s+IDENTITY_INSERT\s+([\w""]+)\s+ON\b", "", I);
@@ -41,6 +42,7 @@ public static class TSqlTranslator
         s = Apply(s);
         s = Top(s);
         s = CreateTable(s);
+        s = TempTables(s);
 
         return Unmask(s, literals);
     }
@@ -187,6 +189,44 @@ public static class TSqlTranslator
             s = s[..m.Index] + s[(m.Index + m.Length)..end].TrimEnd() + " RETURNING " + cols + s[end..];
         }
         return s;
+    }
+
+    /// <summary>
+    /// CREATE PROCEDURE name @p type [= default], ... AS [BEGIN] one SELECT [END] -> a view of the SELECT's row type
+    /// (name__zeilen, the parameters as typed NULLs) and a SQL function returning SETOF that row type, which the
+    /// EXEC rule calls. CREATE FUNCTION name(@p type, ...) RETURNS type AS BEGIN RETURN expr END -> a SQL function.
+    /// Parameters become $1, $2, ... in the body.
+    /// </summary>
+    static string CreateRoutine(string s)
+    {
+        var m = Regex.Match(s, @"^\s*CREATE\s+(PROC|PROCEDURE|FUNCTION)\s+([\w""]+)\s*(.*?)\s*(\bRETURNS\s+(.+?)\s+)?\bAS\s+(BEGIN\b)?(.*?)\s*;?\s*$",
+            I | RegexOptions.Singleline);
+        if (!m.Success) return s;
+        string name = m.Groups[2].Value, body = m.Groups[7].Value.Trim();
+        if (m.Groups[6].Success) body = Regex.Replace(body, @"\bEND$", "", I).Trim().TrimEnd(';');
+        string list = m.Groups[3].Value.Trim();
+        if (list.StartsWith('(') && list.EndsWith(')')) list = list[1..^1];
+        var ps = list.Length == 0 ? [] : SplitTop(list).Select(p => Regex.Match(p.Trim(), @"^@(\w+)\s+(.+?)(\s*=\s*(.+))?$", I | RegexOptions.Singleline)).ToList();
+        string Args() => string.Join(", ", ps.Select(p => $"{p.Groups[1].Value} {Type(p.Groups[2].Value, ddl: true)}"
+            + (p.Groups[4].Success ? " DEFAULT " + p.Groups[4].Value : "")));
+        string Body(Func<int, string> value)
+        {
+            string b = body;
+            for (int i = 0; i < ps.Count; i++) b = Regex.Replace(b, $@"@{ps[i].Groups[1].Value}\b", _ => value(i), I);
+            return b;
+        }
+        if (m.Groups[1].Value.Equals("FUNCTION", StringComparison.OrdinalIgnoreCase))
+            return $"CREATE FUNCTION {name}({Args()}) RETURNS {Type(m.Groups[5].Value, ddl: true)} LANGUAGE sql AS $$ SELECT {Regex.Replace(Body(i => $"${i + 1}"), @"^RETURN\s+", "", I)} $$";
+        string rows = name.Trim('"') + "__zeilen";
+        return $"CREATE VIEW {rows} AS {Body(i => $"CAST(NULL AS {Type(ps[i].Groups[2].Value, ddl: true)})")};\n"
+            + $"CREATE FUNCTION {name}({Args()}) RETURNS SETOF {rows} LANGUAGE sql AS $$ {Body(i => $"${i + 1}")} $$";
+    }
+
+    /// <summary>#name (a SQL Server temporary table) -> "#name"; CREATE TABLE #name -> CREATE TEMP TABLE.</summary>
+    static string TempTables(string s)
+    {
+        s = Regex.Replace(s, @"(?<![\w""#])#(\w+)", m => "\"#" + m.Groups[1].Value.ToLowerInvariant() + "\"");
+        return Regex.Replace(s, @"\bCREATE\s+TABLE\s+(?=""#)", "CREATE TEMP TABLE ", I);
     }
 
     // --- DDL and types ----------------------------------------------------------------------

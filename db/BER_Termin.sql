@@ -1,0 +1,8 @@
+-- BER_Termin: the meetings of a consultation, whose conversation protocol the Berater keeps.
+CREATE TABLE BER_Termin (
+    ID int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    Beratung int,
+    Berater decimal(18,0),
+    Zeit datetime,
+    Anlass nvarchar(255)
+);

@@ -1,0 +1,10 @@
+-- Nacharbeiten: the follow-up tasks (service orders) on contracts.
+CREATE TABLE Nacharbeiten (
+    ID decimal(18,0) NOT NULL PRIMARY KEY,
+    Vertraege decimal(18,0),
+    Datum datetime,
+    Grundlang nvarchar(255),
+    NurInfo bit,
+    Erledigtermin datetime,
+    Erledigtdatum datetime
+);

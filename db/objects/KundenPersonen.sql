@@ -1,0 +1,5 @@
+-- KundenPersonen: which persons belong to which customer.
+CREATE VIEW KundenPersonen AS
+SELECT Kunden AS KundenID, ID AS PersonID
+FROM Person
+WHERE Kunden IS NOT NULL;
