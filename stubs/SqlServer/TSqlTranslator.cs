@@ -12,6 +12,8 @@ public static class TSqlTranslator
     const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
     const char Mark = '\u0001';
 
+    static TSqlTranslator() => Regex.CacheSize = Math.Max(Regex.CacheSize, 100);
+
     public static string Translate(string sql)
     {
         var literals = new List<string>();
