@@ -18,6 +18,17 @@ public static class DbConnectionExtension
     public static Task<DataTable> FillAsync(this DbConnection connection, string sql, params object?[] nameValues)
         => connection.FillAsync(sql, null, nameValues);
 
+    /// <summary>As FillAsync, with the command timeout in seconds.</summary>
+    public static async Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, int timeout, params object?[] nameValues)
+    {
+        await using var cmd = Command(connection, sql, transaction, nameValues);
+        cmd.CommandTimeout = timeout;
+        await using var reader = await cmd.ExecuteReaderAsync();
+        var table = new DataTable();
+        table.Load(reader);
+        return table;
+    }
+
     /// <summary>Runs a stored procedure and returns its rows.</summary>
     public static async Task<DataTable> FillProcAsync(this DbConnection connection, string procedure, DbTransaction? transaction, params object?[] nameValues)
     {

@@ -82,7 +82,8 @@ public sealed class StandInCommand : DbCommand
         {
             object? value = p.Value;
             if (value is Enum e) value = Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType()));
-            if (value is char c) value = c.ToString();
+            // PostgreSQL text cannot hold U+0000: the char '\0' (a char property never set) goes as NULL
+            if (value is char c) value = c == '\0' ? DBNull.Value : c.ToString();
             var np = new NpgsqlParameter(Bare(p.ParameterName), value ?? DBNull.Value) { Direction = p.Direction };
             if (value is null or DBNull or string) np.NpgsqlDbType = NpgsqlDbType.Unknown;
             cmd.Parameters.Add(np);
