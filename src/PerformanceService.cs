@@ -74,7 +74,7 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
         JOIN Mitarbeiter ON Mitarbeiter.ID = Kunden.Mitarbeiter 
         JOIN Nacharbeiten ON Nacharbeiten.Vertraege = Vertraege.Id
         JOIN Person AS vn ON vn.ID = Vertraege.Person
-        WHERE Mitarbeiter.ID IN (" + maids.Concatenate("'") + @")
+        WHERE Mitarbeiter.ID IN (" + maids.Concatenate(",") + @")
         AND ISNULL(NurInfo, 0) != 1
         AND Erledigtdatum IS NULL
         AND ISNULL(Kunden.Name, '') NOT IN ('Neue' + CHAR(255) + 'Firma', 'Neuer' + CHAR(255) + 'Haushalt')";
@@ -131,7 +131,7 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
 
         // Fixed start date '17530101' leaves the lower bound open, so all overdue dates are
         // included.
-        string t = $"EXEC {prozedurName} '{maids.Concatenate("'")}', null, '17530101', '{utcNow:yyyyMMdd}', 'Oskar';";
+        string t = $"EXEC {prozedurName} '{maids.Concatenate(",")}', null, '17530101', '{utcNow:yyyyMMdd}', 'Oskar';";
         DataTable wvls = await Connection.FillAsync(t);
 
         // Placeholder customers are removed by a separate lookup, since the procedure result is

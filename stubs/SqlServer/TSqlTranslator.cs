@@ -23,6 +23,8 @@ public static class TSqlTranslator
         s = Regex.Replace(s, @"(\bdbo|""dbo"")\s*\.\s*", "", I);
         s = Regex.Replace(s, @"\bSET\s+NOCOUNT\s+(ON|OFF)\s*;?", "", I);
         s = CreateRoutine(s);
+        // CURRENT_TIMESTAMP is the local datetime (without time zone) in SQL Server, like GETDATE()
+        s = Regex.Replace(s, @"\bCURRENT_TIMESTAMP\b", "LOCALTIMESTAMP", I);
         s = Regex.Replace(s, @"\bWITH\s*\(\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK)(\s*,\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK))*\s*\)", "", I);
         s = Regex.Replace(s, @"\bOPTION\s*\(\s*RECOMPILE\s*\)", "", I);
         s = Regex.Replace(s, @"\bSET\s+IDENTITY_INSERT\s+([\w""]+)\s+ON\b", "", I);
