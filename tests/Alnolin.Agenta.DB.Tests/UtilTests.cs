@@ -1,26 +1,18 @@
 using System.Data;
 using BJ.DB;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>Util's keys and the Tabellen counters, each test on a fresh database of the SQL Server stand-in.</summary>
-public sealed class UtilTests : IDisposable
+public sealed class UtilTests : ServiceTest
 {
-    readonly StandInDatabase db = StandInDatabase.Create();
     readonly IDbConnection c;
 
     public UtilTests()
     {
-        c = db.OpenConnection();
+        c = Connection;
         c.ExecuteNonQuery("CREATE TABLE Akten (ID decimal(18,0) NOT NULL PRIMARY KEY, Nummer nvarchar(20) NULL)");
-    }
-
-    public void Dispose()
-    {
-        c.Dispose();
-        db.Dispose();
     }
 
     void Akte(decimal id, string nummer) => c.ExecuteNonQuery("INSERT INTO Akten (ID, Nummer) VALUES (@ID, @Nummer)", "@ID", id, "@Nummer", nummer);
