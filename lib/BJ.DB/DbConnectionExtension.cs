@@ -15,10 +15,7 @@ public static class DbConnectionExtension
         return table;
     }
 
-    public static Task<DataTable> FillAsync(this DbConnection connection, string sql, params object?[] nameValues)
-        => connection.FillAsync(sql, null, nameValues);
-
-    /// <summary>As FillAsync, with the command timeout in seconds.</summary>
+    /// <summary>The same with a command timeout in seconds.</summary>
     public static async Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, int timeout, params object?[] nameValues)
     {
         await using var cmd = Command(connection, sql, transaction, nameValues);
@@ -28,6 +25,9 @@ public static class DbConnectionExtension
         table.Load(reader);
         return table;
     }
+
+    public static Task<DataTable> FillAsync(this DbConnection connection, string sql, params object?[] nameValues)
+        => connection.FillAsync(sql, null, nameValues);
 
     /// <summary>Runs a stored procedure and returns its rows.</summary>
     public static async Task<DataTable> FillProcAsync(this DbConnection connection, string procedure, DbTransaction? transaction, params object?[] nameValues)
