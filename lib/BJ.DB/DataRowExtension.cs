@@ -15,8 +15,8 @@ public static class DataRowExtension
         return value is DBNull ? defaultValue : ConvertTo<T>(value);
     }
 
-    /// <summary>Reads a column untyped; DBNull gives null.</summary>
-    public static object? Get(this DataRow row, string column) => row[column] is DBNull ? null : row[column];
+    /// <summary>Reads a column as text; DBNull gives null.</summary>
+    public static string? Get(this DataRow row, string column) => row[column] is DBNull ? null : Convert.ToString(row[column]);
 
     public static string fs(this DataRow row, string column) => row.Get<string>(column);
 

@@ -52,7 +52,7 @@ public static class IDbConnectionExtension
     internal static List<T> AsList<T>(this DataTable table, int column)
         => table.Rows.Cast<DataRow>().Select(r => r[column] is DBNull ? default! : DataRowExtension.ConvertTo<T>(r[column])).ToList();
 
-    internal static IDbCommand CreateCommand(this IDbConnection connection, string sql, IDbTransaction? transaction, object?[] nameValues)
+    public static IDbCommand CreateCommand(this IDbConnection connection, string sql, IDbTransaction? transaction, params object?[] nameValues)
     {
         var cmd = connection.CreateCommand();
         cmd.CommandText = sql;
