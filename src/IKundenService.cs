@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 
 using Alnolin.Agenta.Kunde;
-using Alnolin.Agenta.Lookup;
 using Alnolin.DBSpecial.Domain;
 using Alnolin.DMS.Shared;
 using Alnolin.Fib4.Shared;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
-using bjoernj.BJ5;
 using BJ.DB;
 using System;
 using System.Data;
@@ -523,7 +522,7 @@ namespace Alnolin.Agenta.DB
                 f.VermLeistungen = (bool)r["VL"];
             f.Absatzschwerpunkt = r["Absatzschwerpunkt"].ToString();
             // This needs f.Person, so it must run after PersonenID is read.
-            f.Rabattvereinsmitgliedschaften = KundenService.LoadRabattvereine(Connection, f.Person);
+            f.Rabattvereinsmitgliedschaften = KundenService.LoadRabattvereine(Connection, f.Person, trans);
             // BAV is cleared, and the details are carried in BavDetails below.
             f.BAV = null;
             // BAv-Details

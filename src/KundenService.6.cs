@@ -1,7 +1,6 @@
 using BJ;
 using BJ.Collections;
 using BJ.DB;
-using Alnolin.Agenta.Dokumente;
 using Alnolin.Agenta.Kunde;
 using Alnolin.Agenta.Shared;
 using Alnolin.DBSpecial.Helper;
@@ -9,7 +8,6 @@ using Alnolin.Fib4.Shared;
 using System.Collections.Concurrent;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
-using ixvaro.BJ5;
 using static Alnolin.Agenta.DB.KundenService.DetailsCreator;
 using static Alnolin.Agenta.Kunde.VermoegensZiel;
 namespace Alnolin.Agenta.DB
@@ -34,12 +32,13 @@ namespace Alnolin.Agenta.DB
             var idsString = Ids.Concatenate(",");
 
             // Batch 1: Haupt-Kunde + verschiedene Kunden-Relationen
-            var dtKunde = FillKundenTableByIds(idsString);
-            // These four loads depend only on the customer IDs, so they run in parallel. Bank and
+            var dtKunde = Task.FromResult(await FillKundenTableByIds(idsString));
+            // These four loads depend only on the customer IDs. They share the connection, which
+            // runs one command at a time, so each is awaited before the next starts. Bank and
             // contact rows are matched to persons later.
-            var dtStammdaten = FillPersonTableByKunden(idsString);
-            var dtBank = LoadBankAccounts(idsString);
-            var dtKommunikation = LoadCommunications(idsString);
+            var dtStammdaten = Task.FromResult(await FillPersonTableByKunden(idsString));
+            var dtBank = Task.FromResult(await LoadBankAccounts(idsString));
+            var dtKommunikation = Task.FromResult(await LoadCommunications(idsString));
             await Task.WhenAll(dtKunde, dtStammdaten, dtBank, dtKommunikation);
 
             // Permitted IDs can still have no customer row, and then nothing is built.
@@ -85,23 +84,24 @@ namespace Alnolin.Agenta.DB
             {
                 var ids = personenIDs.Concatenate(",");
 
-                // Batch 3: Alle Sub-Daten + Risiken + Zusammenarbeit
-                var dtEinnahmen = LoadIncomes(ids);
-                var dtAusgaben = LoadExpenses(ids);
-                var dtSteuern = LoadTaxes(ids);
-                var dtVersorgungsziele = LoadProvisionGoals(ids);
-                var dtWuensche = LoadGoalWishes(ids);
-                var dtethi = LoadInvestmentAttitudesEo(ids);
-                var dtImmo = LoadRealEstateAttitudes(ids);
-                var dtAnlagepolL = LoadInvestmentAttitudes(ids);
-                var dtRuhestandY = LoadRetirementAttitudes(ids);
-                var dtRuhestandAufteilung = LoadRetirementAllocations(ids);
-                var dtVermoegensziele = LoadGoalAssets(ids);
+                // Batch 3: Alle Sub-Daten + Risiken + Zusammenarbeit, one after the other on the
+                // shared connection
+                var dtEinnahmen = Task.FromResult(await LoadIncomes(ids));
+                var dtAusgaben = Task.FromResult(await LoadExpenses(ids));
+                var dtSteuern = Task.FromResult(await LoadTaxes(ids));
+                var dtVersorgungsziele = Task.FromResult(await LoadProvisionGoals(ids));
+                var dtWuensche = Task.FromResult(await LoadGoalWishes(ids));
+                var dtethi = Task.FromResult(await LoadInvestmentAttitudesEo(ids));
+                var dtImmo = Task.FromResult(await LoadRealEstateAttitudes(ids));
+                var dtAnlagepolL = Task.FromResult(await LoadInvestmentAttitudes(ids));
+                var dtRuhestandY = Task.FromResult(await LoadRetirementAttitudes(ids));
+                var dtRuhestandAufteilung = Task.FromResult(await LoadRetirementAllocations(ids));
+                var dtVermoegensziele = Task.FromResult(await LoadGoalAssets(ids));
                 // Only person, document type and flag are read. They are grouped per person by
                 // ReadZusammenarbeit.
-                var dtZusammenarbeit = BJ.DB.DbConnectionExtension.FillAsync(Connection, $"SELECT Person,Dokumenttyp,Kennzeichen FROM Zusammenarbeit WHERE Person IN ({ids})");
+                var dtZusammenarbeit = Task.FromResult(await BJ.DB.DbConnectionExtension.FillAsync(Connection, $"SELECT Person,Dokumenttyp,Kennzeichen FROM Zusammenarbeit WHERE Person IN ({ids})"));
                 // Risks are loaded by the Risiken key of each person row, not by person ID.
-                var risiken = LoadRisks(dtStammdaten.Result.AsList<decimal>("Risiken", false));
+                var risiken = Task.FromResult(await LoadRisks(dtStammdaten.Result.AsList<decimal>("Risiken", false)));
 
                 await Task.WhenAll(dtEinnahmen, dtAusgaben, dtSteuern, dtVersorgungsziele, dtWuensche, dtethi, dtImmo, dtAnlagepolL, dtRuhestandY, dtRuhestandAufteilung, dtVermoegensziele, dtZusammenarbeit, risiken);
 

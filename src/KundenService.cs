@@ -84,7 +84,7 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
         {
             decimal id = decimal.Parse(strKID);
 
-            KundenDto k = AgentaKundenSammler.DtoErstellen(id, d_Kunde, d_Pers, d_Konto, d_Komm);
+            KundenDto k = AgentaKundenSammler.DtoErstellen(id, d_Kunde, d_Pers, d_Konto, d_Komm, GetDatasDetail);
             k.Berechtigung = berechtigungen[id];
 
             // Zusammenarbeit

@@ -15,6 +15,9 @@ public static class DataRowExtension
         return value is DBNull ? defaultValue : ConvertTo<T>(value);
     }
 
+    /// <summary>Reads a column as T, the default named first; DBNull gives defaultValue.</summary>
+    public static T Get<T>(this DataRow row, T defaultValue, string column) where T : struct => row.Get<T>(column, defaultValue);
+
     /// <summary>Reads a column as text; DBNull gives null.</summary>
     public static string? Get(this DataRow row, string column) => row[column] is DBNull ? null : Convert.ToString(row[column]);
 
