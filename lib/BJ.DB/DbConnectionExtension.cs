@@ -15,6 +15,17 @@ public static class DbConnectionExtension
         return table;
     }
 
+    /// <summary>The same with a command timeout in seconds.</summary>
+    public static async Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, int timeout, params object?[] nameValues)
+    {
+        await using var cmd = Command(connection, sql, transaction, nameValues);
+        cmd.CommandTimeout = timeout;
+        await using var reader = await cmd.ExecuteReaderAsync();
+        var table = new DataTable();
+        table.Load(reader);
+        return table;
+    }
+
     public static Task<DataTable> FillAsync(this DbConnection connection, string sql, params object?[] nameValues)
         => connection.FillAsync(sql, null, nameValues);
 

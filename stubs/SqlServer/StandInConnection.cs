@@ -174,7 +174,7 @@ public sealed class StandInParameterCollection : DbParameterCollection
 
 /// <summary>
 /// Reads like SqlDataReader: an unnamed COUNT(*) (bigint "count" in PostgreSQL) comes back as int,
-/// and column names take the spelling of the command's text where it names them (PostgreSQL
+/// a tinyint (smallint in PostgreSQL; the schema names them Typ) as byte, and column names take the spelling of the command's text where it names them (PostgreSQL
 /// folds them to lower case).
 /// </summary>
 public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText) : DbDataReader
@@ -182,6 +182,8 @@ public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText
     readonly Dictionary<int, string> names = [];
 
     bool IsCount(int i) => inner.GetFieldType(i) == typeof(long) && inner.GetName(i) == "count";
+    // tinyint is smallint in PostgreSQL, which reports no trace of it: the schema's tinyint columns are all named Typ.
+    bool IsTinyint(int i) => inner.GetFieldType(i) == typeof(short) && inner.GetName(i) == "typ";
 
     public override string GetName(int ordinal)
     {
@@ -192,9 +194,12 @@ public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText
         return names[ordinal] = m.Success && name != "count" ? m.Value : name;
     }
 
-    public override Type GetFieldType(int ordinal) => IsCount(ordinal) ? typeof(int) : inner.GetFieldType(ordinal);
+    public override Type GetFieldType(int ordinal) => IsCount(ordinal) ? typeof(int) : IsTinyint(ordinal) ? typeof(byte) : inner.GetFieldType(ordinal);
     public override object GetValue(int ordinal) =>
-        IsCount(ordinal) && !inner.IsDBNull(ordinal) ? checked((int)inner.GetInt64(ordinal)) : inner.GetValue(ordinal);
+        inner.IsDBNull(ordinal) ? inner.GetValue(ordinal)
+        : IsCount(ordinal) ? checked((int)inner.GetInt64(ordinal))
+        : IsTinyint(ordinal) ? checked((byte)inner.GetInt16(ordinal))
+        : inner.GetValue(ordinal);
     public override int GetValues(object[] values)
     {
         int n = Math.Min(values.Length, FieldCount);

@@ -1,0 +1,13 @@
+-- Anlagementalitaet: the asset investment attitude of a person (answers Frage1..Frage8).
+CREATE TABLE Anlagementalitaet (
+    ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
+    Person decimal(18,0),
+    Frage1 int,
+    Frage2 int,
+    Frage3 int,
+    Frage4 int,
+    Frage5 int,
+    Frage6 int,
+    Frage7 int,
+    Frage8 int
+);
