@@ -73,4 +73,150 @@ public class KundenTests : ServiceTest
         Assert.Empty(p2.Vermoegensziele);
         Assert.Equal(1, Convert.ToInt32(Connection.ExecuteEx("SELECT COUNT(*) FROM Einnahmen", null)));
     }
+
+    [Fact]
+    public async Task A_company_is_created_with_details_and_memberships_and_a_membership_is_deleted()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Rabattvereine (ID, Name) VALUES (1, 'Handwerk'), (2, 'Mittelstand')");
+        Connection.ExecuteNonQuery("INSERT INTO Rechtsformen (Bezeichnung) VALUES ('GmbH')");
+        var s = Service();
+        var f = (Fib4FirmenDto)await s.CreateDefaultFirma();
+        Assert.Equal(("Neue\u00ffFirma", "Interessent"), (f.Name, f.Status));
+        Assert.True(f.Person > 0);
+
+        f.Name = "Muster GmbH";
+        f.Rechtsform = 1;
+        f.Branche = FirmenDto.Gewerbebilanztypen.Handwerk;
+        f.Taetigkeit = "Tischlerei";
+        f.AnzahlMitarbeiter = 12;
+        f.Tarifgebunden = true;
+        f.BavDetails = new Fib4BAvDto { Durchfuehrungswege = 3, Durchdringung = 40, VLHoehe = 26.59m };
+        f.Rabattvereinsmitgliedschaften = [new() { RabattvereinId = 1 }, new() { RabattvereinId = 2 }];
+        f.Personen.Add(new Fib4PersonenDto { Art = Personenarten.Sonstige, Name = "Ansprech", Geburtsdatum = new DateTime(1970, 1, 1) });
+        var g = (Fib4FirmenDto)await s.Update(f);
+
+        Assert.Equal(("Muster GmbH", 1m, FirmenDto.Gewerbebilanztypen.Handwerk, "Tischlerei", 12, true), (g.Name, g.Rechtsform, g.Branche, g.Taetigkeit, g.AnzahlMitarbeiter, g.Tarifgebunden));
+        Assert.Equal((3, 40, 26.59m), (g.BavDetails!.Durchfuehrungswege, g.BavDetails.Durchdringung, g.BavDetails.VLHoehe));
+        Assert.Equal([1m, 2m], g.Rabattvereinsmitgliedschaften.Select(m => m.RabattvereinId));
+        Assert.Equal("Ansprech", Assert.Single(g.Personen).Name);
+        Assert.Equal("Muster GmbH", Connection.ExecuteEx("SELECT Name FROM Person WHERE ID=@ID", null, "@ID", g.Person));
+        Assert.Equal(["Tischlerei"], await s.GetBranchen());
+
+        var erste = g.Rabattvereinsmitgliedschaften[0].Id;
+        Assert.Equal(erste, await s.DeleteRabattverein(g.Id, erste));
+        Assert.Equal([2m], (await s.GetSingle(g.Id)).Rabattvereinsmitgliedschaften.Select(m => m.RabattvereinId));
+
+        // a membership of another company is refused
+        var andere = (Fib4FirmenDto)await s.CreateDefaultFirma();
+        andere.Rabattvereinsmitgliedschaften = [new() { RabattvereinId = 1 }];
+        andere = (Fib4FirmenDto)await s.Update(andere);
+        var fremd = andere.Rabattvereinsmitgliedschaften[0].Id;
+        var e = await Assert.ThrowsAsync<ValidationException>(() => s.DeleteRabattverein(g.Id, fremd));
+        Assert.Equal("Diese Mitgliedschaft gehört nicht zu diesem Unternehmen.", e.Message);
+        // an unknown club and an unknown legal form are refused before anything is written
+        g = (Fib4FirmenDto)await s.GetSingle(g.Id);
+        g.Rabattvereinsmitgliedschaften.Add(new() { RabattvereinId = 9 });
+        Assert.Equal("Rabattvereinsmitgliedschaften.RabattvereinId", (await Assert.ThrowsAsync<ValidationException>(() => s.Update(g))).Key);
+        g.Rabattvereinsmitgliedschaften.RemoveAt(1);
+        g.Rechtsform = 7;
+        Assert.Equal("Rechtsform", (await Assert.ThrowsAsync<ValidationException>(() => s.Update(g))).Key);
+    }
+
+    [Fact]
+    public async Task The_lists_come_from_their_tables()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Kundenstatus (Art) VALUES ('Kunde'), ('Interessent')");
+        Connection.ExecuteNonQuery("INSERT INTO Betriebsarten (Bezeichnung) VALUES ('Handel'), ('Dienstleistung')");
+        Connection.ExecuteNonQuery("INSERT INTO Rechtsformen (Bezeichnung) VALUES ('GmbH'), ('OHG')");
+        var s = Service();
+        Assert.Equal(["Interessent", "Kunde"], await s.GetStatus());
+        Assert.Equal(new Dictionary<int, string> { [2] = "Dienstleistung", [1] = "Handel" }, await s.GetBetriebsarten());
+        Assert.Equal(new Dictionary<int, string> { [1] = "GmbH", [2] = "OHG" }, await s.GetRechtsformen());
+        Assert.Empty(await s.GetBranchen());
+    }
+
+    [Fact]
+    public async Task Documents_cooperation_and_trust_center_flag_of_a_person_are_loaded_and_cooperation_is_deleted()
+    {
+        var s = Service();
+        var h = await s.CreateDefaultHaushalt();
+        h.Personen.Add(new Fib4PersonenDto { Art = Personenarten.Kunde, Name = "Muster", Vorname = "Max", Geburtsdatum = new DateTime(1975, 3, 3) });
+        h = (HaushaltsDto)await s.Update(h);
+        var pid = h.Personen[0].Id;
+        var doc = Guid.NewGuid();
+        Connection.ExecuteNonQuery("INSERT INTO DMS_Dokumente (Kennzeichen, Person, Dokumenttyp, Bezeichnung, Erstellt) VALUES (@G, @P, 8, 'Datenschutz', '01.02.2024')", "@G", doc, "@P", pid);
+        Connection.ExecuteNonQuery("INSERT INTO Kundendatenabfehlungen (KundeID, Datum, Gueltigbis) VALUES (@K, '01.01.2000', '31.12.9999')", "@K", h.Id);
+
+        var d = Assert.Single(await s.GetTypedDocs(pid));
+        Assert.Equal((doc, Dokumenttyp.Datenschutz, "Datenschutz"), (d.Kennzeichen, d.Typ, d.Bezeichnung));
+
+        // a document of another type is refused for the cooperation type
+        var p = (Fib4PersonenDto)h.Personen[0];
+        p.Zusammenarbeit![(long)Dokumenttyp.Maklervertrag] = doc;
+        Assert.Equal("Zusammenarbeit", (await Assert.ThrowsAsync<ValidationException>(() => s.Update(h))).Key);
+        p.Zusammenarbeit.Clear();
+        p.Zusammenarbeit[(long)Dokumenttyp.Datenschutz] = doc;
+        var k = await s.Update(h);
+        Assert.Equal(doc.ToString(), k.Zusammenarbeit_Datenschutz);
+        Assert.True(k.KundenhinweisAbgefehlt);
+        Assert.Equal(1m, k.KBID);
+        Assert.Equal(new Dictionary<Dokumenttyp, string> { [Dokumenttyp.Datenschutz] = doc.ToString() }, await s.GetZusammenarbeit(pid));
+
+        Assert.Equal(doc, await s.DeleteZusammenarbeit(h.Id, pid, (long)Dokumenttyp.Datenschutz));
+        Assert.Empty(await s.GetZusammenarbeit(pid));
+        await Assert.ThrowsAsync<ValidationException>(() => s.DeleteZusammenarbeit(h.Id + 1, pid, (long)Dokumenttyp.Datenschutz));
+    }
+
+    [Fact]
+    public async Task Details_and_persons_are_deleted_only_within_their_customer()
+    {
+        var s = Service();
+        var h = await s.CreateDefaultHaushalt();
+        h.Personen.Add(Person("Erika"));
+        h.Personen.Add(new Fib4PersonenDto { Art = Personenarten.Kind, Name = "Muster", Vorname = "Kim", Geburtsdatum = new DateTime(2010, 1, 1) });
+        h = (HaushaltsDto)await s.Update(h);
+        var (erika, kim) = (h.Personen[0], h.Personen[1]);
+
+        await s.DeleteDetail(h.Id + 1, erika.Id, "Konten", erika.Konten[0].ID);
+        await s.DeleteDetail(h.Id, erika.Id, "Kommunikation", erika.Kommunikation[0].ID);
+        await Assert.ThrowsAsync<ArgumentException>(() => s.DeleteDetail(h.Id, erika.Id, "Steuern", 1));
+        await s.DeletePerson(h.Id + 1, kim.Id);
+        var k = await s.GetSingle(h.Id);
+        Assert.Equal((2, 1, 0), (k.Personen.Count, k.Personen[0].Konten.Count, k.Personen[0].Kommunikation.Count));
+
+        await s.DeleteDetail(h.Id, erika.Id, "Konten", erika.Konten[0].ID);
+        await s.DeletePerson(h.Id, kim.Id);
+        k = await s.GetSingle(h.Id);
+        Assert.Empty(Assert.Single(k.Personen).Konten);
+    }
+
+    [Fact]
+    public async Task Without_a_signed_in_employee_nothing_is_loaded_and_nothing_is_deleted()
+    {
+        var s = Service();
+        var h = await s.CreateDefaultHaushalt();
+        User.Current = null!;
+        Assert.Null(await s.GetSingle(h.Id));
+        Assert.Empty(await s.GetInteraktionshistorie(h.Id));
+        await Assert.ThrowsAsync<NullReferenceException>(() => s.DeleteRabattverein(h.Id, 1));
+    }
+
+    [Fact]
+    public async Task An_invalid_address_is_refused()
+    {
+        var h = new HaushaltsDto { Adresse = new Adresse { Postleitzahl = "123", Ort = "Berlin", Landeskennzeichen = "D" } };
+        var e = await Assert.ThrowsAsync<ValidationException>(() => Service().Update(h));
+        Assert.Equal("Adresse.Postleitzahl", e.Key);
+        Assert.Equal(0, Convert.ToInt32(Connection.ExecuteEx("SELECT COUNT(*) FROM Kunden", null)));
+    }
+
+    [Fact]
+    public async Task The_fake_service_answers_with_its_samples()
+    {
+        var f = new FakeKundenService();
+        Assert.Equal("Muster GmbH", ((FirmenDto)await f.GetSingle(1)).Name);
+        Assert.Equal([typeof(HaushaltsDto), typeof(HaushaltsDto), typeof(Fib4FirmenDto)], (await f.Get()).Select(k => k.GetType()));
+        Assert.Empty(((Fib4FirmenDto)await f.Update(FirmenDto.Fake)).Rabattvereinsmitgliedschaften);
+        Assert.Equal(4, (await f.GetZusammenarbeit(1)).Count);
+    }
 }
