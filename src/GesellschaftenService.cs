@@ -1,5 +1,6 @@
 using Alnolin.Agenta.Shared;
 using Alnolin.DBSpecial.Helper;
+using BJ.Collections;
 using static BJ.DB.DataRowExtension;
 using static BJ.DB.IDbConnectionExtension;
 using Alnolin.Shared;
@@ -281,7 +282,7 @@ public class GesellschaftenService : DataService<GesellschaftsDto>, IGesellschaf
     private decimal GetNextDetailId(string table, IDbTransaction trans) {
         using var cmd = Connection.CreateCommand();
         cmd.CommandText = "SELECT ISNULL(MAX(ID), 0)+1 FROM " + table;
-        cmd.Transaction = trans;
+        ((IDbCommand)cmd).Transaction = trans;
         return Convert.ToDecimal(cmd.ExecuteScalar());
     }
 

@@ -260,7 +260,7 @@ namespace Alnolin.Agenta.DB
         private IDbCommand Command(string sql, IDbTransaction transaction, params (string, object?)[] values)
         {
             var c = Connection.CreateCommand();
-            c.Transaction = transaction;
+            ((IDbCommand)c).Transaction = transaction;
             c.CommandText = sql;
             foreach ((string name, object? value) in values)
             {

@@ -4,8 +4,6 @@ using BJ.DB;
 using Alnolin.Agenta;
 using Alnolin.Agenta.Shared;
 using Alnolin.DBSpecial.Helper;
-using Alnolin.DMS;
-using Alnolin.DMS.Shared;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
 using Microsoft.Data.SqlClient;
@@ -237,7 +235,7 @@ namespace Alnolin.Agenta.DB
         {
             if (dto.NachhaltigkeitJeMandant == null || dto.NachhaltigkeitJeMandant.Count == 0) return;
             using var cmd = Connection.CreateCommand();
-            cmd.Transaction = trans;
+            cmd.Transaction = (DbTransaction)trans;
             var pPid = cmd.CreateParameter();
             pPid.ParameterName = "@PID";
             pPid.Value = dto.Id;
@@ -265,7 +263,7 @@ namespace Alnolin.Agenta.DB
 
             using var pCommand = Connection.CreateCommand();
             pCommand.CommandText = "SELECT ISNULL(MAX(ID), 0) FROM Provisionsformel";
-            pCommand.Transaction = trans;
+            pCommand.Transaction = (DbTransaction)trans;
             Util.UpdateTabellen(Connection, trans, "Provisionsformel", Convert.ToDecimal(pCommand.ExecuteScalar()), "0");
         }
 
@@ -291,7 +289,7 @@ namespace Alnolin.Agenta.DB
             if (id <= 0) return false;
             using var cmd = Connection.CreateCommand();
             cmd.CommandText = "SELECT COUNT(*) FROM Mandanten WHERE ID=@ID";
-            cmd.Transaction = trans;
+            cmd.Transaction = (DbTransaction)trans;
             var p = cmd.CreateParameter(); p.ParameterName = "@ID"; p.Value = id;
             cmd.Parameters.Add(p);
             return Convert.ToInt32(cmd.ExecuteScalar()) == 1;
