@@ -33,6 +33,8 @@ public static class TSqlTranslator
         s = Regex.Replace(s, @"\bDELETE\s+(?!FROM\b)([\w"".#]+)(?=\s*(\bWHERE\b|;|$))", "DELETE FROM $1", I);
         s = Regex.Replace(s, @"\bEXEC(UTE)?\s+([\w"".]+)\s*([^;]*)", m =>
             $"SELECT * FROM {m.Groups[2].Value}({Regex.Replace(m.Groups[3].Value.TrimEnd(), @"@(\w+)\s*=(?!=)", "$1 => ")})", I);
+        s = Batch(s);
+        s = JoinedWrites(s);
         s = Output(s);
         s = Calls(s, "TRY_CAST", a => SplitAs(a[0]) is var (x, t) && Regex.IsMatch(t, @"^(decimal|numeric|int|bigint|smallint|money|float)", I)
             ? $"CAST(try_cast_numeric(({x})::text) AS {Type(t)})" : null);
@@ -176,6 +178,69 @@ public static class TSqlTranslator
             s = s[..m.Index] + (outer ? "LEFT JOIN LATERAL " : "CROSS JOIN LATERAL ") + s[i..end] + (outer ? " ON true" : "") + s[end..];
         }
         return s;
+    }
+
+    /// <summary>
+    /// A batch with variables and IF as plain statements (RisikenService.PersonRisikenUerberschreiben,
+    /// ProdukteService.SaveNachhaltigkeit): DECLARE @v type, SET @v = x and SELECT @v = x keep the value in the
+    /// transaction-local setting tsql.v, read back where @v stands. IF cond [BEGIN ... END] guards each statement
+    /// it holds (INSERT ... VALUES -> INSERT ... SELECT ... WHERE, UPDATE/DELETE/SELECT -> WHERE ... AND);
+    /// a block's condition is taken once, before its first statement.
+    /// </summary>
+    static string Batch(string s)
+    {
+        var vars = Regex.Matches(s, @"\bDECLARE\s+@(\w+)\s+([^;]+?)\s*;", I).ToDictionary(m => m.Groups[1].Value.ToLowerInvariant(), m => Type(m.Groups[2].Value));
+        var parts = SplitTop(s, ';');
+        if (vars.Count == 0 && !parts.Any(p => Regex.IsMatch(p, @"^\s*IF\b", I))) return s;
+        string Vars(string x) => Regex.Replace(x, @"@(\w+)\b", m => vars.TryGetValue(m.Groups[1].Value.ToLowerInvariant(), out var t)
+            ? $"CAST(nullif(current_setting('tsql.{m.Groups[1].Value.ToLowerInvariant()}'), '') AS {t})" : m.Value);
+        string Set(string v, string x) => $"SELECT set_config('tsql.{v.ToLowerInvariant()}', coalesce(CAST(({Vars(x)}) AS text), ''), true)";
+        string Guard(string x, string? g)
+        {
+            var set = Regex.Match(x, @"^\s*(SET|SELECT)\s+@(\w+)\s*=\s*(.*)$", I | RegexOptions.Singleline);
+            if (set.Success && vars.ContainsKey(set.Groups[2].Value.ToLowerInvariant())) x = Set(set.Groups[2].Value, set.Groups[3].Value);
+            else if (Regex.Match(x, @"^\s*DECLARE\s+@(\w+)", I) is { Success: true } d) x = Set(d.Groups[1].Value, "NULL");
+            else x = Vars(x);
+            if (g == null) return x;
+            var ins = Regex.Match(x, @"^(\s*INSERT\s+INTO\s+[\w"".]+\s*\([^()]*\))\s*VALUES\s*\((.*)\)\s*$", I | RegexOptions.Singleline);
+            if (ins.Success) return $"{ins.Groups[1].Value} SELECT {ins.Groups[2].Value} WHERE {g}";
+            var w = Regex.Matches(x, @"\bWHERE\b", I).LastOrDefault(m => Balanced(x[..m.Index]));
+            return w == null ? $"{x} WHERE {g}" : $"{x[..(w.Index + 5)]} ({x[(w.Index + 5)..]}) AND {g}";
+        }
+        var result = new List<string>();
+        for (int i = 0; i < parts.Count; i++)
+        {
+            var m = Regex.Match(parts[i], @"^\s*IF\b", I);
+            if (!m.Success) { result.Add(Guard(parts[i], null)); continue; }
+            string rest = parts[i][m.Length..];
+            var kw = Regex.Matches(rest, @"\b(BEGIN|INSERT|UPDATE|DELETE|SELECT|SET)\b", I).First(k => Balanced(rest[..k.Index]));
+            string cond = Vars(rest[..kw.Index].Trim());
+            if (!kw.Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) { result.Add(Guard(rest[kw.Index..], $"({cond})")); continue; }
+            string flag = $"tsql.if{i}";
+            result.Add($"SELECT set_config('{flag}', CASE WHEN {cond} THEN '1' ELSE '' END, true)");
+            parts[i] = rest[(kw.Index + kw.Length)..];
+            for (; i < parts.Count && !Regex.IsMatch(parts[i], @"^\s*END\s*$", I); i++)
+                if (parts[i].Trim().Length > 0) result.Add(Guard(parts[i], $"current_setting('{flag}') = '1'"));
+        }
+        return string.Join(";\n", result.Where(r => r.Trim().Length > 0));
+    }
+
+    /// <summary>
+    /// UPDATE a SET a.x = ... FROM t a JOIN u b ON c [WHERE w] -> UPDATE t a SET x = ... FROM u b WHERE c AND w;
+    /// DELETE a [OUTPUT deleted.x] FROM t a JOIN u b ON c [WHERE w] -> DELETE FROM t a USING u b WHERE c AND w [RETURNING a.x].
+    /// </summary>
+    static string JoinedWrites(string s)
+    {
+        const string From = @"\s+FROM\s+(?<t>[\w"".]+)\s+(?:AS\s+)?\k<a>\s+(?:INNER\s+)?JOIN\s+(?<u>[\w"".]+\s+(?:AS\s+)?\w+)\s+ON\s+(?<c>.*?)(?:\s+WHERE\s+(?<w>.*?))?\s*(?=;|$)";
+        string Rest(Match m) => $"{m.Groups["u"].Value} WHERE ({m.Groups["c"].Value})" + (m.Groups["w"].Success ? $" AND ({m.Groups["w"].Value})" : "");
+        s = Regex.Replace(s, @"\bUPDATE\s+(?<a>\w+)\s+SET\s+(?<s>.*?)" + From, m =>
+        {
+            var sets = SplitTop(m.Groups["s"].Value).Select(x => Regex.Replace(x, $@"^\s*{m.Groups["a"].Value}\.", " ", I));
+            return $"UPDATE {m.Groups["t"].Value} {m.Groups["a"].Value} SET{string.Join(",", sets)} FROM {Rest(m)}";
+        }, I | RegexOptions.Singleline);
+        return Regex.Replace(s, @"\bDELETE\s+(?<a>\w+)(\s+OUTPUT\s+deleted\.(?<o>\w+))?" + From, m =>
+            $"DELETE FROM {m.Groups["t"].Value} {m.Groups["a"].Value} USING {Rest(m)}" + (m.Groups["o"].Success ? $" RETURNING {m.Groups["a"].Value}.{m.Groups["o"].Value}" : ""),
+            I | RegexOptions.Singleline);
     }
 
     /// <summary>INSERT ... OUTPUT INSERTED.a, INSERTED.b VALUES/SELECT ... -> INSERT ... VALUES/SELECT ... RETURNING a, b.</summary>
