@@ -7,5 +7,6 @@ CREATE TABLE Vertraege (
     Produkte decimal(18,0),
     Antragsnummer nvarchar(50),
     Endedatum datetime,
-    Wiedervorlage datetime
+    Wiedervorlage datetime,
+    Risiken decimal(18,0)
 );
