@@ -84,6 +84,8 @@ public static class DataRowExtension
                 return Enum.ToObject(target, s[0]);
             return Enum.ToObject(target, Convert.ChangeType(value, Enum.GetUnderlyingType(target)));
         }
+        if (target == typeof(string) && value is not IConvertible)
+            return value.ToString();
         if (target == typeof(char) && value is string str)
             return str.Length == 0 ? '\0' : str[0];
         return Convert.ChangeType(value, target);

@@ -229,16 +229,25 @@ public static class TSqlTranslator
 
     /// <summary>
     /// UPDATE a SET a.x = ... FROM t a JOIN u b ON c [WHERE w] -> UPDATE t a SET x = ... FROM u b WHERE c AND w;
-    /// DELETE a [OUTPUT deleted.x] FROM t a JOIN u b ON c [WHERE w] -> DELETE FROM t a USING u b WHERE c AND w [RETURNING a.x].
+    /// DELETE a [OUTPUT deleted.x] FROM t a JOIN u b ON c [WHERE w] -> DELETE FROM t a USING u b WHERE c AND w [RETURNING a.x];
+    /// more INNER JOINs join the list: JOIN u b ON c JOIN v d ON e -> u b, v d WHERE c AND e.
     /// </summary>
     static string JoinedWrites(string s)
     {
         const string From = @"\s+FROM\s+(?<t>[\w"".]+)\s+(?:AS\s+)?\k<a>\s+(?:INNER\s+)?JOIN\s+(?<u>[\w"".]+\s+(?:AS\s+)?\w+)\s+ON\s+(?<c>.*?)(?:\s+WHERE\s+(?<w>.*?))?\s*(?=;|$)";
-        string Rest(Match m) => $"{m.Groups["u"].Value} WHERE ({m.Groups["c"].Value})" + (m.Groups["w"].Success ? $" AND ({m.Groups["w"].Value})" : "");
+        string Rest(Match m)
+        {
+            // further INNER JOINs (KundenService.DeleteRabattverein) join the USING/FROM list, their conditions the WHERE
+            var j = Regex.Split(m.Groups["c"].Value, @"\s+(?:INNER\s+)?JOIN\s+([\w"".]+\s+(?:AS\s+)?\w+)\s+ON\s+", I);
+            var tables = new List<string> { m.Groups["u"].Value };
+            var conds = new List<string> { $"({j[0]})" };
+            for (int i = 1; i + 1 < j.Length; i += 2) { tables.Add(j[i]); conds.Add($"({j[i + 1]})"); }
+            return $"{string.Join(", ", tables)} WHERE {string.Join(" AND ", conds)}" + (m.Groups["w"].Success ? $" AND ({m.Groups["w"].Value})" : "");
+        }
         s = Regex.Replace(s, @"\bUPDATE\s+(?<a>\w+)\s+SET\s+(?<s>.*?)" + From, m =>
         {
             var sets = SplitTop(m.Groups["s"].Value).Select(x => Regex.Replace(x, $@"^\s*{m.Groups["a"].Value}\.", " ", I));
-            return $"UPDATE {m.Groups["t"].Value} {m.Groups["a"].Value} SET{string.Join(",", sets)} FROM {Rest(m)}";
+            return $"UPDATE {m.Groups["t"].Value} {m.Groups["a"].Value} SET {string.Join(",", sets)} FROM {Rest(m)}";
         }, I | RegexOptions.Singleline);
         return Regex.Replace(s, @"\bDELETE\s+(?<a>\w+)(\s+OUTPUT\s+deleted\.(?<o>\w+))?" + From, m =>
             $"DELETE FROM {m.Groups["t"].Value} {m.Groups["a"].Value} USING {Rest(m)}" + (m.Groups["o"].Success ? $" RETURNING {m.Groups["a"].Value}.{m.Groups["o"].Value}" : ""),

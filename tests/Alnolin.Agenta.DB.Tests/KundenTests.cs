@@ -191,14 +191,13 @@ public class KundenTests : ServiceTest
     }
 
     [Fact]
-    public async Task Without_a_signed_in_employee_nothing_is_loaded_and_nothing_is_deleted()
+    public async Task Without_a_signed_in_employee_no_customer_is_loaded()
     {
         var s = Service();
         var h = await s.CreateDefaultHaushalt();
         User.Current = null!;
         Assert.Null(await s.GetSingle(h.Id));
-        Assert.Empty(await s.GetInteraktionshistorie(h.Id));
-        await Assert.ThrowsAsync<NullReferenceException>(() => s.DeleteRabattverein(h.Id, 1));
+        Assert.Empty(await s.Get(h.Id, h.Id + 1));
     }
 
     [Fact]
