@@ -6,5 +6,7 @@ CREATE TABLE Nacharbeiten (
     Grundlang nvarchar(255),
     NurInfo bit,
     Erledigtermin datetime,
-    Erledigtdatum datetime
+    Erledigtdatum datetime,
+    Autor decimal(18,0),
+    ErledigtDurch decimal(18,0)
 );

@@ -8,5 +8,7 @@ CREATE TABLE Vertraege (
     Antragsnummer nvarchar(50),
     Endedatum datetime,
     Wiedervorlage datetime,
-    Risiken decimal(18,0)
+    Risiken decimal(18,0),
+    Gesellschaften decimal(18,0),
+    Antragsdatum datetime
 );

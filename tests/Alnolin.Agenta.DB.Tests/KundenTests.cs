@@ -218,4 +218,28 @@ public class KundenTests : ServiceTest
         Assert.Empty(((Fib4FirmenDto)await f.Update(FirmenDto.Fake)).Rabattvereinsmitgliedschaften);
         Assert.Equal(4, (await f.GetZusammenarbeit(1)).Count);
     }
+
+    [Fact]
+    public async Task The_interaction_history_lists_contacts_contracts_service_orders_claims_and_consultations_newest_first()
+    {
+        var s = Service();
+        var h = await s.CreateDefaultHaushalt();
+        Connection.ExecuteNonQuery(@"INSERT INTO Mitarbeiter (ID, Nummer, Name, Vorname) VALUES (1, '100', 'Berater', 'Bernd');
+            INSERT INTO Gesellschaften (ID, Name) VALUES (1, 'Allianz');
+            INSERT INTO Produkte (ID, Nummer, Langbezeichnung) VALUES (1, 'P1', 'Hausrat');
+            INSERT INTO Vertraege (ID, Kunden, Mitarbeiter, Produkte, Gesellschaften, Antragsnummer, Antragsdatum) VALUES (1, @K, 1, 1, 1, 'A-1', '01.03.2024');
+            INSERT INTO Vertragsstatus (Vertraege, Status, Datum, Gueltigbis) VALUES (1, 'Vertrag', '01.03.2024', '31.12.9999');
+            INSERT INTO Kundenbesuche (ID, Kunden, Mitarbeiter, Zeit, Grund) VALUES (1, @K, 1, '01.04.2024', 'Jahresgespräch');
+            INSERT INTO Nacharbeiten (ID, Vertraege, Datum, Grundlang, Autor) VALUES (1, 1, '01.05.2024', 'Adressänderung', 1);
+            INSERT INTO SB_Schaden (ID, Vertrag, Datum) VALUES (1, 1, '01.06.2024');
+            INSERT INTO BER_Beratung (Kunde, Mitarbeiter) VALUES (@K, 1);
+            INSERT INTO BER_Termin (Beratung, Zeit, Anlass) VALUES (1, '01.07.2024', 'Altersvorsorge')", "@K", h.Id);
+
+        var i = await s.GetInteraktionshistorie(h.Id);
+        Assert.Equal(["Protokoll", "Schaden", "Serviceauftrag", "Kundenkontakt", "Vertrag"], i.Select(x => x.Art));
+        Assert.All(i, x => Assert.Equal(("Bernd Berater", "100", 1m), (x.Mitarbeiter, x.MitarbeiterNr, x.MID)));
+        Assert.Equal("Altersvorsorge", i[0].Beschreibung);
+        Assert.Equal("AllianzHausrat (P1)  A-1 Wiedervorlage: nicht gesetzt", i[4].Beschreibung);
+        Assert.Equal("/vip2/agenta/KundenbesuchBearbeiten.asp?KB=1", i[3].Link);
+    }
 }
