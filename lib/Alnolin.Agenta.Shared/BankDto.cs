@@ -7,4 +7,8 @@ public class BankDto : DetailDto
     public string? BIC { get; set; }
     public string? Bank { get; set; }
     public string? Inhaber { get; set; }
+    public string? Verwendungszweck { get; set; }
+    public string? Kommentar { get; set; }
+    public decimal Freistellungsauftrag { get; set; }
+    public bool Hauptbankverbindung { get; set; }
 }
