@@ -26,6 +26,16 @@ public class FakeVertragsService : IVertragsService
         return Task.FromResult(new List<GesellschaftsLookup>{ GesellschaftsLookup.Fake, GesellschaftsLookup.Fake });
     }
 
+    public Task<List<VerwandtDto>> GetMoeglicheVertraegeVerwandt(decimal vid)
+    {
+        return Task.FromResult(new List<VerwandtDto>{ VerwandtDto.Fake });
+    }
+
+    public Task<List<PersonenLookupDto>> GetHaushaltspersonen(decimal kid, bool inklArbeitgeber = false)
+    {
+        return Task.FromResult(new List<PersonenLookupDto>{ PersonenLookupDto.Fake, PersonenLookupDto.Fake });
+    }
+
     public Task<List<VertragsstatusDto>> GetVertragsstatus()
     {
         return Task.FromResult(new List<VertragsstatusDto>{ VertragsstatusDto.Fake, VertragsstatusDto.Fake });

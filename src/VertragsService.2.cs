@@ -304,16 +304,6 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         return dto;
     }
 
-    public async Task<VertragsDto> Update(VertragsDto v)
-    {
-        NormalizeVertragsdaten(v);
-        // Id 0 marks a contract not yet stored. Such a contract is inserted and receives its new
-        // ID. Normalizing here and again in Create or Save changes nothing, because after the
-        // first swap the end date is no longer earlier than the start.
-        if (v.Id == 0) return await Create(v);
-        return await Save(v);
-    }
-
     private static void NormalizeVertragsdaten(VertragsDto v)
     {
         // An end date before the start date is treated as swapped input. Example: start
@@ -327,7 +317,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
     public async Task<VertragsDto> Create(VertragsDto v)
     {
         NormalizeVertragsdaten(v);
-        using SqlCommand cmd = Connection.NewCommand("INSERT INTO Vertraege ([Kunden],[Person],[Antragsnummer],[Policenummer],[Produkte],[Beginndatum],[Einheiten]," +
+        using DbCommand cmd = Connection.NewCommand("INSERT INTO Vertraege ([Kunden],[Person],[Antragsnummer],[Policenummer],[Produkte],[Beginndatum],[Einheiten]," +
             "[Endedatum],[Antragsdatum],[Alte Policenummer],[Mandanten],[Beitrag],[GewerbeVertrag],[Zahlweise],[Fremdvermittlung],[Zahlungsquittierung],[Autogenerierung]," +
             "[VertragGehoertZuMarketing],[NVM_MNr],[RightNowUmschuldung]," +
             "Dynamik,Waehrung,Bemerkung,Kennzeichen,Sicherungsobergrenze " +

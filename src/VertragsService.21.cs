@@ -22,6 +22,8 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
     /// </summary>
     public async Task<VertragsDto> Update(VertragsDto v)
     {
+        // Id 0 marks a contract not yet stored: it is inserted through Add.
+        if (v.Id == 0) return (await Add(v))!;
         const string q = @"UPDATE Vertraege SET
         Antragsnummer=@Antragsnummer, Policenummer=@Policenummer, PolicenummerCleared=dbo.ClearChars5(@Policenummer), Beginndatum=@Beginndatum,
         Person=@VNID, Mitarbeiter=@AV1ID, Mitarbeiter2=@AV2ID, Produkte=@Produkte, Mandanten=@Mandanten,

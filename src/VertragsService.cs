@@ -489,7 +489,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		};
 	public async Task<List<PersonenLookupDto>> GetHaushaltspersonen(decimal kid, bool inklArbeitgeber = false)
 	{
-		var erg = await GetHaushaltspersonenJeKunde(Connection, kid, inklArbeitgeber);
+		var erg = await GetHaushaltspersonen(new[] { kid }, Connection, inklArbeitgeber);
 		return erg[kid];
 	}
 	#endregion

@@ -11,4 +11,14 @@ public class PersonenLookupDto
     public string? Name { get; set; }
     public string? PersNr { get; set; }
     public string? Vorname { get; set; }
+    public static PersonenLookupDto Fake => new()
+    {
+        ID = 1,
+        KundenId = 1,
+        KundenNummer = "10001",
+        Vorname = "Max",
+        Name = "Muster",
+        Geburtsdatum = new DateTime(1980, 5, 1),
+        Geschlecht = Geschlecht.Maennlich,
+    };
 }

@@ -15,4 +15,11 @@ public class VerwandtDto
     public DateTime? Seit { get; set; }
     public decimal VertragsID { get; set; }
     public eVerwGrad VerwGrad { get; set; }
+    public static VerwandtDto Fake => new()
+    {
+        VertragsID = 1,
+        Antragsnummer = "A-10001",
+        Seit = new DateTime(2024, 1, 1),
+        VerwGrad = eVerwGrad.Vorvertrag,
+    };
 }
