@@ -6,34 +6,32 @@ namespace BJ.DB;
 /// <summary>Asynchronous commands on a DbConnection; parameters as in IDbConnectionExtension.</summary>
 public static class DbConnectionExtension
 {
-    public static async Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, params object?[] nameValues)
-    {
-        await using var cmd = Command(connection, sql, transaction, nameValues);
-        await using var reader = await cmd.ExecuteReaderAsync();
-        var table = new DataTable();
-        table.Load(reader);
-        return table;
-    }
+    public static Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, params object?[] nameValues)
+        => Load(Command(connection, sql, transaction, nameValues));
 
     /// <summary>The same with a command timeout in seconds.</summary>
-    public static async Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, int timeout, params object?[] nameValues)
+    public static Task<DataTable> FillAsync(this DbConnection connection, string sql, DbTransaction? transaction, int timeout, params object?[] nameValues)
     {
-        await using var cmd = Command(connection, sql, transaction, nameValues);
+        var cmd = Command(connection, sql, transaction, nameValues);
         cmd.CommandTimeout = timeout;
-        await using var reader = await cmd.ExecuteReaderAsync();
-        var table = new DataTable();
-        table.Load(reader);
-        return table;
+        return Load(cmd);
     }
 
     public static Task<DataTable> FillAsync(this DbConnection connection, string sql, params object?[] nameValues)
         => connection.FillAsync(sql, null, nameValues);
 
     /// <summary>Runs a stored procedure and returns its rows.</summary>
-    public static async Task<DataTable> FillProcAsync(this DbConnection connection, string procedure, DbTransaction? transaction, params object?[] nameValues)
+    public static Task<DataTable> FillProcAsync(this DbConnection connection, string procedure, DbTransaction? transaction, params object?[] nameValues)
     {
-        await using var cmd = Command(connection, procedure, transaction, nameValues);
+        var cmd = Command(connection, procedure, transaction, nameValues);
         cmd.CommandType = CommandType.StoredProcedure;
+        return Load(cmd);
+    }
+
+    /// <summary>Runs the command, disposes it and returns its rows.</summary>
+    private static async Task<DataTable> Load(DbCommand command)
+    {
+        await using var cmd = command;
         await using var reader = await cmd.ExecuteReaderAsync();
         var table = new DataTable();
         table.Load(reader);
