@@ -84,7 +84,8 @@ public sealed class StandInCommand : DbCommand
             if (value is Enum e) value = Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType()));
             if (value is char c) value = c.ToString();
             var np = new NpgsqlParameter(Bare(p.ParameterName), value ?? DBNull.Value) { Direction = p.Direction };
-            if (value is null or DBNull or string) np.NpgsqlDbType = NpgsqlDbType.Unknown;
+            if (value is null or DBNull && p.DbType != DbType.String) np.DbType = p.DbType; // a null typed by its DbType, as SqlClient sends it
+            else if (value is null or DBNull or string) np.NpgsqlDbType = NpgsqlDbType.Unknown;
             cmd.Parameters.Add(np);
         }
         return cmd;
