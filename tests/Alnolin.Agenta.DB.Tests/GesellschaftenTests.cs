@@ -1,37 +1,15 @@
-using System.Data.Common;
 using Alnolin.Agenta.Shared;
-using Alnolin.Shared;
 using BJ.DB;
-using Microsoft.Extensions.Options;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>GesellschaftenService: companies with agency numbers and contacts, on a fresh stand-in database.</summary>
-public sealed class GesellschaftenTests : IDisposable
+public sealed class GesellschaftenTests : ServiceTest
 {
-    readonly StandInDatabase db = StandInDatabase.Create();
-    readonly DbConnection c;
     readonly GesellschaftenService svc;
 
-    public GesellschaftenTests()
-    {
-        c = db.OpenConnection();
-        svc = new GesellschaftenService(c, Options.Create(new RepOptions()), new User());
-    }
-
-    public void Dispose()
-    {
-        c.Dispose();
-        db.Dispose();
-    }
-
-    sealed class User : IUserService
-    {
-        public GenericUser Current { get; } = new() { MAID = 1, Username = "tester" };
-        public decimal[] GetRollenMandanten(Rolle.Typen typ) => [];
-    }
+    public GesellschaftenTests() => svc = new GesellschaftenService(Connection, Options, User);
 
     static GesellschaftsDto Neu(string name) => new()
     {
@@ -47,14 +25,14 @@ public sealed class GesellschaftenTests : IDisposable
     [Fact]
     public async Task Update_creates_a_new_company_with_its_agency_numbers_and_contacts()
     {
-        c.ExecuteNonQuery("INSERT INTO Tabellen (ID, Name, MaxID, MaxNummer) VALUES (1, 'Gesellschaften', 0, 0)");
+        Connection.ExecuteNonQuery("INSERT INTO Tabellen (ID, Name, MaxID, MaxNummer) VALUES (1, 'Gesellschaften', 0, 0)");
         var g = await svc.Update(Neu("Muster AG"));
 
         Assert.Equal((1m, "1", "Muster AG", "5342", "München"), (g.Id, g.Nummer, g.Name, g.Bafin, g.Adresse.Ort));
         var a = Assert.Single(g.Agenturnummern);
         Assert.Equal(("A-1", true, new DateTime(2020, 1, 1), DateTime.MinValue), (a.Nummer, a.Hauptnummer, a.Von, a.Bis));
         Assert.Equal("Frau Beispiel", Assert.Single(g.Ansprechpartner).Name);
-        Assert.Equal(1m, c.ExecuteEx("SELECT MaxNummer FROM Tabellen WHERE Name = 'Gesellschaften'", null));
+        Assert.Equal(1m, Connection.ExecuteEx("SELECT MaxNummer FROM Tabellen WHERE Name = 'Gesellschaften'", null));
     }
 
     [Fact]
@@ -115,7 +93,7 @@ public sealed class GesellschaftenTests : IDisposable
         datum.Agenturnummern[0].Bis = new DateTime(1700, 1, 1);
         Assert.Equal("Agenturnummern[0].Bis", (await Assert.ThrowsAsync<ValidationException>(() => svc.Update(datum))).Key);
 
-        Assert.Equal(0, (int)c.ExecuteEx("SELECT COUNT(*) FROM Gesellschaften", null)!);
+        Assert.Equal(0, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Gesellschaften", null)!);
     }
 
     [Fact]

@@ -1,43 +1,24 @@
-using System.Data.Common;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
 using BJ.DB;
-using Microsoft.Extensions.Options;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>ProdukteService: products with commission formulas and per-client sustainability, on a fresh stand-in database.</summary>
-public sealed class ProdukteTests : IDisposable
+public sealed class ProdukteTests : ServiceTest
 {
-    readonly StandInDatabase db = StandInDatabase.Create();
-    readonly DbConnection c;
-    readonly User user = new();
     readonly ProdukteService svc;
     readonly decimal gid;
 
     public ProdukteTests()
     {
-        c = db.OpenConnection();
-        var options = Options.Create(new RepOptions());
-        svc = new ProdukteService(c, options, user);
-        gid = new GesellschaftenService(c, options, user).CreateDefault().GetAwaiter().GetResult().Id;
-        c.ExecuteNonQuery("INSERT INTO Mandanten (ID, Nummer, Name) VALUES (1, '1', 'Nord'), (2, '2', 'Süd')");
-        c.ExecuteNonQuery("INSERT INTO Sparten (ID, Nummer, Art, Gruppe) VALUES (1, 'PH', 'Privathaftpflicht', 'Sach'), (2, 'KFZ', 'Kraftfahrt', 'Sach'), (3, 'LV', 'Leben', 'Leben')");
-        c.ExecuteNonQuery("INSERT INTO Haftpflichtarten (ID, Haftpflichtart) VALUES (1, 'Single'), (2, 'Familie')");
-    }
-
-    public void Dispose()
-    {
-        c.Dispose();
-        db.Dispose();
-    }
-
-    sealed class User : IUserService
-    {
-        public GenericUser Current { get; } = new() { MAID = 1, Username = "tester", Rollen = [new Rolle { T = Rolle.Typen.GeschaeftsLeitung }] };
-        public decimal[] GetRollenMandanten(Rolle.Typen typ) => [];
+        User.Current.Rollen = [new Rolle { T = Rolle.Typen.GeschaeftsLeitung }];
+        svc = new ProdukteService(Connection, Options, User);
+        gid = new GesellschaftenService(Connection, Options, User).CreateDefault().GetAwaiter().GetResult().Id;
+        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Nummer, Name) VALUES (1, '1', 'Nord'), (2, '2', 'Süd')");
+        Connection.ExecuteNonQuery("INSERT INTO Sparten (ID, Nummer, Art, Gruppe) VALUES (1, 'PH', 'Privathaftpflicht', 'Sach'), (2, 'KFZ', 'Kraftfahrt', 'Sach'), (3, 'LV', 'Leben', 'Leben')");
+        Connection.ExecuteNonQuery("INSERT INTO Haftpflichtarten (ID, Haftpflichtart) VALUES (1, 'Single'), (2, 'Familie')");
     }
 
     Fib4ProduktDto Neu(string sparte = "KFZ") => new()
@@ -149,20 +130,20 @@ public sealed class ProdukteTests : IDisposable
         art.Formeln![0].Provisionsart = " ";
         Assert.Equal("Provisionsart", (await Assert.ThrowsAsync<ValidationException>(() => svc.Update(art))).Key);
 
-        Assert.Equal(0, (int)c.ExecuteEx("SELECT COUNT(*) FROM Produkte", null)!);
+        Assert.Equal(0, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Produkte", null)!);
     }
 
     [Fact]
     public async Task Sustainability_only_for_clients_with_management_or_commission_rights()
     {
-        user.Current.Rollen = [new Rolle { T = Rolle.Typen.ProvisionsRecht, M = 1 }];
+        User.Current.Rollen = [new Rolle { T = Rolle.Typen.ProvisionsRecht, M = 1 }];
         Assert.Equal("NachhaltigkeitJeMandant", (await Assert.ThrowsAsync<ValidationException>(() => svc.Update(Neu()))).Key);
 
         var p = Neu();
         p.NachhaltigkeitJeMandant = new() { [1] = true };
         Assert.Equal(new Dictionary<decimal, bool?> { [1] = true }, (await svc.Update(p)).NachhaltigkeitJeMandant);
 
-        user.Current.Rollen = [];
+        User.Current.Rollen = [];
         Assert.Empty((await svc.GetSingle(p.Id)).NachhaltigkeitJeMandant!);
     }
 }

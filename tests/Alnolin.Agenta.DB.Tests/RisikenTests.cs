@@ -1,33 +1,19 @@
-using System.Data.Common;
 using Alnolin.Agenta.Shared;
 using BJ.DB;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>RisikenService: risk profiles saved inside the caller's transaction, on a fresh stand-in database.</summary>
-public sealed class RisikenTests : IDisposable
+public sealed class RisikenTests : ServiceTest
 {
-    readonly StandInDatabase db = StandInDatabase.Create();
-    readonly DbConnection c;
     readonly RisikenService svc;
 
-    public RisikenTests()
-    {
-        c = db.OpenConnection();
-        svc = new RisikenService(c);
-    }
-
-    public void Dispose()
-    {
-        c.Dispose();
-        db.Dispose();
-    }
+    public RisikenTests() => svc = new RisikenService(Connection);
 
     async Task<Risiken> Speichern(Risiken r, decimal vid = 0)
     {
-        using var t = c.BeginTransaction();
+        using var t = Connection.BeginTransaction();
         await svc.Update(t, r, vid);
         t.Commit();
         return r;
@@ -36,14 +22,14 @@ public sealed class RisikenTests : IDisposable
     [Fact]
     public async Task Update_creates_a_profile_and_links_the_contract()
     {
-        c.ExecuteNonQuery("INSERT INTO Vertraege (ID) VALUES (5)");
+        Connection.ExecuteNonQuery("INSERT INTO Vertraege (ID) VALUES (5)");
         var r = await Speichern(new Risiken { Raucher = true, Groesse = 180, Gewicht = 72, ErlernterBeruf = "Tischler", Hobby = 3, Kirche = true }, 5);
 
         var g = await svc.GetSingle(r.Id);
         Assert.Equal((true, 1.80m, 72m, "Tischler", 3, true), (g!.Raucher, g.Groesse, g.Gewicht, g.ErlernterBeruf, g.Hobby, g.Kirche));
         Assert.Equal((Risiken.Schulabschluss.Keine, (Risiken.Ausbildungsart)(-1), Risiken.AbgeschlosseneAusbildung.Keinen, Risiken.SonstigeGefahren.Keiner), (g.Abschluss, g.Ausbildung, g.AbgeschAusbildung, g.SonstGefahren));
-        Assert.IsType<DBNull>(c.ExecuteEx("SELECT Schulabschluss FROM Risiken", null));
-        Assert.Equal(r.Id, c.ExecuteEx("SELECT Risiken FROM Vertraege WHERE ID = 5", null));
+        Assert.IsType<DBNull>(Connection.ExecuteEx("SELECT Schulabschluss FROM Risiken", null));
+        Assert.Equal(r.Id, Connection.ExecuteEx("SELECT Risiken FROM Vertraege WHERE ID = 5", null));
     }
 
     [Fact]
@@ -54,7 +40,7 @@ public sealed class RisikenTests : IDisposable
         r.Groesse = 1.65m;
         await Speichern(r);
 
-        Assert.Equal(1, (int)c.ExecuteEx("SELECT COUNT(*) FROM Risiken", null)!);
+        Assert.Equal(1, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Risiken", null)!);
         Assert.Equal((false, 1.65m), (svc.GetSingleSync(r.Id)!.Motorradfahrer, svc.GetSingleSync(r.Id)!.Groesse));
         Assert.Single(await svc.Get(r.Id, r.Id + 1, r.Id));
         Assert.Null(await svc.GetSingle(r.Id + 1));
@@ -65,7 +51,7 @@ public sealed class RisikenTests : IDisposable
     {
         var e = await Assert.ThrowsAsync<ValidationException>(() => Speichern(new Risiken { Gewicht = 72.5m }));
         Assert.Equal("Gewicht", e.Key);
-        Assert.Equal(0, (int)c.ExecuteEx("SELECT COUNT(*) FROM Risiken", null)!);
+        Assert.Equal(0, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Risiken", null)!);
     }
 
     [Fact]
@@ -73,19 +59,19 @@ public sealed class RisikenTests : IDisposable
     {
         var quelle = await Speichern(new Risiken { Raucher = true, Fragen = true, Konfession = "ev" });
         var alt = await Speichern(new Risiken { Motorradfahrer = true });
-        c.ExecuteNonQuery("INSERT INTO Person (ID, Risiken) VALUES (1, NULL), (2, @R)", "@R", alt.Id);
+        Connection.ExecuteNonQuery("INSERT INTO Person (ID, Risiken) VALUES (1, NULL), (2, @R)", "@R", alt.Id);
 
-        using (var t = c.BeginTransaction())
+        using (var t = Connection.BeginTransaction())
         {
             svc.PersonRisikenUerberschreiben(t, quelle.Id, 1);
             svc.PersonRisikenUerberschreiben(t, quelle.Id, 2);
             t.Commit();
         }
 
-        decimal neu = (decimal)c.ExecuteEx("SELECT Risiken FROM Person WHERE ID = 1", null)!;
+        decimal neu = (decimal)Connection.ExecuteEx("SELECT Risiken FROM Person WHERE ID = 1", null)!;
         Assert.NotEqual(quelle.Id, neu);
         foreach (var p in await svc.Get(neu, alt.Id))
             Assert.Equal((true, false, "ev"), (p.Raucher, p.Motorradfahrer, p.Konfession));
-        Assert.Equal(alt.Id, c.ExecuteEx("SELECT Risiken FROM Person WHERE ID = 2", null));
+        Assert.Equal(alt.Id, Connection.ExecuteEx("SELECT Risiken FROM Person WHERE ID = 2", null));
     }
 }
