@@ -262,7 +262,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		List<VertragsDto> erg = new List<VertragsDto>();
 		// Ids the current user may not read are dropped without notice. If none remain, the result
 		// is empty.
-		var berechtigungen = GetBerechtigungen(usvc.Current.MAID, "Vertraege", Ids);
+		var berechtigungen = GetBerechtigungen(usvc.Current?.MAID, "Vertraege", Ids);
 		Ids = berechtigungen.Where(p => p.Value.HasFlag(Berechtigungen.Lesen)).Select(p => p.Key).ToArray();
 		if (Ids.Length < 1)
 			return erg;

@@ -11,7 +11,7 @@ public class FrvRvDto : VertragsDto
         Riester,
         Ruerup,
         VWL,
-        bAV,
+        bAV = BAV,
     }
 
     public enum Rentendynamiken

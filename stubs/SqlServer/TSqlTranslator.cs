@@ -189,7 +189,8 @@ public static class TSqlTranslator
     /// ProdukteService.SaveNachhaltigkeit): DECLARE @v type, SET @v = x and SELECT @v = x keep the value in the
     /// transaction-local setting tsql.v, read back where @v stands. IF cond [BEGIN ... END] guards each statement
     /// it holds (INSERT ... VALUES -> INSERT ... SELECT ... WHERE, UPDATE/DELETE/SELECT -> WHERE ... AND);
-    /// a block's condition is taken once, before its first statement.
+    /// a block's condition is taken once, before its first statement. IF cond statement ELSE statement (the upserts of
+    /// VertragsService: IF EXISTS (...) UPDATE ... ELSE INSERT ...) takes the condition once and guards both.
     /// </summary>
     static string Batch(string s)
     {
@@ -219,8 +220,16 @@ public static class TSqlTranslator
             string rest = parts[i][m.Length..];
             var kw = Regex.Matches(rest, @"\b(BEGIN|INSERT|UPDATE|DELETE|SELECT|SET)\b", I).First(k => Balanced(rest[..k.Index]));
             string cond = Vars(rest[..kw.Index].Trim());
-            if (!kw.Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) { result.Add(Guard(rest[kw.Index..], $"({cond})")); continue; }
-            string flag = $"tsql.if{i}";
+            string flag = $"tsql.if{i}", then = rest[kw.Index..];
+            var els = Regex.Matches(then, @"\bELSE\s+(?=(INSERT|UPDATE|DELETE)\b)", I).FirstOrDefault(e => Balanced(then[..e.Index]));
+            if (els != null)
+            {
+                result.Add($"SELECT set_config('{flag}', CASE WHEN {cond} THEN '1' ELSE '' END, true)");
+                result.Add(Guard(then[..els.Index], $"current_setting('{flag}') = '1'"));
+                result.Add(Guard(then[(els.Index + els.Length)..], $"current_setting('{flag}') <> '1'"));
+                continue;
+            }
+            if (!kw.Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) { result.Add(Guard(then, $"({cond})")); continue; }
             result.Add($"SELECT set_config('{flag}', CASE WHEN {cond} THEN '1' ELSE '' END, true)");
             parts[i] = rest[(kw.Index + kw.Length)..];
             for (; i < parts.Count && !Regex.IsMatch(parts[i], @"^\s*END\s*$", I); i++)
@@ -272,7 +281,8 @@ public static class TSqlTranslator
     /// <summary>
     /// CREATE PROCEDURE name @p type [= default], ... AS [BEGIN] one SELECT [END] -> a view of the SELECT's row type
     /// (name__zeilen, the parameters as typed NULLs) and a SQL function returning SETOF that row type, which the
-    /// EXEC rule calls. CREATE FUNCTION name(@p type, ...) RETURNS type AS BEGIN RETURN expr END -> a SQL function.
+    /// EXEC rule calls; a procedure whose body is not one SELECT (it writes) becomes a function returning void.
+    /// CREATE FUNCTION name(@p type, ...) RETURNS type AS BEGIN RETURN expr END -> a SQL function.
     /// Parameters become $1, $2, ... in the body.
     /// </summary>
     static string CreateRoutine(string s)
@@ -295,6 +305,8 @@ public static class TSqlTranslator
         }
         if (m.Groups[1].Value.Equals("FUNCTION", StringComparison.OrdinalIgnoreCase))
             return $"CREATE FUNCTION {name}({Args()}) RETURNS {Type(m.Groups[5].Value, ddl: true)} LANGUAGE sql AS $$ SELECT {Regex.Replace(Body(i => $"${i + 1}"), @"^RETURN\s+", "", I)} $$";
+        if (!Regex.IsMatch(body, @"^(SELECT|WITH)\b", I))
+            return $"CREATE FUNCTION {name}({Args()}) RETURNS void LANGUAGE sql AS $$ {Body(i => $"${i + 1}")} $$";
         string rows = name.Trim('"') + "__zeilen";
         return $"CREATE VIEW {rows} AS {Body(i => $"CAST(NULL AS {Type(ps[i].Groups[2].Value, ddl: true)})")};\n"
             + $"CREATE FUNCTION {name}({Args()}) RETURNS SETOF {rows} LANGUAGE sql AS $$ {Body(i => $"${i + 1}")} $$";

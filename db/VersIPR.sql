@@ -1,0 +1,6 @@
+-- VersIPR: the income protection details of a contract (IPR_PoliceRef) for an insured person.
+CREATE TABLE VersIPR (
+    ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
+    IPR_PoliceRef decimal(18,0),
+    IPR_Person decimal(18,0)
+);
