@@ -34,7 +34,7 @@ public class VertragsTests : ServiceTest
 
     static RVDto Rv() => Neu(new RVDto
     {
-        VP = 21, BeguenstigtTod = 22, Foerderungsart = FrvRvDto.Foerderungsarten.BAV, BeginnZahlung = 100, GarRente = 800, RenteBegin = new DateTime(2050, 1, 1),
+        VP = 21, BeguenstigtTod = 22, VPRisiken = new Risiken { Fragen = true, Raucher = true }, Foerderungsart = FrvRvDto.Foerderungsarten.BAV, BeginnZahlung = 100, GarRente = 800, RenteBegin = new DateTime(2050, 1, 1),
         BUZAktiv = true, BUZ = new BUZ { Rente = 1000, Beitragsanteil = 12.5m, Beruf = "Tischler", Leistungszeit = new DateTime(2050, 1, 1) },
         BAV = new FrvRvDto.FoerderungBAV { Durchfuehrungsweg = FrvRvDto.FoerderungBAV.Durchfuehrungswege.Direktzusage, Finanzierungdurch = "AG", Anspruch_AR = 500, GespaltenesBezugsrecht = true },
     }, 12);
@@ -52,6 +52,7 @@ public class VertragsTests : ServiceTest
         Assert.Equal(("HH-AB 123", "SF 5", 300m, true), (k.Kennz, k.KaskoSF, k.VKSB, k.SFSondereinstufung));
         Assert.Equal("AB123", Connection.ExecuteEx("SELECT PolicenummerCleared FROM Vertraege WHERE ID=1", null));
         Assert.Equal((2m, FrvRvDto.Foerderungsarten.BAV, 1000m, "Tischler", 800m), (r.Id, r.Foerderungsart, r.BUZ!.Rente, r.BUZ.Beruf, r.GarRente));
+        Assert.True(r.VPRisiken!.Raucher);
         Assert.Equal((FrvRvDto.FoerderungBAV.Durchfuehrungswege.Direktzusage, 500m, true), (r.BAV!.Durchfuehrungsweg, r.BAV.Anspruch_AR, r.BAV.GespaltenesBezugsrecht));
         Assert.Equal((3m, 22m, 410.5m, 6), (g.Id, g.VPID, g.KVBeitrag, g.LFZ));
         Assert.Equal(3, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Vertragsstatus WHERE Status='Antrag'", null)!);
