@@ -1,22 +1,12 @@
+using Alnolin.Agenta.Kunde;
+
 namespace Alnolin.Fib4.Shared;
 
 /// <summary>Company pension details of a company.</summary>
-public class Fib4BAvDto
+public class Fib4BAvDto : BAvDto
 {
     public int? Finanzierung { get; set; }
     /// <summary>Bit set of the ways of implementation.</summary>
     public int? Durchfuehrungswege { get; set; }
     public decimal? AktuelleDurchdringung { get; set; }
-    public int? Durchdringung { get; set; }
-    public DateTime? DurchdringungDatum { get; set; }
-    public int? NeuAbschluesse { get; set; }
-    public DateTime? NeuAbschluesseDatum { get; set; }
-    public decimal? BWS { get; set; }
-    public string? Gesellschaften { get; set; }
-    public string? Tarife { get; set; }
-    public string? Tarifgruppen { get; set; }
-    public DateTime? Beratungsbeginn { get; set; }
-    public bool? NeuerRahmenvertrag { get; set; }
-    public decimal? VLHoehe { get; set; }
-    public string? VLBemerkung { get; set; }
 }
