@@ -1,4 +1,3 @@
-using Alnolin.DMS.Shared;
 using Alnolin.Fib4.Shared;
 
 namespace Alnolin.Agenta.DB
