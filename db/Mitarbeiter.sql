@@ -1,5 +1,30 @@
 -- Mitarbeiter: the employees.
 CREATE TABLE Mitarbeiter (
     ID decimal(18,0) NOT NULL PRIMARY KEY,
-    Nummer nvarchar(50)
+    Nummer nvarchar(50),
+    IdentifikationsID decimal(18,0),
+    Name nvarchar(100),
+    Vorname nvarchar(100),
+    Zusatz nvarchar(100),
+    Titel nvarchar(50),
+    Ansprechkenner nvarchar(1),
+    Geburtsdatum datetime,
+    Geburtsort nvarchar(100),
+    Beruf nvarchar(100),
+    Bemerkung nvarchar(max),
+    Strasse nvarchar(100),
+    Hausnummer nvarchar(20),
+    Postleitzahl nvarchar(20),
+    Ort nvarchar(100),
+    Landeskennzeichen nvarchar(10),
+    Taetigkeit nvarchar(50),
+    TaetigSeit datetime,
+    Status nvarchar(50),
+    Eintrittsdatum datetime,
+    Austrittsdatum datetime,
+    HP_VermSchaden decimal(18,0),
+    VermSchadenBeitrag decimal(18,2),
+    DATEV nvarchar(50),
+    Updatedatum datetime,
+    Username nvarchar(128)
 );

@@ -22,6 +22,10 @@ public static class TSqlTranslator
         s = Regex.Replace(s, @"\[([^\]\r\n]+)\]", m => "\"" + m.Groups[1].Value.ToLowerInvariant() + "\"");
         s = Regex.Replace(s, @"(\bdbo|""dbo"")\s*\.\s*", "", I);
         s = Regex.Replace(s, @"\bSET\s+NOCOUNT\s+(ON|OFF)\s*;?", "", I);
+        s = CreateRoutine(s);
+        s = Declare(s);
+        s = RowcountInsert(s);
+        s = IfNotExistsInsert(s);
         s = Regex.Replace(s, @"\bWITH\s*\(\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK)(\s*,\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK))*\s*\)", "", I);
         s = Regex.Replace(s, @"\bOPTION\s*\(\s*RECOMPILE\s*\)", "", I);
         s = Regex.Replace(s, @"\bSET\s+IDENTITY_INSERT\s+([\w""]+)\s+ON\b", "", I);
@@ -163,7 +167,7 @@ public static class TSqlTranslator
     /// <summary>OUTER APPLY x alias -> LEFT JOIN LATERAL x alias ON true; CROSS APPLY -> CROSS JOIN LATERAL.</summary>
     static string Apply(string s)
     {
-        var apply = new Regex(@"\b(OUTER|CROSS)\s+APPLY\s+", I);
+        var apply = new Regex(@"\b(OUTER|CROSS)\s+APPLY\s*(?=[\w""(])", I);
         for (Match m = apply.Match(s); m.Success; m = apply.Match(s))
         {
             bool outer = m.Groups[1].Value.Equals("OUTER", StringComparison.OrdinalIgnoreCase);
@@ -189,6 +193,71 @@ public static class TSqlTranslator
             s = s[..m.Index] + s[(m.Index + m.Length)..end].TrimEnd() + " RETURNING " + cols + s[end..];
         }
         return s;
+    }
+
+    /// <summary>
+    /// CREATE PROCEDURE name @p type [= default], ... AS [BEGIN] one SELECT [END] -> a view of the SELECT's row type
+    /// (name__zeilen, the parameters as typed NULLs) and a SQL function returning SETOF that row type, which the
+    /// EXEC rule calls; a procedure whose body is not one SELECT (it writes) becomes a function returning void.
+    /// CREATE FUNCTION name(@p type, ...) RETURNS type AS BEGIN RETURN expr END -> a SQL function.
+    /// Parameters become $1, $2, ... in the body.
+    /// </summary>
+    static string CreateRoutine(string s)
+    {
+        var m = Regex.Match(s, @"^\s*CREATE\s+(PROC|PROCEDURE|FUNCTION)\s+([\w""]+)\s*(.*?)\s*(\bRETURNS\s+(.+?)\s+)?\bAS\s+(BEGIN\b)?(.*?)\s*;?\s*$",
+            I | RegexOptions.Singleline);
+        if (!m.Success) return s;
+        string name = m.Groups[2].Value, body = m.Groups[7].Value.Trim();
+        if (m.Groups[6].Success) body = Regex.Replace(body, @"\bEND$", "", I).Trim().TrimEnd(';');
+        string list = m.Groups[3].Value.Trim();
+        if (list.StartsWith('(') && list.EndsWith(')')) list = list[1..^1];
+        var ps = list.Length == 0 ? [] : SplitTop(list).Select(p => Regex.Match(p.Trim(), @"^@(\w+)\s+(.+?)(\s*=\s*(.+))?$", I | RegexOptions.Singleline)).ToList();
+        string Args() => string.Join(", ", ps.Select(p => $"{p.Groups[1].Value} {Type(p.Groups[2].Value, ddl: true)}"
+            + (p.Groups[4].Success ? " DEFAULT " + p.Groups[4].Value : "")));
+        string Body(Func<int, string> value)
+        {
+            string b = body;
+            for (int i = 0; i < ps.Count; i++) b = Regex.Replace(b, $@"@{ps[i].Groups[1].Value}\b", _ => value(i), I);
+            return b;
+        }
+        if (m.Groups[1].Value.Equals("FUNCTION", StringComparison.OrdinalIgnoreCase))
+            return $"CREATE FUNCTION {name}({Args()}) RETURNS {Type(m.Groups[5].Value, ddl: true)} LANGUAGE sql AS $$ SELECT {Regex.Replace(Body(i => $"${i + 1}"), @"^RETURN\s+", "", I)} $$";
+        if (!Regex.IsMatch(body, @"^(SELECT|WITH)\b", I))
+            return $"CREATE FUNCTION {name}({Args()}) RETURNS void LANGUAGE sql AS $$ {Body(i => $"${i + 1}")} $$";
+        string rows = name.Trim('"') + "__zeilen";
+        return $"CREATE VIEW {rows} AS {Body(i => $"CAST(NULL AS {Type(ps[i].Groups[2].Value, ddl: true)})")};\n"
+            + $"CREATE FUNCTION {name}({Args()}) RETURNS SETOF {rows} LANGUAGE sql AS $$ {Body(i => $"${i + 1}")} $$";
+    }
+
+    /// <summary>DECLARE @v type SET @v = number (a constant of the batch) -> the number in place of @v.</summary>
+    static string Declare(string s)
+    {
+        var m = Regex.Match(s, @"\bDECLARE\s+@(\w+)\s+\w+\s+SET\s+@\1\s*=\s*(-?\d+)\s*;?", I);
+        return m.Success ? Regex.Replace(s[..m.Index] + s[(m.Index + m.Length)..], $@"@{m.Groups[1].Value}\b", m.Groups[2].Value, I) : s;
+    }
+
+    /// <summary>UPDATE ...; IF @@ROWCOUNT=0 [AND cond] INSERT t(cols) VALUES(vals) -> WITH u AS (UPDATE ... RETURNING 1)
+    /// INSERT INTO t(cols) SELECT vals WHERE NOT EXISTS(SELECT 1 FROM u) [AND cond].</summary>
+    static string RowcountInsert(string s)
+    {
+        var m = Regex.Match(s, @"^\s*(UPDATE\b[^;]*?)\s*;\s*IF\s+@@ROWCOUNT\s*=\s*0\s*(AND\s+(.*?))?\s*INSERT\s+(INTO\s+)?([\w""]+\s*\([^()]*\))\s*VALUES\s*\((.*)\)\s*;?\s*$",
+            I | RegexOptions.Singleline);
+        return m.Success
+            ? $"WITH tsql_update AS ({m.Groups[1].Value} RETURNING 1) INSERT INTO {m.Groups[5].Value} SELECT {m.Groups[6].Value} WHERE NOT EXISTS(SELECT 1 FROM tsql_update)"
+                + (m.Groups[2].Success ? " AND " + m.Groups[3].Value : "")
+            : s;
+    }
+
+    /// <summary>IF NOT EXISTS(query) INSERT t(cols) VALUES(vals) -> INSERT INTO t(cols) SELECT vals WHERE NOT EXISTS(query).</summary>
+    static string IfNotExistsInsert(string s)
+    {
+        var m = Regex.Match(s, @"\bIF\s+NOT\s+EXISTS\s*\(", I);
+        if (!m.Success) return s;
+        int close = Close(s, m.Index + m.Length - 1);
+        var insert = Regex.Match(s[(close + 1)..], @"^\s*INSERT\s+(INTO\s+)?([\w""]+\s*\([^()]*\))\s*VALUES\s*\(", I);
+        if (close < 0 || !insert.Success) return s;
+        int open = close + insert.Length, end = Close(s, open);
+        return s[..m.Index] + $"INSERT INTO {insert.Groups[2].Value} SELECT {s[(open + 1)..end]} WHERE NOT {s[(m.Index + 3)..(close + 1)].TrimStart()}" + s[(end + 1)..];
     }
 
     // --- DDL and types ----------------------------------------------------------------------
