@@ -257,7 +257,7 @@ public static class TSqlTranslator
         var insert = Regex.Match(s[(close + 1)..], @"^\s*INSERT\s+(INTO\s+)?([\w""]+\s*\([^()]*\))\s*VALUES\s*\(", I);
         if (close < 0 || !insert.Success) return s;
         int open = close + insert.Length, end = Close(s, open);
-        return s[..m.Index] + $"INSERT INTO {insert.Groups[2].Value} SELECT {s[(open + 1)..end]} WHERE NOT {s[(m.Index + 3)..(close + 1)].TrimStart()}" + s[(end + 1)..];
+        return s[..m.Index] + $"INSERT INTO {insert.Groups[2].Value} SELECT {s[(open + 1)..end]} WHERE {s[(m.Index + 3)..(close + 1)].TrimStart()}" + s[(end + 1)..];
     }
 
     // --- DDL and types ----------------------------------------------------------------------
