@@ -4,7 +4,7 @@ CREATE TABLE BER_Termin (
     Beratung int,
     Berater decimal(18,0),
     Zeit datetime,
-    Anlass tinyint,
+    Anlass nvarchar(255),
     Ort nvarchar(200),
     Beisitzer decimal(18,0),
     Teilnehmer int,

@@ -9,6 +9,8 @@ CREATE TABLE Vertraege (
     Endedatum datetime,
     Wiedervorlage datetime,
     Risiken decimal(18,0),
+    Gesellschaften decimal(18,0),
+    Antragsdatum datetime,
     Policenummer nvarchar(50),
     Beitrag money,
     Zahlweise nvarchar(1),

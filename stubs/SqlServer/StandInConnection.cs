@@ -82,7 +82,8 @@ public sealed class StandInCommand : DbCommand
         {
             object? value = p.Value;
             if (value is Enum e) value = Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType()));
-            if (value is char c) value = c.ToString();
+            // PostgreSQL text cannot hold U+0000: the char '\0' (a char property never set) goes as NULL
+            if (value is char c) value = c == '\0' ? DBNull.Value : c.ToString();
             var np = new NpgsqlParameter(Bare(p.ParameterName), value ?? DBNull.Value) { Direction = p.Direction };
             if (value is null or DBNull or string) np.NpgsqlDbType = NpgsqlDbType.Unknown;
             cmd.Parameters.Add(np);
@@ -174,7 +175,7 @@ public sealed class StandInParameterCollection : DbParameterCollection
 
 /// <summary>
 /// Reads like SqlDataReader: an unnamed COUNT(*) (bigint "count" in PostgreSQL) comes back as int,
-/// and column names take the spelling of the command's text where it names them (PostgreSQL
+/// a tinyint (smallint in PostgreSQL; the schema names them Typ) as byte, and column names take the spelling of the command's text where it names them (PostgreSQL
 /// folds them to lower case).
 /// </summary>
 public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText) : DbDataReader
@@ -182,6 +183,8 @@ public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText
     readonly Dictionary<int, string> names = [];
 
     bool IsCount(int i) => inner.GetFieldType(i) == typeof(long) && inner.GetName(i) == "count";
+    // tinyint is smallint in PostgreSQL, which reports no trace of it: the schema's tinyint columns are all named Typ.
+    bool IsTinyint(int i) => inner.GetFieldType(i) == typeof(short) && inner.GetName(i) == "typ";
 
     public override string GetName(int ordinal)
     {
@@ -192,9 +195,12 @@ public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText
         return names[ordinal] = m.Success && name != "count" ? m.Value : name;
     }
 
-    public override Type GetFieldType(int ordinal) => IsCount(ordinal) ? typeof(int) : inner.GetFieldType(ordinal);
+    public override Type GetFieldType(int ordinal) => IsCount(ordinal) ? typeof(int) : IsTinyint(ordinal) ? typeof(byte) : inner.GetFieldType(ordinal);
     public override object GetValue(int ordinal) =>
-        IsCount(ordinal) && !inner.IsDBNull(ordinal) ? checked((int)inner.GetInt64(ordinal)) : inner.GetValue(ordinal);
+        inner.IsDBNull(ordinal) ? inner.GetValue(ordinal)
+        : IsCount(ordinal) ? checked((int)inner.GetInt64(ordinal))
+        : IsTinyint(ordinal) ? checked((byte)inner.GetInt16(ordinal))
+        : inner.GetValue(ordinal);
     public override int GetValues(object[] values)
     {
         int n = Math.Min(values.Length, FieldCount);

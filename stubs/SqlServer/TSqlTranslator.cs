@@ -26,6 +26,8 @@ public static class TSqlTranslator
         s = Declare(s);
         s = RowcountInsert(s);
         s = IfNotExistsInsert(s);
+        // CURRENT_TIMESTAMP is the local datetime (without time zone) in SQL Server, like GETDATE()
+        s = Regex.Replace(s, @"\bCURRENT_TIMESTAMP\b", "LOCALTIMESTAMP", I);
         s = Regex.Replace(s, @"\bWITH\s*\(\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK)(\s*,\s*(UPDLOCK|HOLDLOCK|ROWLOCK|NOLOCK|READPAST|TABLOCK))*\s*\)", "", I);
         s = Regex.Replace(s, @"\bOPTION\s*\(\s*RECOMPILE\s*\)", "", I);
         s = Regex.Replace(s, @"\bSET\s+IDENTITY_INSERT\s+([\w""]+)\s+ON\b", "", I);
@@ -37,6 +39,8 @@ public static class TSqlTranslator
         s = Regex.Replace(s, @"\bDELETE\s+(?!FROM\b)([\w"".#]+)(?=\s*(\bWHERE\b|;|$))", "DELETE FROM $1", I);
         s = Regex.Replace(s, @"\bEXEC(UTE)?\s+([\w"".]+)\s*([^;]*)", m =>
             $"SELECT * FROM {m.Groups[2].Value}({Regex.Replace(m.Groups[3].Value.TrimEnd(), @"@(\w+)\s*=(?!=)", "$1 => ")})", I);
+        s = Batch(s);
+        s = JoinedWrites(s);
         s = Output(s);
         s = Calls(s, "TRY_CAST", a => SplitAs(a[0]) is var (x, t) && Regex.IsMatch(t, @"^(decimal|numeric|int|bigint|smallint|money|float)", I)
             ? $"CAST(try_cast_numeric(({x})::text) AS {Type(t)})" : null);
@@ -47,6 +51,7 @@ public static class TSqlTranslator
         s = Apply(s);
         s = Top(s);
         s = CreateTable(s);
+        s = TempTables(s);
 
         return Unmask(s, literals);
     }
@@ -182,6 +187,78 @@ public static class TSqlTranslator
         return s;
     }
 
+    /// <summary>
+    /// A batch with variables and IF as plain statements (RisikenService.PersonRisikenUerberschreiben,
+    /// ProdukteService.SaveNachhaltigkeit): DECLARE @v type, SET @v = x and SELECT @v = x keep the value in the
+    /// transaction-local setting tsql.v, read back where @v stands. IF cond [BEGIN ... END] guards each statement
+    /// it holds (INSERT ... VALUES -> INSERT ... SELECT ... WHERE, UPDATE/DELETE/SELECT -> WHERE ... AND);
+    /// a block's condition is taken once, before its first statement.
+    /// </summary>
+    static string Batch(string s)
+    {
+        var vars = Regex.Matches(s, @"\bDECLARE\s+@(\w+)\s+([^;]+?)\s*;", I).ToDictionary(m => m.Groups[1].Value.ToLowerInvariant(), m => Type(m.Groups[2].Value));
+        var parts = SplitTop(s, ';');
+        if (vars.Count == 0 && !parts.Any(p => Regex.IsMatch(p, @"^\s*IF\b", I))) return s;
+        string Vars(string x) => Regex.Replace(x, @"@(\w+)\b", m => vars.TryGetValue(m.Groups[1].Value.ToLowerInvariant(), out var t)
+            ? $"CAST(nullif(current_setting('tsql.{m.Groups[1].Value.ToLowerInvariant()}'), '') AS {t})" : m.Value);
+        string Set(string v, string x) => $"SELECT set_config('tsql.{v.ToLowerInvariant()}', coalesce(CAST(({Vars(x)}) AS text), ''), true)";
+        string Guard(string x, string? g)
+        {
+            var set = Regex.Match(x, @"^\s*(SET|SELECT)\s+@(\w+)\s*=\s*(.*)$", I | RegexOptions.Singleline);
+            if (set.Success && vars.ContainsKey(set.Groups[2].Value.ToLowerInvariant())) x = Set(set.Groups[2].Value, set.Groups[3].Value);
+            else if (Regex.Match(x, @"^\s*DECLARE\s+@(\w+)", I) is { Success: true } d) x = Set(d.Groups[1].Value, "NULL");
+            else x = Vars(x);
+            if (g == null) return x;
+            var ins = Regex.Match(x, @"^(\s*INSERT\s+INTO\s+[\w"".]+\s*\([^()]*\))\s*VALUES\s*\((.*)\)\s*$", I | RegexOptions.Singleline);
+            if (ins.Success) return $"{ins.Groups[1].Value} SELECT {ins.Groups[2].Value} WHERE {g}";
+            var w = Regex.Matches(x, @"\bWHERE\b", I).LastOrDefault(m => Balanced(x[..m.Index]));
+            return w == null ? $"{x} WHERE {g}" : $"{x[..(w.Index + 5)]} ({x[(w.Index + 5)..]}) AND {g}";
+        }
+        var result = new List<string>();
+        for (int i = 0; i < parts.Count; i++)
+        {
+            var m = Regex.Match(parts[i], @"^\s*IF\b", I);
+            if (!m.Success) { result.Add(Guard(parts[i], null)); continue; }
+            string rest = parts[i][m.Length..];
+            var kw = Regex.Matches(rest, @"\b(BEGIN|INSERT|UPDATE|DELETE|SELECT|SET)\b", I).First(k => Balanced(rest[..k.Index]));
+            string cond = Vars(rest[..kw.Index].Trim());
+            if (!kw.Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) { result.Add(Guard(rest[kw.Index..], $"({cond})")); continue; }
+            string flag = $"tsql.if{i}";
+            result.Add($"SELECT set_config('{flag}', CASE WHEN {cond} THEN '1' ELSE '' END, true)");
+            parts[i] = rest[(kw.Index + kw.Length)..];
+            for (; i < parts.Count && !Regex.IsMatch(parts[i], @"^\s*END\s*$", I); i++)
+                if (parts[i].Trim().Length > 0) result.Add(Guard(parts[i], $"current_setting('{flag}') = '1'"));
+        }
+        return string.Join(";\n", result.Where(r => r.Trim().Length > 0));
+    }
+
+    /// <summary>
+    /// UPDATE a SET a.x = ... FROM t a JOIN u b ON c [WHERE w] -> UPDATE t a SET x = ... FROM u b WHERE c AND w;
+    /// DELETE a [OUTPUT deleted.x] FROM t a JOIN u b ON c [WHERE w] -> DELETE FROM t a USING u b WHERE c AND w [RETURNING a.x];
+    /// more INNER JOINs join the list: JOIN u b ON c JOIN v d ON e -> u b, v d WHERE c AND e.
+    /// </summary>
+    static string JoinedWrites(string s)
+    {
+        const string From = @"\s+FROM\s+(?<t>[\w"".]+)\s+(?:AS\s+)?\k<a>\s+(?:INNER\s+)?JOIN\s+(?<u>[\w"".]+\s+(?:AS\s+)?\w+)\s+ON\s+(?<c>.*?)(?:\s+WHERE\s+(?<w>.*?))?\s*(?=;|$)";
+        string Rest(Match m)
+        {
+            // further INNER JOINs (KundenService.DeleteRabattverein) join the USING/FROM list, their conditions the WHERE
+            var j = Regex.Split(m.Groups["c"].Value, @"\s+(?:INNER\s+)?JOIN\s+([\w"".]+\s+(?:AS\s+)?\w+)\s+ON\s+", I);
+            var tables = new List<string> { m.Groups["u"].Value };
+            var conds = new List<string> { $"({j[0]})" };
+            for (int i = 1; i + 1 < j.Length; i += 2) { tables.Add(j[i]); conds.Add($"({j[i + 1]})"); }
+            return $"{string.Join(", ", tables)} WHERE {string.Join(" AND ", conds)}" + (m.Groups["w"].Success ? $" AND ({m.Groups["w"].Value})" : "");
+        }
+        s = Regex.Replace(s, @"\bUPDATE\s+(?<a>\w+)\s+SET\s+(?<s>.*?)" + From, m =>
+        {
+            var sets = SplitTop(m.Groups["s"].Value).Select(x => Regex.Replace(x, $@"^\s*{m.Groups["a"].Value}\.", " ", I));
+            return $"UPDATE {m.Groups["t"].Value} {m.Groups["a"].Value} SET {string.Join(",", sets)} FROM {Rest(m)}";
+        }, I | RegexOptions.Singleline);
+        return Regex.Replace(s, @"\bDELETE\s+(?<a>\w+)(\s+OUTPUT\s+deleted\.(?<o>\w+))?" + From, m =>
+            $"DELETE FROM {m.Groups["t"].Value} {m.Groups["a"].Value} USING {Rest(m)}" + (m.Groups["o"].Success ? $" RETURNING {m.Groups["a"].Value}.{m.Groups["o"].Value}" : ""),
+            I | RegexOptions.Singleline);
+    }
+
     /// <summary>INSERT ... OUTPUT INSERTED.a, INSERTED.b VALUES/SELECT ... -> INSERT ... VALUES/SELECT ... RETURNING a, b.</summary>
     static string Output(string s)
     {
@@ -258,6 +335,13 @@ public static class TSqlTranslator
         if (close < 0 || !insert.Success) return s;
         int open = close + insert.Length, end = Close(s, open);
         return s[..m.Index] + $"INSERT INTO {insert.Groups[2].Value} SELECT {s[(open + 1)..end]} WHERE {s[(m.Index + 3)..(close + 1)].TrimStart()}" + s[(end + 1)..];
+    }
+
+    /// <summary>#name (a SQL Server temporary table) -> "#name"; CREATE TABLE #name -> CREATE TEMP TABLE.</summary>
+    static string TempTables(string s)
+    {
+        s = Regex.Replace(s, @"(?<![\w""#])#(\w+)", m => "\"#" + m.Groups[1].Value.ToLowerInvariant() + "\"");
+        return Regex.Replace(s, @"\bCREATE\s+TABLE\s+(?=""#)", "CREATE TEMP TABLE ", I);
     }
 
     // --- DDL and types ----------------------------------------------------------------------
