@@ -63,7 +63,8 @@ public class GPTests : ServiceTest
         var dto = await Gespeichert();
         var termin = Assert.Single(dto.Termine);
         Assert.True(termin.ID > 0);
-        Assert.Equal(([100m, 101m], [1m], 2m, "0170 1"), (termin.TeilnehmerIDs, termin.ThemenIDs, termin.Beisitzer, termin.SMS), (a, b) => a.Item1.SequenceEqual(b.Item1) && a.Item2.SequenceEqual(b.Item2) && a.Item3 == b.Item3 && a.Item4 == b.Item4);
+        Assert.Equal([100m, 101m], termin.TeilnehmerIDs);
+        Assert.Equal((1m, 2m, "0170 1"), (Assert.Single(termin.ThemenIDs), termin.Beisitzer, termin.SMS));
         Assert.Equal(3, Connection.ExecuteEx("SELECT Teilnehmer FROM BER_Termin", null));
         Assert.Equal((GPThemenstatus.Analysiert, GPThemenstatus.Frei, "<p>Notiz</p>"), (dto.Themenstatus[1], dto.Themenstatus[2], dto.Notizen));
 
