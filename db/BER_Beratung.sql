@@ -4,5 +4,11 @@ CREATE TABLE BER_Beratung (
     Kunde decimal(18,0),
     Mitarbeiter decimal(18,0),
     AufgabenFDL nvarchar(max),
-    Folgetermin datetime
+    Folgetermin datetime,
+    Notizen nvarchar(max),
+    AufgabenKunde nvarchar(max),
+    AufgabenAssistenz nvarchar(max),
+    AufgabenSpezialist nvarchar(max),
+    Username nvarchar(128),
+    Updatedatum datetime
 );

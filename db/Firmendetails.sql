@@ -29,5 +29,7 @@ CREATE TABLE Firmendetails (
     VLZuschuss decimal(18,2),
     VLInfo nvarchar(max),
     LetzteAenderung datetime,
-    Username nvarchar(128)
+    Username nvarchar(128),
+    Gruendungsdatum datetime,
+    Spezialist decimal(18,0)
 );

@@ -16,5 +16,6 @@ CREATE TABLE Steuern (
     SteuerberaterHandy nvarchar(50),
     SteuerberaterFax nvarchar(50),
     SteuerberaterMail nvarchar(100),
-    SteuerberaterWebsite nvarchar(100)
+    SteuerberaterWebsite nvarchar(100),
+    Veranlagung nvarchar(50)
 );
