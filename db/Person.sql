@@ -17,5 +17,15 @@ CREATE TABLE Person (
     Sterbedatum datetime,
     Sozialversicherungsnummer nvarchar(20),
     Updatedatum datetime,
-    Username nvarchar(128)
+    Username nvarchar(128),
+    AG decimal(18,0),
+    Beruf nvarchar(100),
+    Berufsstatus int,
+    Nationalitaet nvarchar(50),
+    Steuernummer nvarchar(50),
+    Reisetaetigkeit int,
+    Ausweisnummer nvarchar(50),
+    AusweisAussteller nvarchar(100),
+    AusweisAusstellungsdatum datetime,
+    AusweisGueltigBis datetime
 );
