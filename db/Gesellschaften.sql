@@ -12,5 +12,6 @@ CREATE TABLE Gesellschaften (
     Ort nvarchar(30),
     Landeskennzeichen nvarchar(3),
     Updatedatum datetime,
-    Username nvarchar(128)
+    Username nvarchar(128),
+    Bemerkung nvarchar(max)
 );

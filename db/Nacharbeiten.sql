@@ -8,5 +8,7 @@ CREATE TABLE Nacharbeiten (
     Erledigtermin datetime,
     Erledigtdatum datetime,
     Autor decimal(18,0),
-    ErledigtDurch decimal(18,0)
+    ErledigtDurch decimal(18,0),
+    Grund nvarchar(50),
+    Username nvarchar(128)
 );

@@ -51,7 +51,9 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
       if (dto is KVDto kv) kv.VPID = personenId;
       if (dto is MODto mo) mo.SFSondereinstufung = false;
       if (dto is IPRDto ipr) { ipr.Person = personenId; ipr.GarRente = 0; ipr.Todesfallleistung = 0; ipr.Beitragsschutz = 0; ipr.BeitragsbefreiungAb = 0; ipr.Sofortleistung = 0; }
-      return await Create(dto);
+      // Not stored here: Create (2.cs) takes its key from an identity that Vertraege has not (Add draws it) and writes no
+      // status, company, agent or details, so the row could not be read back. The host saves it through Update (Id 0 -> Add).
+      return dto;
    }
    /// <summary>
    /// This uses the mandant of the first role that has one. First throws if the user has no such
@@ -86,7 +88,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
       // Between 1 and 2500 results are required. Duplicate contract IDs are removed before the
       // rights check.
       var ids = auftrag.Ergebnisse.Count is >0 and <= 2500 ? auftrag.Ergebnisse.Select(v => v.VertragsId).Distinct().ToArray() : throw new ValidationException("Export", "Bitte zunächst eine Suche mit höchstens 2500 Ergebnissen ausführen.");
-      var rechte = GetBerechtigungen(usvc.Current!.MAID, "Vertraege", ids);
+      var rechte = GetBerechtigungen(usvc.Current?.MAID, "Vertraege", ids);
       // Rights are checked again at export time. A single unreadable contract fails the whole
       // export instead of being dropped.
       if (ids.Any(id => !rechte[id].HasFlag(Berechtigungen.Lesen))) throw new SecurityException("Mindestens ein Vertrag darf nicht mehr gelesen werden. Bitte die Suche erneut ausführen.");
@@ -110,7 +112,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
       try { a.Validate(); }
       catch (ArgumentException ex) { throw new ValidationException("Sammeländerung", ex.Message); }
       var ids = a.VertragsIDs.Distinct().ToArray();
-      var rechte = GetBerechtigungen(usvc.Current!.MAID, "Vertraege", ids);
+      var rechte = GetBerechtigungen(usvc.Current?.MAID, "Vertraege", ids);
       if (ids.Any(id => !rechte[id].HasFlag(Berechtigungen.Schreiben))) throw new SecurityException("Mindestens ein ausgewählter Vertrag darf nicht geändert werden.");
       // The explorer options serve as the allowed values, so status, agent, mandant and payment
       // mode must come from the user's own mandants.

@@ -176,8 +176,8 @@ public sealed class StandInParameterCollection : DbParameterCollection
 
 /// <summary>
 /// Reads like SqlDataReader: an unnamed COUNT(*) (bigint "count" in PostgreSQL) comes back as int,
-/// a tinyint (smallint in PostgreSQL; the schema names them Typ) as byte, and column names take the spelling of the command's text where it names them (PostgreSQL
-/// folds them to lower case).
+/// a tinyint (smallint in PostgreSQL; the schema names them Typ) as byte, and column names take the spelling of the command's text where it names them,
+/// else that of db/*.sql (PostgreSQL folds them to lower case).
 /// </summary>
 public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText) : DbDataReader
 {
@@ -193,7 +193,7 @@ public sealed class StandInDataReader(NpgsqlDataReader inner, string commandText
         name = inner.GetName(ordinal);
         var m = System.Text.RegularExpressions.Regex.Match(commandText, $@"(?<![\w@]){System.Text.RegularExpressions.Regex.Escape(name)}(?!\w)",
             System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-        return names[ordinal] = m.Success && name != "count" ? m.Value : name;
+        return names[ordinal] = name == "count" ? name : m.Success ? m.Value : StandInDatabase.Spellings.GetValueOrDefault(name, name);
     }
 
     public override Type GetFieldType(int ordinal) => IsCount(ordinal) ? typeof(int) : IsTinyint(ordinal) ? typeof(byte) : inner.GetFieldType(ordinal);

@@ -84,6 +84,9 @@ public sealed class StandInDatabase : IFib4ConnectionFactory, IDisposable
             foreach (string folder in new[] { DbFolder(), Path.Combine(DbFolder(), "objects") })
                 scripts.AddRange(Directory.GetFiles(folder, "*.sql").OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal)
                     .Select(f => (Path.GetFileName(f), File.ReadAllText(f))));
+            foreach (var (_, sql) in scripts.Skip(1))
+                foreach (Match m in Regex.Matches(sql, @"\[([^\]\r\n]+)\]|\b[A-Za-z_]\w*\b"))
+                    Spellings.TryAdd((m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToLowerInvariant(), m.Groups[1].Success ? m.Groups[1].Value : m.Value);
             string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("\0", scripts.Select(s => s.Name + "\0" + s.Sql)))))[..16].ToLowerInvariant();
             string name = "agenta_tpl_" + hash;
             using var admin = new NpgsqlConnection(Server("postgres"));
@@ -112,6 +115,10 @@ public sealed class StandInDatabase : IFib4ConnectionFactory, IDisposable
             return template = name;
         }
     }
+
+    /// <summary>Each name of db/*.sql as it is first spelled there, by its lower case: the spelling of a column that a
+    /// SELECT * reads (PostgreSQL folds it to lower case; SQL Server gives it as the table or view defines it).</summary>
+    internal static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> Spellings = new();
 
     static string Compat()
     {

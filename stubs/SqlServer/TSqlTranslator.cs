@@ -189,7 +189,7 @@ public static class TSqlTranslator
 
     /// <summary>
     /// A batch with variables and IF as plain statements (RisikenService.PersonRisikenUerberschreiben,
-    /// ProdukteService.SaveNachhaltigkeit): DECLARE @v type, SET @v = x and SELECT @v = x keep the value in the
+    /// ProdukteService.SaveNachhaltigkeit): DECLARE @v type [= x], SET @v = x and SELECT @v = x keep the value in the
     /// transaction-local setting tsql.v, read back where @v stands. IF cond [BEGIN ... END] guards each statement
     /// it holds (INSERT ... VALUES -> INSERT ... SELECT ... WHERE, UPDATE/DELETE/SELECT -> WHERE ... AND);
     /// a block's condition is taken once, before its first statement. IF cond statement ELSE statement (the upserts of
@@ -197,7 +197,7 @@ public static class TSqlTranslator
     /// </summary>
     static string Batch(string s)
     {
-        var vars = Regex.Matches(s, @"\bDECLARE\s+@(\w+)\s+([^;]+?)\s*;", I).ToDictionary(m => m.Groups[1].Value.ToLowerInvariant(), m => Type(m.Groups[2].Value));
+        var vars = Regex.Matches(s, @"\bDECLARE\s+@(\w+)\s+([^;=]+?)\s*(=[^;]*)?;", I).ToDictionary(m => m.Groups[1].Value.ToLowerInvariant(), m => Type(m.Groups[2].Value));
         var parts = SplitTop(s, ';');
         if (vars.Count == 0 && !parts.Any(p => Regex.IsMatch(p, @"^\s*IF\b", I))) return s;
         string Vars(string x) => Regex.Replace(x, @"@(\w+)\b", m => vars.TryGetValue(m.Groups[1].Value.ToLowerInvariant(), out var t)
@@ -207,7 +207,7 @@ public static class TSqlTranslator
         {
             var set = Regex.Match(x, @"^\s*(SET|SELECT)\s+@(\w+)\s*=\s*(.*)$", I | RegexOptions.Singleline);
             if (set.Success && vars.ContainsKey(set.Groups[2].Value.ToLowerInvariant())) x = Set(set.Groups[2].Value, set.Groups[3].Value);
-            else if (Regex.Match(x, @"^\s*DECLARE\s+@(\w+)", I) is { Success: true } d) x = Set(d.Groups[1].Value, "NULL");
+            else if (Regex.Match(x, @"^\s*DECLARE\s+@(\w+)[^=]*(=(.*))?$", I | RegexOptions.Singleline) is { Success: true } d) x = Set(d.Groups[1].Value, d.Groups[2].Success ? d.Groups[3].Value : "NULL");
             else x = Vars(x);
             if (g == null) return x;
             var ins = Regex.Match(x, @"^(\s*INSERT\s+INTO\s+[\w"".]+\s*\([^()]*\))\s*VALUES\s*\((.*)\)\s*$", I | RegexOptions.Singleline);
@@ -285,7 +285,8 @@ public static class TSqlTranslator
     /// CREATE PROCEDURE name @p type [= default], ... AS [BEGIN] one SELECT [END] -> a view of the SELECT's row type
     /// (name__zeilen, the parameters as typed NULLs) and a SQL function returning SETOF that row type, which the
     /// EXEC rule calls; a procedure whose body is not one SELECT (it writes) becomes a function returning void.
-    /// CREATE FUNCTION name(@p type, ...) RETURNS type AS BEGIN RETURN expr END -> a SQL function.
+    /// CREATE FUNCTION name(@p type, ...) RETURNS type AS BEGIN RETURN expr END -> a SQL function; RETURNS TABLE AS
+    /// RETURN (SELECT ...) (an inline table-valued function) -> like a procedure's one SELECT.
     /// Parameters become $1, $2, ... in the body.
     /// </summary>
     static string CreateRoutine(string s)
@@ -306,7 +307,9 @@ public static class TSqlTranslator
             for (int i = 0; i < ps.Count; i++) b = Regex.Replace(b, $@"@{ps[i].Groups[1].Value}\b", _ => value(i), I);
             return b;
         }
-        if (m.Groups[1].Value.Equals("FUNCTION", StringComparison.OrdinalIgnoreCase))
+        bool table = m.Groups[5].Value.Trim().Equals("TABLE", StringComparison.OrdinalIgnoreCase);
+        if (table) body = Regex.Replace(body, @"^RETURN\s*\((.*)\)$", "$1", I | RegexOptions.Singleline).Trim();
+        if (m.Groups[1].Value.Equals("FUNCTION", StringComparison.OrdinalIgnoreCase) && !table)
             return $"CREATE FUNCTION {name}({Args()}) RETURNS {Type(m.Groups[5].Value, ddl: true)} LANGUAGE sql AS $$ SELECT {Regex.Replace(Body(i => $"${i + 1}"), @"^RETURN\s+", "", I)} $$";
         if (!Regex.IsMatch(body, @"^(SELECT|WITH)\b", I))
             return $"CREATE FUNCTION {name}({Args()}) RETURNS void LANGUAGE sql AS $$ {Body(i => $"${i + 1}")} $$";
