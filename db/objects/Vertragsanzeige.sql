@@ -1,6 +1,7 @@
 -- Vertragsanzeige: the contracts as the contract search shows and filters them (VID), by client (MAID), with the numbers
 -- and names of customer (KNr), account manager (KBNr), agents (AV1, AV2), client (MNr), company (GNr) and product (PNr),
--- the status valid now and the first insured person (VPName) of a life, health, accident or income protection line.
+-- the status valid now and the first insured person (VPName) of a life, health, accident or income protection line;
+-- a contract the insert (Add) gave no commercial flag (GewerbeVertrag) is not commercial.
 CREATE VIEW Vertragsanzeige AS
 SELECT v.ID AS VID, v.Mandanten AS MAID, m.Nummer AS MNr, m.Name AS Mandant,
        k.Nummer AS KNr, k.Name AS Kunde, kb.Nummer AS KBNr, vn.Name AS VNName, vn.Vorname AS VNVorname,
@@ -9,7 +10,7 @@ SELECT v.ID AS VID, v.Mandanten AS MAID, m.Nummer AS MNr, m.Name AS Mandant,
        g.Nummer AS GNr, g.Name AS Gesellschaft, pr.Nummer AS PNr, pr.Langbezeichnung AS Produkt, pr.Sparte,
        v.Antragsnummer, v.Policenummer, v.Antragsdatum, v.Beginndatum, v.Endedatum, v.Zahlweise, v.Beitrag, v.Einheiten,
        v.Wertungssumme AS WS, v.Vermittlerprozente AS Prozent, v.Umstellung, v.Uebertragung, v.SPAbDatum,
-       v.VollmachtKorrespondenz, v.GewerbeVertrag, v.Bemerkung, v.Kennzeichen, st.Status, vp.VPName
+       v.VollmachtKorrespondenz, ISNULL(v.GewerbeVertrag, '0') AS GewerbeVertrag, v.Bemerkung, v.Kennzeichen, st.Status, vp.VPName
 FROM Vertraege v
 LEFT JOIN Mandanten m ON m.ID = v.Mandanten
 LEFT JOIN Kunden k ON k.ID = v.Kunden

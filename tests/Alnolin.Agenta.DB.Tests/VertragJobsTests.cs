@@ -48,6 +48,8 @@ public class VertragJobsTests : ServiceTest
         Assert.Equal((1m, "AB-1", "Muster", "Max", "Auto Komfort", "Allsicher AG", "Nord", "Bea Berater", "Antrag", "M", 49.9m), (v.VertragsId, v.VSNr, v.Name, v.Vorname, v.Produkt, v.Gesellschaft, v.MandantName, v.AV1Name, v.Status, v.ZW, v.Beitrag));
         Assert.Equal(("AB-1", "P11"), (v.Exportwerte["Policenummer"].Text, v.Exportwerte["PNr"].Text));
         Assert.Equal([3m], (await svc.Suche(new Fib4SuchDto { PNr = "xy-3", Beginndatum = "vor einem Monat" })).Select(e => e.VertragsId));
+        await svc.Update(new RVDto { VertraegeKID = 20, VNID = 21, VP = 22, BeguenstigtTod = 21, ProduktID = 12, GesellschaftsId = 3, AV1ID = 1, Zahlweise = Zahlweisen.Jaehrlich, Beginndatum = new DateTime(2025, 1, 1), EndeDatum = new DateTime(2040, 1, 1), Vertragsstatus = Status.Antrag });
+        Assert.Equal([(4m, "Erika Muster")], (await svc.Suche(new Fib4SuchDto { VersichertePerson = "Erika", Gewerbe = false, Beitrag = "0-50" })).Select(e => (e.VertragsId, e.VPName)));
     }
 
     [Fact]
