@@ -2,5 +2,10 @@
 CREATE TABLE VersIPR (
     ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
     IPR_PoliceRef decimal(18,0),
-    IPR_Person decimal(18,0)
+    IPR_Person decimal(18,0),
+    IPR_GarRente money,
+    IPR_Beitragsschutz int,
+    IPR_Todesfallleistung money,
+    IPR_BeitragsbefreiungAb int,
+    IPR_Sofortleistung int
 );

@@ -1,0 +1,26 @@
+-- VersVH: the financial loss (D&O, cyber, fidelity, credit) details of a contract (Vertraege).
+CREATE TABLE VersVH (
+    ID int IDENTITY(1,1) PRIMARY KEY,
+    Vertraege decimal(18,0),
+    Versicherungssumme money,
+    Personen int,
+    Jahresumsatz money,
+    Bedingungswerk nvarchar(200),
+    UpdateGarantie bit,
+    VersicherungssummeCyber money,
+    SelbstbehaltCyber money,
+    DnO_Versicherungssumme money,
+    DnO_Selbstbehalt money,
+    DnO_Unternehmensdeckung bit,
+    DnO_PersoenlicheDnO bit,
+    DnO_SelbstbehaltsdeckungVorstand bit,
+    DnO_Maximierung smallint,
+    Buergschaft_Art nvarchar(200),
+    VersUmfang int,
+    VertrauensschadenVersicherungssumme money,
+    VertrauensschadenMaximierung smallint,
+    WarenkreditVersicherungssumme money,
+    SelbstbehaltVermoegenschaden money,
+    SelbstbehaltVertrauensschaden money,
+    MaximierungVermoegenschaden smallint
+);

@@ -1,0 +1,27 @@
+-- versBH: the business liability details of a contract (Vertraege).
+CREATE TABLE versBH (
+    ID int IDENTITY(1,1) PRIMARY KEY,
+    Vertraege decimal(18,0),
+    Personenschaeden money,
+    Auszubildende int,
+    Sachschaeden money,
+    Vermoegensschaeden money,
+    Versicherungssumme money,
+    Taetigkeitsschaeden money,
+    Selbstbehalt money,
+    Maximierung int,
+    Privathaftpflicht bit,
+    Tierhaftpflicht bit,
+    Hundehaftpflicht bit,
+    Pferdehaftpflicht bit,
+    Gewaesserschadenhaftpflicht bit,
+    Jahresumsatz money,
+    LohnGehaltssumme money,
+    VollzeitMitarbeiter int,
+    TeilzeitMitarbieter int,
+    Aushilfen int,
+    ErweiterteProdukthaftpflicht bit,
+    UpdateGarantie bit,
+    BesondereEinschluesse int,
+    Bedingungswerk nvarchar(200)
+);

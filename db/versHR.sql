@@ -1,0 +1,25 @@
+-- versHR: the household contents details of a contract (HR_PoliceRef).
+CREATE TABLE versHR (
+    HR_ID bigint IDENTITY(1,1) PRIMARY KEY,
+    HR_PoliceRef decimal(18,0),
+    HR_Wohnflaeche int,
+    HR_Glas bit,
+    HR_Fahrrad money,
+    HR_Bauartklasse int,
+    HR_KellerflaecheWohn int,
+    HR_Kellerflaeche int,
+    HR_VersSumme money,
+    HR_Durchgehend_VV bit,
+    HR_Vorschaeden_Anzahl tinyint,
+    HR_Vorschaeden_Hoehe money,
+    HR_Wertsachen money,
+    HR_Elementarsch tinyint,
+    HR_ZuersZone int,
+    HR_Bedingungswerk nvarchar(20),
+    HR_SB_Abs money,
+    HR_VorvertragGekuendigtDurch tinyint,
+    HR_Diebstahl tinyint,
+    HR_Aussen int,
+    HR_Nutzung bit,
+    HR_Info nvarchar(100)
+);
