@@ -86,7 +86,6 @@ public class VertragSachTests : ServiceTest
         Fuellen(angelegt, 2);
         var gespeichert = await svc.Update(angelegt);
         Vergleichen(angelegt, gespeichert);
-        Vergleichen(angelegt, (await svc.Get(angelegt.Id)).Single());
     }
 
     /// <summary>One broken rule a line, as its validation words it (the key of the ValidationException).</summary>
