@@ -1,8 +1,33 @@
--- VersUV: the accident insurance details of a contract (UV_PoliceRef) for an insured person.
+-- VersUV: the accident insurance details of a contract (UV_PoliceRef) for an insured person (private accident PUV,
+-- accident with premium refund UR).
 CREATE TABLE VersUV (
     ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
     UV_PoliceRef decimal(18,0),
     UV_VerspersonID decimal(18,0),
     UV_Progression decimal(9,2),
-    UV_BasisInv money
+    UV_BasisInv money,
+    UV_KTG int,
+    UV_RueckGew int,
+    UV_Todesfall int,
+    UV_Uebergang int,
+    UV_KosmOp int,
+    UV_SofortLst int,
+    UV_Bergung int,
+    UV_Kur int,
+    UV_KHTG int,
+    UV_KTG_Karenz int,
+    UV_Genesung int,
+    UV_Rente int,
+    UV_Berechnungsvorgabe int,
+    UV_Erhebliche_Gebrechen int,
+    UV_Rooming_Leistung int,
+    UV_Haushaltshilfegeld money,
+    UV_BeguenstigtID decimal(18,0),
+    UV_LastUpdate datetime,
+    UV_Insekt int,
+    UV_Kraft int,
+    UV_Gefahrengruppe nvarchar(50),
+    UV_Dynamik int,
+    UV_Beruf nvarchar(100),
+    UV_VorvertragGekuendigtDurch int
 );

@@ -300,7 +300,8 @@ namespace Alnolin.Agenta.DB
 
                 // This is reached only when the DTO matches none of the types above. It throws
                 // instead of silently skipping, so the surrounding transaction cannot finish with
-                // the details unsaved.
+                // the details unsaved. A line without details has none to save.
+                if (OhneDetails(vertragsDto)) return;
                 throw new ApplicationException("Speichern der " + Sparte + " nicht implementiert!");
             }
 

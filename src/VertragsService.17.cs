@@ -86,7 +86,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 // An unhandled contract type throws instead of skipping. This way a contract is
                 // never created without its detail row, as long as the caller rolls back the
                 // transaction on the exception.
-                default: throw new ApplicationException("Erstellen der " + Sparte + " nicht implementiert!");
+                default: if (OhneDetails(dtos[0])) break; throw new ApplicationException("Erstellen der " + Sparte + " nicht implementiert!");
             }
         }
 

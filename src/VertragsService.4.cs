@@ -18,8 +18,8 @@ namespace Alnolin.Agenta.DB
             {
                 // The comparison runs on the lower-cased Sparte, so "KFZ" and "kfz" pick the same
                 // loader. The product lines with an empty case are accepted without loading
-                // details and leave dtos untouched. Any other value throws
-                // NotImplementedException.
+                // details and leave dtos untouched (plain VertragsDto, see Get below). Any other
+                // value throws NotImplementedException.
                 switch (Sparte.ToLower())
                 {
                     case "bh": GetBh(); break;
@@ -96,6 +96,16 @@ namespace Alnolin.Agenta.DB
                 }
             }
             /// <summary>
+            /// True for a plain VertragsDto of a line whose case in Get loads no details: it has no
+            /// detail row to create or save. Sparte is taken from the contract's product.
+            /// </summary>
+            private bool OhneDetails(VertragsDto v)
+            {
+                Sparte ??= Connection.ExecuteEx("SELECT Sparte FROM Produkte WHERE ID=@ID", Transaction, "@ID", v.ProduktID)?.ToString();
+                return v.GetType() == typeof(VertragsDto) && Sparte?.ToLower() is "dl" or "ws" or "sv" or "041" or "imo" or "mi" or "so" or "if";
+            }
+
+            /// <summary>
             /// This is the entry point that builds a creator per call and returns whatever array
             /// the chosen loader filled into dtos.
             /// </summary>
@@ -107,7 +117,9 @@ namespace Alnolin.Agenta.DB
                     Sparte = Sparte,
                     Connection = Connection,
                     VertragsService = VertragsService,
-                    RisikenService = RisikenService
+                    RisikenService = RisikenService,
+                    // Lines without details keep these: their contracts load their common fields only.
+                    dtos = Ids.Select(id => new VertragsDto { Id = id }).ToArray()
                 };
                 detailsCreator.Get();
                 return detailsCreator.dtos;

@@ -1,0 +1,84 @@
+using Alnolin.Agenta.Shared;
+using Alnolin.Agenta.Vertrag;
+using Alnolin.Shared;
+using BJ.DB;
+using Xunit;
+
+namespace Alnolin.Agenta.DB.Tests;
+
+/// <summary>Contracts of the accident lines (GUV, PUV), the private health lines (KVA, KVB, KVV, KVZ, KPZ, KVP) and the lines
+/// without details (DL, WS, SV, 041, IMO, MI, SO, IF): created (Update with Id 0), loaded and saved.</summary>
+public class VertragUnfallKrankenTests : ServiceTest
+{
+    static readonly string[] Sparten = ["GUV", "PUV", "KVA", "KVB", "KVV", "KVZ", "KPZ", "KVP", "DL", "WS", "SV", "041", "IMO", "MI", "SO", "IF"];
+    public static TheoryData<string> Linien => new(Sparten);
+    readonly VertragsService svc;
+
+    public VertragUnfallKrankenTests()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
+            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
+            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
+        for (int i = 0; i < Sparten.Length; i++)
+            Connection.ExecuteNonQuery("INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (@ID, @Sparte, 'Tarif', 3)", null, "@ID", Produkt(Sparten[i]), "@Sparte", Sparten[i]);
+        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
+        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
+    }
+
+    static decimal Produkt(string sparte) => 100 + Array.IndexOf(Sparten, sparte);
+
+    /// <summary>A new contract of the line with its own fields set.</summary>
+    static VertragsDto Neu(string sparte)
+    {
+        VertragsDto v = sparte switch
+        {
+            "GUV" => new GUVDto { RueckGew = 1, BasisInv = 50000, VollInv = 100000, Progression = 225, Todesfall = 10000, Uebergang = 2000, KosmOp = 5000, SofortLst = 1000, Bergung = 3000, Kur = 1500,
+                KHTG = 20, Genesung = 10, KTG = 15, KTGKarenz = 42, Rente = 800, ErheblicheGebrechen = 1, RoomingLeistung = 30, Haushaltshilfegeld = 12.5m, BeguenstigtID = 22, VerspersonID = 21,
+                Insekt = 1, Kraft = 0, Gefahrengruppe = "A", Dynamik = 5, Beruf = "Tischler", VorvertragGekuendigtDurch = (VorKuendigung)2 },
+            "PUV" => new PUVDto { RueckGew = 0, BasisInv = 80000, Progression = 350, Todesfall = 20000, Uebergang = 1000, KosmOp = 2000, SofortLst = 500, Bergung = 4000, Kur = 1000, KHTG = 25,
+                KTG = 10, KTGKarenz = 28, Genesung = 12, Rente = 1000, Berechnungsvorgabe = 2, ErheblicheGebrechen = 0, RoomingLeistung = 40, Haushaltshilfegeld = 20.75m, BeguenstigtID = 21,
+                LastUpdate = new DateTime(2025, 2, 3), Insekt = 1, Kraft = 1, Gefahrengruppe = "B", VerspersonID = 22, Dynamik = 3, Beruf = "Lehrerin", VorvertragGekuendigtDurch = (VorKuendigung)1 },
+            "KVP" => new KVPDto { VPID = 22, Ambulant = true, Stationaer = false, Dental = true, Kur = null, KT = true, KHT = false, Zusatz = true },
+            _ when sparte.StartsWith('K') => (VertragsDto)Activator.CreateInstance(typeof(KVDto).Assembly.GetType($"Alnolin.Agenta.Vertrag.{sparte}Dto")!)!,
+            _ => new VertragsDto(),
+        };
+        if (v is KVDto kv && v is not KVPDto) kv.VPID = 22;
+        (v.VertraegeKID, v.VNID, v.ProduktID, v.GesellschaftsId, v.AV1ID, v.Policenummer, v.Tarif) = (20, 21, Produkt(sparte), 3, 1, "UK-" + sparte, "Basis");
+        (v.Beginndatum, v.EndeDatum, v.Antragsdatum, v.Zahlweise, v.Beitrag, v.Einheiten) = (new DateTime(2025, 1, 1), new DateTime(2035, 1, 1), new DateTime(2024, 12, 1), Zahlweisen.Monatlich, 19.9m, 1);
+        return v;
+    }
+
+    /// <summary>Changes the line's own fields and a few common ones.</summary>
+    static void Aendern(VertragsDto v)
+    {
+        switch (v)
+        {
+            case GUVDto g: (g.BasisInv, g.Progression, g.Haushaltshilfegeld, g.BeguenstigtID, g.VerspersonID, g.Gefahrengruppe, g.Beruf, g.KTG) = (60000, 500, 15, null, 22, "B", "Maurer", null); break;
+            case PUVDto p: (p.BasisInv, p.Berechnungsvorgabe, p.Haushaltshilfegeld, p.BeguenstigtID, p.VerspersonID, p.LastUpdate, p.Beruf, p.Dynamik) = (90000, 1, 30, 22, 21, new DateTime(2025, 6, 1), "Arzt", null); break;
+            case KVPDto k: (k.VPID, k.Ambulant, k.Stationaer, k.Kur, k.Zusatz) = (21, false, true, true, null); break;
+            case KVDto k: k.VPID = 21; break;
+        }
+        (v.Beitrag, v.Policenummer, v.Tarif) = (25.5m, "UK-2", "Neu");
+    }
+
+    /// <summary>The values of the line's own fields (the keys the database gives excepted) and of the common fields the test sets.</summary>
+    static object?[] Felder(VertragsDto v) => v.GetType().GetProperties()
+        .Where(p => p.DeclaringType != typeof(VertragsDto) && p.DeclaringType != typeof(AgentaDto) && p.Name is not ("GUVID" or "PUVID" or "KVID"))
+        .OrderBy(p => p.Name).Select(p => p.GetValue(v)).Concat([v.VNID, v.ProduktID, v.Policenummer, v.Beitrag, v.Tarif, v.Beginndatum]).ToArray();
+
+    [Theory, MemberData(nameof(Linien))]
+    public async Task A_contract_of_the_line_is_created_loaded_and_saved_with_its_own_fields(string sparte)
+    {
+        var neu = Neu(sparte);
+        var v = await svc.Update(neu);
+        Assert.Equal(neu.GetType(), v.GetType());
+        Assert.Equal((sparte, "Allsicher AG", "Max Muster"), (v.Sparte, v.Gesellschaft, v.VN));
+        Assert.Equal(Felder(neu), Felder(v));
+
+        Aendern(v);
+        var erwartet = Felder(v);
+        var g = await svc.Update(v);
+        Assert.Equal(erwartet, Felder(g));
+        Assert.Equal(erwartet, Felder((await svc.Get(v.Id)).Single()));
+    }
+}
