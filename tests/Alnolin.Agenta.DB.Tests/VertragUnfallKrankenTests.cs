@@ -81,4 +81,37 @@ public class VertragUnfallKrankenTests : ServiceTest
         Assert.Equal(erwartet, Felder(g));
         Assert.Equal(erwartet, Felder((await svc.Get(v.Id)).Single()));
     }
+
+    [Fact]
+    public async Task Person_references_of_minus_one_read_back_as_none_and_lines_load_together_each_with_its_own_type()
+    {
+        var guv = (GUVDto)Neu("GUV");
+        (guv.BeguenstigtID, guv.VerspersonID) = (-1, -1);
+        var puv = (PUVDto)Neu("PUV");
+        (puv.BeguenstigtID, puv.Dynamik) = (-1, null);
+        var kva = (KVADto)Neu("KVA");
+        kva.VPID = -1;
+        decimal[] ids = [(await svc.Update(guv)).Id, (await svc.Update(puv)).Id, (await svc.Update(kva)).Id, (await svc.Update(Neu("DL"))).Id];
+
+        var l = (await svc.Get(ids)).ToDictionary(v => v.Id);
+        var g = Assert.IsType<GUVDto>(l[ids[0]]);
+        var p = Assert.IsType<PUVDto>(l[ids[1]]);
+        Assert.Equal((null, null, null, 0, (decimal?)22), (g.BeguenstigtID, g.VerspersonID, p.BeguenstigtID, p.Dynamik, p.VerspersonID));
+        Assert.Null(Assert.IsType<KVADto>(l[ids[2]]).VPID);
+        Assert.Equal(("DL", "UK-DL"), (Assert.IsType<VertragsDto>(l[ids[3]]).Sparte, l[ids[3]].Policenummer));
+    }
+
+    [Fact]
+    public async Task A_plain_contract_of_a_line_with_details_is_refused_on_creation_and_saving()
+    {
+        var v = Neu("DL");
+        v.ProduktID = Produkt("GUV");
+        Assert.Equal("Erstellen der GUV nicht implementiert!", (await Assert.ThrowsAsync<ApplicationException>(() => svc.Update(v))).Message);
+        Assert.Equal(0, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Vertraege", null)!);
+
+        var dl = await svc.Update(Neu("DL"));
+        (dl.ProduktID, dl.Beitrag) = (Produkt("KVP"), 99);
+        Assert.Equal("Speichern der KVP nicht implementiert!", (await Assert.ThrowsAsync<ApplicationException>(() => svc.Update(dl))).Message);
+        Assert.Equal(("DL", 19.9m), ((await svc.GetSingle(dl.Id)).Sparte, (await svc.GetSingle(dl.Id)).Beitrag));
+    }
 }
