@@ -5,5 +5,9 @@ CREATE TABLE AnlagementalitaetRuhestand (
     Anlageart int,
     Prioritaet int,
     SPRI int,
-    Bemerkung nvarchar(max)
+    Bemerkung nvarchar(max),
+    Frage1 int,
+    Frage2 int,
+    Frage3 int,
+    Frage4 int
 );

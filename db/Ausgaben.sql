@@ -36,5 +36,10 @@ CREATE TABLE Ausgaben (
     AU_Sparvertraege decimal(18,2),
     AU_Versicherungsbeitraege decimal(18,2),
     Username nvarchar(128),
-    Updatedatum datetime
+    Updatedatum datetime,
+    Kunden decimal(18,0),
+    AU_WohnenSum decimal(18,2),
+    AU_KinderSum decimal(18,2),
+    AU_MobilitaetSum decimal(18,2),
+    AU_LifestyleSum decimal(18,2)
 );

@@ -19,5 +19,6 @@ CREATE TABLE Kunden (
     Herkunft nvarchar(100),
     SGIgnorieren bit,
     Typ tinyint,
-    Updatedatum datetime
+    Updatedatum datetime,
+    Vorname nvarchar(100)
 );

@@ -10,5 +10,9 @@ CREATE TABLE Vertraege (
     Wiedervorlage datetime,
     Risiken decimal(18,0),
     Gesellschaften decimal(18,0),
-    Antragsdatum datetime
+    Antragsdatum datetime,
+    Policenummer nvarchar(50),
+    Beitrag money,
+    Zahlweise nvarchar(1),
+    Beginndatum datetime
 );
