@@ -1,6 +1,4 @@
-using Bjoern.DbService;
 using Alnolin.Agenta.Lookup;
-using Alnolin.Agenta.Vertrag;
 using Alnolin.Fib4.Shared;
 
 namespace Alnolin.Agenta.DB;

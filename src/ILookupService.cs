@@ -5,7 +5,6 @@ using Alnolin.Fib4.Shared;
 
 using Alnolin.Agenta.Lookup;
 using Alnolin.Agenta.Shared;
-using Alnolin.Agenta.Vertrag;
 
 namespace Alnolin.Agenta.DB;
 

@@ -1,9 +1,5 @@
-using Alnolin.Agenta.Search;
 using System.Threading.Tasks;
 using BJ.DB;
-using BJ.Logging;
-using Alnolin.Agenta.AgentaDB;
-using Alnolin.Fib4.Extensions;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
 using Microsoft.Data.SqlClient;

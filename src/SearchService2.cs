@@ -115,7 +115,7 @@ public class SearchService2 : ApiService, ISearchService {
     HashSet<decimal> personenIds = new();
     // Customer IDs of 0 or less are skipped before household persons are loaded.
     decimal[] kundenIds = res.Vertraege.Select(v => v.VertraegeKID).Concat(res.Immobilien.Select(i => i.KundenID)).Where(kid => kid > 0).Distinct().ToArray();
-    foreach (var (kundenId, haushaltspersonen) in await VertragsService.GetHaushaltspersonenJeKunde(Connection, kundenIds, true)) {
+    foreach (var (kundenId, haushaltspersonen) in kundenIds.Length == 0 ? [] : await VertragsService.GetHaushaltspersonenJeKunde(Connection, kundenIds, true)) {
       res.PersonenIdsJeKunde[kundenId] = haushaltspersonen.Select(p => p.ID).ToList();
       foreach (var person in haushaltspersonen.Where(p => !res.Personen.Any(vorhanden => vorhanden.ID == p.ID))) {
         res.Personen.Add(person);
@@ -258,7 +258,7 @@ OPTION (RECOMPILE)";
     Dictionary<decimal, decimal[]> groups = ids.GroupBy(t => t.Relation).ToDictionary(g => g.Key, g => g.Select(t => t.Id).ToArray());
     // The array position is the LRU Relation code: 0 is Kunden, 1 is Verträge, and so on. Changing
     // the order changes which service loads which stored relation.
-    IDataService[] svcs = { ks, vs, ms, gs, bs, ps };
+    IDataService[] svcs = { (IDataService)ks, (IDataService)vs, (IDataService)ms, (IDataService)gs, (IDataService)bs, (IDataService)ps };
     for (int idx = 0; idx < svcs.Length; idx++) {
       if (groups.ContainsKey(idx)) {
         erg.AddRange(await svcs[idx].GetX(groups[idx]));

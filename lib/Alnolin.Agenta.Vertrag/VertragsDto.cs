@@ -59,4 +59,7 @@ public class VertragsDto : AgentaDto
     public decimal Wertungssumme { get; set; }
     public DateTime? Wiedervorlage { get; set; }
     public Zahlweisen Zahlweise { get; set; }
+
+    /// <summary>The persons the search shows with the contract: its policyholder.</summary>
+    public IEnumerable<decimal> GetRelevantPersonIds() => [VNID];
 }

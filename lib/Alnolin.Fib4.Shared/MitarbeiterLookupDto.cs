@@ -8,4 +8,5 @@ public class MitarbeiterLookupDto
     public string? Name { get; set; }
     public string? Vorname { get; set; }
     public decimal Mandant { get; set; }
+    public static MitarbeiterLookupDto Fake => new() { Id = 1, Nummer = "1001", Name = "Muster", Vorname = "Max", Mandant = 1 };
 }

@@ -1,0 +1,6 @@
+namespace Alnolin.Agenta.Lookup;
+
+public class LandeskennzeichenDto
+{
+    public static LandeskennzeichenDto Fake => new();
+}

@@ -1,0 +1,6 @@
+namespace Alnolin.Agenta.Lookup;
+
+public class MandantenLookup
+{
+    public static MandantenLookup Fake => new();
+}

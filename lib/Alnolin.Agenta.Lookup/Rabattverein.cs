@@ -1,0 +1,6 @@
+namespace Alnolin.Agenta.Lookup;
+
+public class Rabattverein
+{
+    public static Rabattverein Fake => new();
+}

@@ -1,0 +1,5 @@
+namespace Alnolin.Agenta.Lookup;
+
+public class ServiceauftragDto
+{
+}
