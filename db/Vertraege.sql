@@ -14,5 +14,22 @@ CREATE TABLE Vertraege (
     Policenummer nvarchar(50),
     Beitrag money,
     Zahlweise nvarchar(1),
-    Beginndatum datetime
+    Beginndatum datetime,
+    Mandanten decimal(18,0),
+    Mitarbeiter2 decimal(18,0),
+    PolicenummerCleared nvarchar(50),
+    Provisionsbeitrag money,
+    GemeinsamVermittelt bit,
+    VollmachtKorrespondenz bit,
+    Einheiten decimal(18,2),
+    Wertungssumme money,
+    Umstellung datetime,
+    Agenturnummer nvarchar(50),
+    Tarif nvarchar(100),
+    Vollmacht bit,
+    Vermittlerprozente decimal(5,2),
+    SPAbDatum datetime,
+    Vorvertrag decimal(18,0),
+    Updatedatum datetime,
+    Username nvarchar(128)
 );

@@ -192,7 +192,8 @@ public static class TSqlTranslator
     /// ProdukteService.SaveNachhaltigkeit): DECLARE @v type, SET @v = x and SELECT @v = x keep the value in the
     /// transaction-local setting tsql.v, read back where @v stands. IF cond [BEGIN ... END] guards each statement
     /// it holds (INSERT ... VALUES -> INSERT ... SELECT ... WHERE, UPDATE/DELETE/SELECT -> WHERE ... AND);
-    /// a block's condition is taken once, before its first statement.
+    /// a block's condition is taken once, before its first statement. IF cond statement ELSE statement (the upserts of
+    /// VertragsService: IF EXISTS (...) UPDATE ... ELSE INSERT ...) takes the condition once and guards both.
     /// </summary>
     static string Batch(string s)
     {
@@ -222,8 +223,16 @@ public static class TSqlTranslator
             string rest = parts[i][m.Length..];
             var kw = Regex.Matches(rest, @"\b(BEGIN|INSERT|UPDATE|DELETE|SELECT|SET)\b", I).First(k => Balanced(rest[..k.Index]));
             string cond = Vars(rest[..kw.Index].Trim());
-            if (!kw.Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) { result.Add(Guard(rest[kw.Index..], $"({cond})")); continue; }
-            string flag = $"tsql.if{i}";
+            string flag = $"tsql.if{i}", then = rest[kw.Index..];
+            var els = Regex.Matches(then, @"\bELSE\s+(?=(INSERT|UPDATE|DELETE)\b)", I).FirstOrDefault(e => Balanced(then[..e.Index]));
+            if (els != null)
+            {
+                result.Add($"SELECT set_config('{flag}', CASE WHEN {cond} THEN '1' ELSE '' END, true)");
+                result.Add(Guard(then[..els.Index], $"current_setting('{flag}') = '1'"));
+                result.Add(Guard(then[(els.Index + els.Length)..], $"current_setting('{flag}') <> '1'"));
+                continue;
+            }
+            if (!kw.Value.Equals("BEGIN", StringComparison.OrdinalIgnoreCase)) { result.Add(Guard(then, $"({cond})")); continue; }
             result.Add($"SELECT set_config('{flag}', CASE WHEN {cond} THEN '1' ELSE '' END, true)");
             parts[i] = rest[(kw.Index + kw.Length)..];
             for (; i < parts.Count && !Regex.IsMatch(parts[i], @"^\s*END\s*$", I); i++)
