@@ -27,5 +27,7 @@ CREATE TABLE Person (
     Ausweisnummer nvarchar(50),
     AusweisAussteller nvarchar(100),
     AusweisAusstellungsdatum datetime,
-    AusweisGueltigBis datetime
+    AusweisGueltigBis datetime,
+    Nr nvarchar(50),
+    Geburtstag datetime
 );

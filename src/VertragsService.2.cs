@@ -42,8 +42,8 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         if (inklArbeitgeber)
         {
             // This is a plain text replacement, so it only takes effect while baseQuery contains
-            // exactly "FROM Kunde k". Note that the joined alias is again p.
-            baseQuery = baseQuery.Replace("FROM Kunde k", "FROM Kunde k FULL OUTER JOIN Person p ON p.AG = k.Person");
+            // exactly "FROM Kunde k".
+            baseQuery = baseQuery.Replace("FROM Kunde k", "FROM Kunde k FULL OUTER JOIN Person ag ON ag.AG = k.Person");
         }
         // Parameter names and values go into one flat list as alternating pairs, so that FillAsync
         // receives name, value, name, value.

@@ -1,5 +1,7 @@
 using Alnolin.Agenta.Kunde;
 using Alnolin.Agenta.Shared;
+using Alnolin.Agenta.Vertrag;
+using Alnolin.Shared;
 using Alnolin.Fib4.Shared;
 using BJ.DB;
 using Xunit;
@@ -76,5 +78,106 @@ public class SearchTests : ServiceTest
 
         Assert.Equal(2, Convert.ToInt32(Connection.ExecuteEx("SELECT COUNT(*) FROM LRU WHERE Mitarbeiter = 1 AND Relation = 0", null)));
         Assert.Equal(id, Assert.IsType<HaushaltsDto>(Assert.Single((await s.GetLru()).All)).Id);
+    }
+
+    /// <summary>Customer 20 (main person Max 21, Erika 22) with a pension contract (1, "AB-12/3", insured Max, beneficiary Erika).</summary>
+    async Task<VertragsDto> Vertrag()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Gesellschaften (ID, Name) VALUES (3, 'Allsicher AG'); INSERT INTO Mitarbeiter (ID, Name) VALUES (1, 'Berater');"
+            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (12, 'RV', 'Rente Plus', 3);"
+            + "INSERT INTO Kunden (ID, Nummer, Name, Person, Typ, Mitarbeiter) VALUES (20, '1', 'Muster', 21, 1, 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
+        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
+        var rv = new RVDto { VertraegeKID = 20, VNID = 21, VP = 21, BeguenstigtTod = 22, ProduktID = 12, GesellschaftsId = 3, AV1ID = 1, Policenummer = "AB-12/3",
+            Antragsdatum = new DateTime(2024, 12, 1), Beginndatum = new DateTime(2025, 1, 1), EndeDatum = new DateTime(2035, 1, 1), Zahlweise = Zahlweisen.Monatlich, Vertragsstatus = VertragsstatusDto.Vertragsstatus.Antrag };
+        return await new VertragsService(Options, new RisikenService(Connection), Connection, User).Update(rv);
+    }
+
+    [Theory, InlineData(1), InlineData(2)]
+    public async Task Search_finds_a_contract_by_its_policy_number(int impl)
+    {
+        var v = await Vertrag();
+
+        var erg = await Service(impl).Search("AB-12/3", "1", "");
+
+        Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single(erg.All)).Id);
+        if (impl == 2)
+        {
+            Assert.Equal([22m], erg.PersonenIdsJeKunde[20]);
+            Assert.Equal([21m, 22m], erg.Personen.Select(p => p.ID).Order());
+        }
+    }
+
+    [Fact]
+    public async Task SearchService2_finds_a_contract_by_the_name_of_its_beneficiary()
+    {
+        var v = await Vertrag();
+
+        var erg = await Service(2).Search("Erika Muster", "1", "");
+
+        Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single(erg.All)).Id);
+    }
+
+    [Theory, InlineData(1), InlineData(2)]
+    public async Task Search_gives_nothing_for_a_term_no_pattern_takes_or_no_record_matches(int impl)
+    {
+        await Haushalt("Erika", "Musterfrau");
+        var s = Service(impl);
+
+        Assert.Empty((await s.Search("!", "4", "")).All);
+        Assert.Empty((await s.Search("Niemand", "4", "")).All);
+    }
+
+    [Theory, InlineData(1), InlineData(2)]
+    public async Task Search_leaves_out_records_the_user_may_not_read(int impl)
+    {
+        await Haushalt("Erika", "Musterfrau");
+        User.Current = null!;
+
+        Assert.Empty((await Service(impl).Search("Musterfrau", "4", "")).All);
+    }
+
+    [Fact]
+    public async Task The_cache_built_by_Run_finds_an_exact_term_and_serves_no_other()
+    {
+        decimal id = await Haushalt("Erika", "Musterfrau");
+        var cache = new SearchCacheService(Db);
+        using var cts = new CancellationTokenSource();
+        var run = cache.Run(cts.Token);
+        decimal[]? ids = null;
+        for (int i = 0; i < 100 && ids is null; i++)
+            ids = await cache.Search("KundenNachname", "musterfrau", true, 100) ?? await Task.Delay(50).ContinueWith(_ => (decimal[]?)null);
+
+        Assert.Equal([id], ids);
+        Assert.Null(await cache.Search("KundenNachname", "Muster%", false, 100));
+        Assert.Null(await cache.Search("Produktname", "musterfrau", true, 100));
+        cts.Cancel();
+        await run;
+    }
+
+    [Fact]
+    public async Task The_cache_serves_no_term_under_three_characters()
+    {
+        await Haushalt("Li", "Xu");
+        var cache = new SearchCacheService(Db);
+        using var cts = new CancellationTokenSource();
+        var run = cache.Run(cts.Token);
+        while (await cache.Search("KundenNachname", "abc", true, 100) is null && !run.IsCompleted)
+            await Task.Delay(50);
+
+        Assert.Null(await cache.Search("KundenNachname", "Xu", true, 100));
+        cts.Cancel();
+        await run;
+    }
+
+    [Fact]
+    public async Task The_fakes_answer_with_their_samples()
+    {
+        Assert.Empty((await new FakeSearchService().Search("x", "1", "")).All);
+        var l = new FakeLookupService();
+        Assert.Equal("Hobby 2", (await l.GetHobbys())[2]);
+        Assert.Equal(2, (await l.GetKarriereplaene()).Count);
+        Assert.Equal("Muster", (await l.GetMitarbeiterListe())[0].Name);
+        Assert.Equal([1m, 2m, 3m], l.GetEigeneMandanten(9));
+        await Assert.ThrowsAsync<NotSupportedException>(() => l.GetServiceauftraege());
     }
 }
