@@ -180,4 +180,15 @@ public class SearchTests : ServiceTest
         Assert.Equal([1m, 2m, 3m], l.GetEigeneMandanten(9));
         await Assert.ThrowsAsync<NotSupportedException>(() => l.GetServiceauftraege());
     }
+
+    [Fact]
+    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number()
+    {
+        decimal kid = await Haushalt("Erika", "Musterfrau");
+        var immo = await new ImmobilienService(Connection, Options, User).Create(new ImmobilienDto { KundenID = kid, Bezeichnung = "Ferienhaus", Adresse = new Adresse { Strasse = "Seeweg", Hausnummer = "1", Postleitzahl = "18055", Ort = "Rostock", Landeskennzeichen = "D" }, Eigentuemer = [] });
+
+        var erg = await Service(2).Search(immo.Id + "*", "128", "");
+
+        Assert.Equal(immo.Id, Assert.IsType<ImmobilienDto>(Assert.Single(erg.All)).Id);
+    }
 }
