@@ -1,5 +1,26 @@
--- Verbindlichkeit: the loan details of a contract (VK_VPRef).
+-- Verbindlichkeit: the loan details of a contract (VK_VPRef): building-savings loans (BSD) and financings (FIZ).
 CREATE TABLE Verbindlichkeit (
-    ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
-    VK_VPRef decimal(18,0)
+    VKreditId decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
+    VK_VPRef decimal(18,0),
+    VK_AnalyseId decimal(18,0),
+    VK_Auszahlung datetime,
+    VK_KreditSumme money,
+    VK_Nominal decimal(18,2),
+    VK_ZinsFest bit,
+    VK_TilgSatz decimal(18,2),
+    VK_TilgBeginn datetime,
+    VK_TilgPauseVon datetime,
+    VK_TilgPauseBis datetime,
+    VK_Auszahlungssumme money,
+    VK_Zinssatz decimal(18,2),
+    VK_ZinsFestZeit int,
+    VK_Zum datetime,
+    VK_TilgVerrechnung nvarchar(30),
+    VK_Restschuld money,
+    VK_DisagioTyp nvarchar(30),
+    VK_Verwendung nvarchar(50),
+    VK_KostenKontoSonstige money,
+    VK_KostenKonto money,
+    VK_Disagio money,
+    VK_Raten_pa money
 );

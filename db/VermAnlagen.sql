@@ -1,0 +1,28 @@
+-- VermAnlagen: the savings details of a contract (VA_VPRef): the interest products and the building savings (BSV).
+CREATE TABLE VermAnlagen (
+    VermAnlageID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
+    VA_VPRef decimal(18,0),
+    VA_Anlageart nvarchar(30),
+    VA_Riester bit,
+    VA_VWL bit,
+    VA_Spardauer decimal(18,2),
+    VA_AktWert money,
+    VA_AktWertper datetime,
+    VA_Zinssatz decimal(18,2),
+    VA_Zinsfest bit,
+    VA_Nominal bit,
+    VA_SparZiel money,
+    VA_SparWunsch money,
+    VA_BonusArt bit,
+    VA_BonusArtEnde bit,
+    VA_BonusHoehe money,
+    VA_BonusHoeheProz decimal(18,2),
+    VA_KostenKonto money,
+    VA_KostenAbschl money,
+    VA_KostenSonst money,
+    VA_Verwendungszweck nvarchar(30),
+    VA_Baupraemie bit,
+    VA_MinSparLeistung money,
+    VA_Zuteilung datetime,
+    VA_Darlehnzins decimal(18,2)
+);
