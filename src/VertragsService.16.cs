@@ -344,12 +344,12 @@ public partial class VertragsService
             // VN2 and SonstVerw are written without any length check in ValidateDEP.
             const string sqlDEP =
                 "Update VersDEP SET VN2=@VN2, Ausgabeaufschlag=@Ausgabeaufschlag, Rendite=@Rendite, Lfd_Beitrag=@Lfd_Beitrag, Lfd_Zahlweise=@Lfd_Zahlweise, Verwendungszweck=@Verwendungszweck, SonstVerw=@SonstVerw, Auszahlungsplan_LiquiBis=@LiquiBis, Auszahlungsplan_LiquiVon=@LiquiVon WHERE Vertraege=@VID";
-            // Unbekannt is stored as NULL. Any other Zahlweise is stored as the one-character
+            // Unbekannt and UNDEFINED are stored as NULL. Any other Zahlweise is stored as the one-character
             // string of its enum value.
             Connection.ExecuteNonQueryEx(sqlDEP, Transaction,
                 "@VID", v.Id, "@VN2", v.VN2, "@Ausgabeaufschlag", v.Ausgabeaufschlag, "@Rendite", v.Rendite,
                 "@Lfd_Beitrag", v.Lfd_Beitrag,
-                "@Lfd_Zahlweise", v.Lfd_Zahlweise == Alnolin.Agenta.Shared.Zahlweisen.Unbekannt
+                "@Lfd_Zahlweise", v.Lfd_Zahlweise is Alnolin.Agenta.Shared.Zahlweisen.Unbekannt or Alnolin.Agenta.Shared.Zahlweisen.UNDEFINED
                     ? null
                     : ((char)v.Lfd_Zahlweise).ToString(), "@Verwendungszweck", v.Verwendungszweck, "@SonstVerw",
                 v.SonstVerw, "@LiquiBis", v.Auszahlungsplan_LiquiBis, "@LiquiVon", v.Auszahlungsplan_LiquiVon);

@@ -140,10 +140,10 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
             // of them share the caller's transaction.
             RebuildVersAnlagen(v.Id, v.Fristigkeit);
             string query = "INSERT INTO versDEP (Vertraege,VN2,Ausgabeaufschlag,Rendite,Verwendungszweck,SonstVerw,Auszahlungsplan_LiquiBis,Auszahlungsplan_LiquiVon,Lfd_Beitrag,Lfd_Zahlweise) VALUES (@VID,@VN2,@Ausgabeaufschlag,@Rendite,@Verwendungszweck,@SonstVerw,@LiquiBis,@LiquiVon,@Lfd_Beitrag,@Lfd_Zahlweise)";
-            // UNDEFINED is stored as NULL. Any other Zahlweisen value is stored as the single
-            // character its numeric value casts to, so the enum values must stay valid character
-            // codes for the column.
-            Connection.ExecuteNonQueryEx(query, Transaction, "@VID", v.Id, "@VN2", v.VN2, "@Ausgabeaufschlag", v.Ausgabeaufschlag, "@Rendite", v.Rendite, "@Verwendungszweck", v.Verwendungszweck, "@SonstVerw", v.SonstVerw, "@LiquiBis", v.Auszahlungsplan_LiquiBis, "@LiquiVon", v.Auszahlungsplan_LiquiVon, "@Lfd_Beitrag", v.Lfd_Beitrag, "@Lfd_Zahlweise", (v.Lfd_Zahlweise == Zahlweisen.UNDEFINED) ? null : ((char)v.Lfd_Zahlweise).ToString());
+            // UNDEFINED and Unbekannt are stored as NULL, which the reader gives back as Unbekannt.
+            // Any other Zahlweisen value is stored as the single character its numeric value casts
+            // to, so the enum values must stay valid character codes for the column.
+            Connection.ExecuteNonQueryEx(query, Transaction, "@VID", v.Id, "@VN2", v.VN2, "@Ausgabeaufschlag", v.Ausgabeaufschlag, "@Rendite", v.Rendite, "@Verwendungszweck", v.Verwendungszweck, "@SonstVerw", v.SonstVerw, "@LiquiBis", v.Auszahlungsplan_LiquiBis, "@LiquiVon", v.Auszahlungsplan_LiquiVon, "@Lfd_Beitrag", v.Lfd_Beitrag, "@Lfd_Zahlweise", (v.Lfd_Zahlweise is Zahlweisen.UNDEFINED or Zahlweisen.Unbekannt) ? null : ((char)v.Lfd_Zahlweise).ToString());
             // SCOPE_IDENTITY returns the identity created by this batch's own insert, not one made
             // by triggers or other sessions. That keeps each position's returned ID tied to its
             // own row.

@@ -139,4 +139,76 @@ public class VertragAnlageTests : ServiceTest
         Assert.Equal(Felder(c), Felder(s));
         Assert.Equal(Felder(c), Felder((await svc.GetSingle(c.Id))!));
     }
+
+    public static TheoryData<string, string> Ungueltig => new()
+    {
+        { "VM", "Datenverwendung" }, { "DVM", "Kommunikation" }, { "DEP", "Ausgabeaufschlag" }, { "DEP", "Depotposition" }, { "DEP", "Anteile" }, { "FIZ", "Nominalzins" },
+        { "BSD", "Auszahlungssumme" }, { "BSV", "Guthabenzins" }, { "BET", "SonstVerw" }, { "AF", "Kurs" }, { "KRF", "ISIN" }, { "KTO", "Anlagebezeichnung" }, { "TG", "Bonushöhe in Prozent" },
+    };
+
+    /// <summary>Puts a value into the contract that the line's validation refuses under the field name.</summary>
+    static VertragsDto Verdorben(VertragsDto v, string feld)
+    {
+        switch (v, feld)
+        {
+            case (VMDto m, _): m.Datenverwendung = new DateTime(1700, 1, 1); break;
+            case (DVMDto m, _): m.Kommunikation = new DateTime(1700, 1, 1); break;
+            case (DEPDto d, "Ausgabeaufschlag"): d.Ausgabeaufschlag = 100; break;
+            case (DEPDto d, "Depotposition"): d.DepPositionen[1].Wert = null; break;
+            case (DEPDto d, _): d.DepPositionen[0].Anteile = 0.12345m; break;
+            case (FIZDto f, _): f.Nominal = 100_000_000; break;
+            case (BSDDto b, _): b.Auszahlungssumme = 10_000_000_000; break;
+            case (BSVDto b, _): b.Zinssatz = -1; break;
+            case (BETDto b, _): b.SonstVerw = new string('x', 31); break;
+            case (FondsDto f, "Kurs"): f.AnteilPreis = 1.1234567m; break;
+            case (FondsDto f, _): f.ISIN = new string('X', 21); break;
+            case (ZinsprodukteDto z, "Anlagebezeichnung"): z.Anlageart = new string('x', 31); break;
+            case (ZinsprodukteDto z, _): z.BonusHoeheProz = 1.125m; break;
+        }
+        return v;
+    }
+
+    [Theory, MemberData(nameof(Ungueltig))]
+    public async Task An_invalid_contract_of_the_line_is_refused_on_creation_and_on_saving_and_nothing_of_it_is_written(string sparte, string feld)
+    {
+        Assert.Equal(feld, (await Assert.ThrowsAsync<ValidationException>(() => svc.Update(Verdorben(Neu(sparte), feld)))).Key);
+        Assert.Equal(0, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Vertraege", null)!);
+
+        var c = await svc.Update(Neu(sparte));
+        var vorher = Felder(c);
+        c.Beitrag = 70;
+        Assert.Equal(feld, (await Assert.ThrowsAsync<ValidationException>(() => svc.Update(Verdorben(c, feld)))).Key);
+        var l = (await svc.GetSingle(c.Id))!;
+        Assert.Equal((50m, vorher), (l.Beitrag, Felder(l)));
+    }
+
+    [Fact]
+    public async Task A_depot_without_payment_interval_reads_back_as_unknown_and_keeps_the_positions_of_the_saved_list()
+    {
+        var neu = (DEPDto)Neu("DEP");
+        neu.Lfd_Zahlweise = Zahlweisen.Unbekannt;
+        var d = (DEPDto)await svc.Update(neu);
+        var andere = (DEPDto)await svc.Update(Neu("DEP"));
+        Assert.Equal((Zahlweisen.Unbekannt, 2), (d.Lfd_Zahlweise, d.DepPositionen.Count));
+
+        // the depot's own positions missing from the list are deleted; a position of another depot in it is changed nowhere
+        var vorher = Felder(andere);
+        (d.Lfd_Zahlweise, d.DepPositionen) = (Zahlweisen.UNDEFINED, [andere.DepPositionen[0]]);
+        andere.DepPositionen[0].Wert = 1;
+        d = (DEPDto)await svc.Update(d);
+        Assert.Equal((Zahlweisen.Unbekannt, 0), (d.Lfd_Zahlweise, d.DepPositionen.Count));
+        Assert.Equal(vorher, Felder((await svc.GetSingle(andere.Id))!));
+    }
+
+    [Fact]
+    public async Task Funds_and_interest_products_of_several_lines_load_together_each_as_its_own_type()
+    {
+        var ids = new List<decimal>();
+        foreach (var s in new[] { "AF", "ETF", "BAR", "TG", "BSV" })
+            ids.Add((await svc.Update(Neu(s))).Id);
+
+        var l = await svc.Get([.. ids]);
+        Assert.Equal(["AFDto", "ETFDto", "BARDto", "TGDto", "BSVDto"], ids.Select(id => l.Single(v => v.Id == id).GetType().Name));
+        Assert.Equal((3m, 2.75m), (((FondsDto)l.Single(v => v is AFDto)).Gesellschaften, ((ZinsprodukteDto)l.Single(v => v is TGDto)).Zinssatz));
+    }
 }
