@@ -1,9 +1,35 @@
--- RentAnspruch: the statutory pension entitlements of a person.
+-- RentAnspruch: the statutory pension entitlements of a person; as a GRV contract its ID is the contract's.
 CREATE TABLE RentAnspruch (
     ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
     Person decimal(18,0),
     Volle_Erwerbsminderungsrente money,
     Halbe_Erwerbsminderungsrente money,
     Kleine_Witwenrente money,
-    Grosse_Witwenrente money
+    Grosse_Witwenrente money,
+    RA_DatumVon datetime,
+    RA_DatumBis datetime,
+    RA_Rente money,
+    RA_PersonArt int,
+    RA_LastUpdate datetime,
+    RA_EUBUWartezeit int,
+    RA_Steigerung decimal(9,4),
+    RA_Rentenart nvarchar(50),
+    RA_Entgeltpunkte decimal(9,4),
+    RA_EinzahlungBis datetime,
+    RA_Bemerkung nvarchar(max),
+    DatumVon nvarchar(20),
+    Renten_Kuenftig money,
+    Renten_Erreicht money,
+    Rentenwert money,
+    Rentenanpasssungssatz1 decimal(9,4),
+    Rentenanpasssungsbetrag1 money,
+    Rentenanpasssungssatz2 decimal(9,4),
+    Rentenanpasssungsbetrag2 money,
+    Entgeltpunkte decimal(9,4),
+    EMBUWartezeiterfuellt nvarchar(20),
+    EinzahlungenBis nvarchar(20),
+    Halbwaisenrente money,
+    Vollwaisenrente money,
+    Username nvarchar(128),
+    Updatedatum datetime
 );

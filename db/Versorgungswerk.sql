@@ -1,4 +1,4 @@
--- Versorgungswerk: the pension entitlements of a person from a professional pension fund, from AbDatum.
+-- Versorgungswerk: the pension entitlements of a person from a professional pension fund, from AbDatum; as a contract its ID is the contract's.
 CREATE TABLE Versorgungswerk (
     ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
     Person decimal(18,0),
@@ -6,5 +6,21 @@ CREATE TABLE Versorgungswerk (
     Volle_Erwerbsminderungsrente money,
     Halbe_Erwerbsminderungsrente money,
     Kleine_Witwenrente money,
-    Grosse_Witwenrente money
+    Grosse_Witwenrente money,
+    Nummer nvarchar(50),
+    Versorgungswerke decimal(18,0),
+    Art nvarchar(50),
+    Monatsrente money,
+    BisDatum datetime,
+    Beitrag money,
+    Arbeitnehmerbeitrag money,
+    Arbeitgeberbeitrag money,
+    AnteilNachgelagertSteuer decimal(5,2),
+    Halbwaisenrente money,
+    Vollwaisenrente money,
+    Bemerkung nvarchar(max),
+    PO_Bemerkung nvarchar(max),
+    Memo nvarchar(max),
+    Username nvarchar(128),
+    Updatedatum datetime
 );

@@ -230,12 +230,12 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 			const string q =
 				"Update RentAnspruch SET RA_DatumVon=@RADatumVon,RA_DatumBis=@DatumBis,RA_Rente=@Rente,RA_PersonArt=@PersonArt,RA_LastUpdate=@LastUpdate,Person=@Person,RA_EUBUWartezeit=@EUBUWartezeit," +
 				"RA_Steigerung=@Steigerung,RA_Rentenart=@Rentenart,RA_Entgeltpunkte=@RAEntgeltpunkte,RA_EinzahlungBis=@EinzahlungBis,RA_Bemerkung=@RABemerkung,Username=@Username,Updatedatum=GETDATE(),DatumVon=@DatumVon," +
-				"VolleErwerbsminderungsrente=@VolleErwerbsminderungsrente,HalbeErwerbsminderungsrente=@HalbeErwerbsminderungsrente,RentenKuenftig=@RentenKuenftig,RentenErreicht=@RentenErreicht,Rentenwert=@Rentenwert,Rentenanpasssungssatz1=@Rentenanpasssungssatz1," +
-				"Rentenanpasssungsbetrag1=@Rentenanpasssungsbetrag1,Rentenanpasssungssatz2=@Rentenanpasssungssatz2,Rentenanpasssungsbetrag2=@Rentenanpasssungsbetrag2,Entgeltpunkte=@Entgeltpunkte,KleineWitwenrente=@KleineWitwenrente,GrosseWitwenrente=@GrosseWitwenrente," +
+				"Volle_Erwerbsminderungsrente=@VolleErwerbsminderungsrente,Halbe_Erwerbsminderungsrente=@HalbeErwerbsminderungsrente,Renten_Kuenftig=@RentenKuenftig,Renten_Erreicht=@RentenErreicht,Rentenwert=@Rentenwert,Rentenanpasssungssatz1=@Rentenanpasssungssatz1," +
+				"Rentenanpasssungsbetrag1=@Rentenanpasssungsbetrag1,Rentenanpasssungssatz2=@Rentenanpasssungssatz2,Rentenanpasssungsbetrag2=@Rentenanpasssungsbetrag2,Entgeltpunkte=@Entgeltpunkte,Kleine_Witwenrente=@KleineWitwenrente,Grosse_Witwenrente=@GrosseWitwenrente," +
 				"EMBUWartezeiterfuellt=@EMBUWartezeiterfuellt,EinzahlungenBis=@EinzahlungenBis,Halbwaisenrente=@Halbwaisenrente,Vollwaisenrente=@Vollwaisenrente " +
-				"WHERE RentAnspruchID=@ID";
-			// This row is keyed by RentAnspruchID, unlike the policy-reference keys used for the
-			// other contract types.
+				"WHERE ID=@ID";
+			// This row is keyed by its own ID, the contract id, unlike the policy-reference keys used
+			// for the other contract types.
 			Connection.ExecuteNonQueryEx(q, Transaction,
 				"@ID", v.Id,
 				"@" + nameof (v.RADatumVon), v.RADatumVon,

@@ -74,12 +74,19 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 					"@UV_VorvertragGekuendigtDurch", v.VorvertragGekuendigtDurch
 			});
 
+		/// <summary>
+		/// Same IDENTITY_INSERT ON/OFF pairing as Beamtenversorgung: the row keeps the contract's ID, under
+		/// which GetGrv and SaveGRV find it.
+		/// </summary>
 		private void CreateGRV(GRVDto v) => BJ.DB.IDbConnectionExtension.ExecuteNonQueryEx(Connection,
-			"INSERT INTO RentAnspruch ( RA_DatumVon, RA_DatumBis, RA_Rente, RA_PersonArt, RA_LastUpdate, Person, RA_EUBUWartezeit, RA_Steigerung, RA_Rentenart, RA_Entgeltpunkte, RA_EinzahlungBis, RA_Bemerkung, DatumVon, Volle_Erwerbsminderungsrente, Halbe_Erwerbsminderungsrente, Renten_Kuenftig, Renten_Erreicht, Rentenwert, Rentenanpasssungssatz1, Rentenanpasssungsbetrag1, Rentenanpasssungssatz2, Rentenanpasssungsbetrag2, Entgeltpunkte, Kleine_Witwenrente, Grosse_Witwenrente, EMBUWartezeiterfuellt, EinzahlungenBis, Halbwaisenrente, Vollwaisenrente) " +
-			"VALUES(@RA_DatumVon, @DatumBis, @Rente, @PersonArt, @LastUpdate, @Person, @EUBUWartezeit, @Steigerung, @Rentenart, @RAEntgeltpunkte, @EinzahlungBis, @Bemerkung, @DatumVon, @VolleErwerbsminderungsrente, @HalbeErwerbsminderungsrente, @RentenKuenftig, @RentenErreicht, @Rentenwert, @Rentenanpasssungssatz1, @Rentenanpasssungsbetrag1, @Rentenanpasssungssatz2, @Rentenanpassungsbetrag2, @Entgeltpunkte, @KleineWitwenrente, @GrosseWitwenrente, @EMBUWartezeiterfuellt, @EinzahlungenBis, @Halbwaisenrente, @Vollwaisenrente)",
+			"SET IDENTITY_INSERT RentAnspruch ON; " +
+			"INSERT INTO RentAnspruch (ID, RA_DatumVon, RA_DatumBis, RA_Rente, RA_PersonArt, RA_LastUpdate, Person, RA_EUBUWartezeit, RA_Steigerung, RA_Rentenart, RA_Entgeltpunkte, RA_EinzahlungBis, RA_Bemerkung, DatumVon, Volle_Erwerbsminderungsrente, Halbe_Erwerbsminderungsrente, Renten_Kuenftig, Renten_Erreicht, Rentenwert, Rentenanpasssungssatz1, Rentenanpasssungsbetrag1, Rentenanpasssungssatz2, Rentenanpasssungsbetrag2, Entgeltpunkte, Kleine_Witwenrente, Grosse_Witwenrente, EMBUWartezeiterfuellt, EinzahlungenBis, Halbwaisenrente, Vollwaisenrente) " +
+			"VALUES(@ID, @RA_DatumVon, @DatumBis, @Rente, @PersonArt, @LastUpdate, @Person, @EUBUWartezeit, @Steigerung, @Rentenart, @RAEntgeltpunkte, @EinzahlungBis, @Bemerkung, @DatumVon, @VolleErwerbsminderungsrente, @HalbeErwerbsminderungsrente, @RentenKuenftig, @RentenErreicht, @Rentenwert, @Rentenanpasssungssatz1, @Rentenanpasssungsbetrag1, @Rentenanpasssungssatz2, @Rentenanpassungsbetrag2, @Entgeltpunkte, @KleineWitwenrente, @GrosseWitwenrente, @EMBUWartezeiterfuellt, @EinzahlungenBis, @Halbwaisenrente, @Vollwaisenrente); " +
+			"SET IDENTITY_INSERT RentAnspruch OFF",
 			Transaction,
 			new object[]
 			{
+				"@ID", v.Id,
 				"@RA_DatumVon", v.RADatumVon,
 				"@DatumBis", v.DatumBis,
 				"@Rente", v.Rente,

@@ -12,21 +12,21 @@ public class KLVDto : VertragsDto
         Riester,
         Ruerup,
         VWL,
-        bAV,
+        bAV = BAV,
     }
 
     public class FoerderungBAV
     {
         public enum Durchfuehrungswege
         {
-            DirektVers,
-            Direktversicherung363,
-            Direktversicherung40b,
-            Direktzusage,
-            Pensionsfonds363,
-            Pensionskasse,
-            Pensionskasse363,
-            Unterstuetzungskasse,
+            Pensionskasse363 = 1,
+            Direktversicherung40b = 2,
+            Unterstuetzungskasse = 3,
+            Pensionsfonds363 = 4,
+            Direktzusage = 5,
+            Direktversicherung363 = 6,
+            Pensionskasse = Pensionskasse363,
+            DirektVers = Direktversicherung40b,
         }
 
         public decimal? Anspruch_AR { get; set; }

@@ -1,0 +1,25 @@
+-- Beamtenversorgung: a civil servant's pension entitlements; as a contract its ID is the contract's.
+CREATE TABLE Beamtenversorgung (
+    ID decimal(18,0) IDENTITY(1,1) PRIMARY KEY,
+    Person decimal(18,0),
+    Laufbahn nvarchar(50),
+    Besoldungsalter decimal(18,2),
+    Altersgrenze decimal(18,2),
+    Besoldungsordnung nvarchar(10),
+    Besoldungsgruppe decimal(18,2),
+    Dienstaltersstufe decimal(18,2),
+    Familienzuschlag decimal(18,2),
+    RuhegehaltsZulage decimal(18,2),
+    Ueberleitungszulage decimal(18,2),
+    NichtRuheZulagen decimal(18,2),
+    RuhegehaltMonatlich decimal(18,2),
+    RuhegehaltMonatlichSoll decimal(18,2),
+    JahreVollzeit decimal(18,2),
+    JahreTeilzeit decimal(18,2),
+    JahreTeilzeitSatz decimal(18,2),
+    JahreVollzeitSoll decimal(18,2),
+    JahreTeilzeitSoll decimal(18,2),
+    JahreTeilzeitSatzSoll decimal(18,2),
+    Bezugsanspruch decimal(18,2),
+    PO_Bemerkung nvarchar(max)
+);

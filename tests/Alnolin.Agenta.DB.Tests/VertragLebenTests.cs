@@ -1,0 +1,137 @@
+using Alnolin.Agenta.Shared;
+using Alnolin.Agenta.Vertrag;
+using Alnolin.Shared;
+using BJ.DB;
+using Xunit;
+using Status = Alnolin.Agenta.Vertrag.VertragsstatusDto.Vertragsstatus;
+using Riester = Alnolin.Agenta.Vertrag.FrvRvDto.FoerderungRiester.Foerderungsberechtigungen;
+
+namespace Alnolin.Agenta.DB.Tests;
+
+/// <summary>Contracts of the life and pension lines: created (Update with Id 0), loaded and saved through their DetailsCreator paths.</summary>
+public class VertragLebenTests : ServiceTest
+{
+    static readonly string[] Sparten = ["BLV", "FRS", "FRV", "KLV", "RLV", "EUV", "GFV", "SG", "BV", "GRV", "FLV", "Beamtenversorgung", "Versorgungswerk"];
+    readonly VertragsService svc;
+
+    public VertragLebenTests()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
+            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
+            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES " + string.Join(",", Sparten.Select((s, i) => $"({30 + i}, '{s}', 'Tarif {s}', 3)")) + ";"
+            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
+        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
+        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
+    }
+
+    static T Neu<T>(T v) where T : VertragsDto
+    {
+        var sparte = typeof(T).Name[..^3];
+        (v.VertraegeKID, v.VNID, v.ProduktID, v.GesellschaftsId, v.AV1ID) = (20, 21, 30 + Array.FindIndex(Sparten, s => s.Equals(sparte, StringComparison.OrdinalIgnoreCase)), 3, 1);
+        (v.Beginndatum, v.EndeDatum, v.Antragsdatum) = (new DateTime(2025, 1, 1), new DateTime(2045, 1, 1), new DateTime(2024, 12, 1));
+        (v.Zahlweise, v.Beitrag, v.Einheiten, v.Vertragsstatus, v.Policenummer) = (Zahlweisen.Monatlich, 99.5m, 1, Status.Antrag, "LV-1");
+        return v;
+    }
+
+    static FLVZusaetze Fonds(string wkn, decimal anteil, FLVZusaetze.eFondsnutzung n = FLVZusaetze.eFondsnutzung.Freifonds) => new() { WKN_ISIN = wkn, Wertpapiername = "Fonds " + wkn, Anteil = anteil, Fondsnutzung = n };
+    static string Fonds(IEnumerable<FLVZusaetze> l) => string.Join(";", l.OrderBy(f => f.WKN_ISIN).Select(f => $"{f.WKN_ISIN}/{f.Wertpapiername}/{f.Anteil:0.00}/{f.Fondsnutzung}"));
+    static BUZ Buz(decimal rente) => new() { Rente = rente, Beruf = "Tischler", Gruppe = "2", Beitragsanteil = 12.5m, Risikozeit = new DateTime(2050, 1, 1), Leistungszeit = new DateTime(2052, 1, 1) };
+    static object? B(BUZ? b) => b is null ? null : (b.Rente, b.Beruf, b.Gruppe, b.Beitragsanteil, b.Risikozeit, b.Leistungszeit);
+    static object? L(VerbundeneLeben? l) => l is null ? null : (l.VN, l.VP, l.BeguenstigtTod);
+
+    /// <summary>Per line: a new contract with its own fields, a change of them, and the fields compared.</summary>
+    static (Func<VertragsDto> Neu, Action<VertragsDto> Aendern, Func<VertragsDto, object> Felder) Fall(string sparte) => sparte switch
+    {
+        "BLV" => (() => Neu(new BLVDto { Versicherungssumme = 500_000, Selbstbeteiligung = 250, Risikoorte = [1, 2] }),
+            v => { var d = (BLVDto)v; (d.Versicherungssumme, d.Risikoorte) = (600_000, [2, 3]); },
+            v => v is BLVDto d ? (d.Versicherungssumme, d.Selbstbeteiligung, string.Join(",", d.Risikoorte.Order())) : v),
+        "FRS" => (() => Neu(new FRSDto { Versicherungssumme = 300_000, VersichertesRisiko = 2, AnzMitarbeiterVollzeit = 5, AnzMitarbeiterTeilzeit = 1, Jahresumsatz = 1_000_000, Selbstbehalt = 150, Bedingungswerk = "ARB 24", WeiterePrivatRS_GF = "GF privat", AnzahlPKW = 3, AnzahlLKW = 1, AnzahlAnhaenger = 0, Inkassodienstleistung = true, RechtsberatungTelefonisch = false, Betriebsarten = [4, 5] }),
+            v => { var d = (FRSDto)v; (d.VersicherungssummeUnbegrenzt, d.Versicherungssumme, d.AnzahlPKW, d.Betriebsarten) = (true, null, 4, [5]); },
+            v => v is FRSDto d ? (d.Versicherungssumme, d.VersicherungssummeUnbegrenzt, d.VersichertesRisiko, d.AnzMitarbeiterVollzeit, d.Jahresumsatz, d.Bedingungswerk, d.WeiterePrivatRS_GF, d.AnzahlPKW, d.Inkassodienstleistung, d.RechtsberatungTelefonisch, string.Join(",", d.Betriebsarten.Order())) : v),
+        "FRV" => (() => Neu(new FRVDto
+        {
+            VP = 21, BeguenstigtTod = 22, Foerderungsart = FrvRvDto.Foerderungsarten.Riester, Riester = new() { Foerderungsberechtigt = Riester.SelbstPartner, Beitragsbestimmung = 2 },
+            BeginnZahlung = 50, GarRente = 700, Rendite = 3.5m, Verwendungszweck = "Alter", BUZAktiv = true, BUZ = Buz(900),
+            FreieFonds = [Fonds("A0RPWH", 60)], Wertsicherungsfonds = [Fonds("WS0001", 40, FLVZusaetze.eFondsnutzung.Wertsicherungsfonds)],
+        }),
+            v => { var d = (FRVDto)v; (d.GarRente, d.FreieFonds[0].Anteil, d.Riester!.Foerderungsberechtigt, d.BUZAktiv, d.BUZ) = (750, 55, Riester.UeberEhepartner, false, null); d.Wertsicherungsfonds.Clear(); },
+            v => v is FRVDto d ? (d.Foerderungsart, d.Riester?.Foerderungsberechtigt, d.Riester?.Beitragsbestimmung, d.VP, d.BeguenstigtTod, d.BeginnZahlung, d.GarRente, d.Rendite, d.Verwendungszweck, d.BUZAktiv, B(d.BUZ), Fonds(d.FreieFonds), Fonds(d.Wertsicherungsfonds)) : v),
+        "KLV" => (() => Neu(new KLVDto
+        {
+            VersPerson = 21, BeguenstigtTod = 22, Foerderungsart = KLVDto.Foerderungsarten.BAV, BeginnZahlung = 100, VersSumme = 50_000, BruttoBeitrag = 80, UZV = true, UZVSumme = 10_000,
+            BAV = new() { Durchfuehrungsweg = KLVDto.FoerderungBAV.Durchfuehrungswege.Direktzusage, Finanzierungdurch = "AG", Anspruch_AR = 400, Fondsname = "F1", Hybridprodukt = true },
+            BUZ = true, BUZ_Rente = 600, BUZ_Befreiung = true, BUZ_Risikozeit = new DateTime(2050, 1, 1), Ueberschuss = "Bonus", Verwendungszweck = "Alter",
+        }),
+            v => { var d = (KLVDto)v; (d.Foerderungsart, d.BAV, d.VersSumme, d.BUZ, d.BUZ_Rente, d.BUZ_Befreiung, d.BUZ_Risikozeit) = (KLVDto.Foerderungsarten.Riester, null, 55_000, false, null, null, null); d.Riester = new() { Foerderungsberechtigt = 1, Beitragsbestimmung = 2, Aufbauphase = true, BeginnZahlung = 175 }; },
+            v => v is KLVDto d ? (d.Foerderungsart, d.BAV is { } b ? (b.Durchfuehrungsweg, b.Finanzierungdurch, b.Anspruch_AR, b.Fondsname, b.Hybridprodukt) : (object?)null, d.Riester is { } r ? (r.Foerderungsberechtigt, r.Beitragsbestimmung, r.Aufbauphase, r.BeginnZahlung) : (object?)null,
+                d.VersPerson, d.BeguenstigtTod, d.BeginnZahlung, d.VersSumme, d.BruttoBeitrag, d.UZV, d.UZVSumme, (d.BUZ, d.BUZ_Rente, d.BUZ_Befreiung, d.BUZ_Risikozeit), d.Ueberschuss, d.Verwendungszweck) : v),
+        "RLV" => (() => Neu(new RLVDto
+        {
+            VP = 21, BeguenstigtTod = 22, VersSumme = 100_000, BruttoBeitrag = 15.5m, AnzahlKinder = 2, TFVerlauf = "linear", Ueberschuss = "Verrechnung", Foerderungsart = "Privat", FondsName = "", FondsTyp = "",
+            Verwendungszweck = "Kredit", RentenDynamik = 0, BUZ = Buz(500), VerbundeneLeben = new() { VN = 21, VP = 22, BeguenstigtTod = 21 }, VerssummeDD = 50_000,
+        }),
+            v => { var d = (RLVDto)v; (d.VersSumme, d.BUZ, d.VerbundeneLeben) = (120_000, null!, null!); },
+            v => v is RLVDto d ? (d.VP, d.BeguenstigtTod, d.VersSumme, d.BruttoBeitrag, d.AnzahlKinder, d.TFVerlauf, d.Ueberschuss, d.Foerderungsart, d.Verwendungszweck, B(d.BUZ), L(d.VerbundeneLeben), d.VerssummeDD) : v),
+        "EUV" => (() => Neu(new EUVDto { Versperson = 21, BruttoBeitrag = 30, Tarifart = 2, BUZLst = new DateTime(2050, 1, 1), BUZRente = 1200, BUZRisiko = 10, BUZGruppe = "B", BUZBeruf = "Koch", Rentensteigerung = 2, Ueberschuss = "Bonus" }),
+            v => { var d = (EUVDto)v; (d.BUZRente, d.Tarifart) = (1300, 3); },
+            v => v is EUVDto d ? (d.Versperson, d.BruttoBeitrag, d.Tarifart, d.BUZLst, d.BUZRente, d.BUZRisiko, d.BUZGruppe, d.BUZBeruf, d.Rentensteigerung, d.Ueberschuss) : v),
+        "GFV" => (() => Neu(new GFVDto
+        {
+            VP = 21, BruttoBeitrag = 45, LeistungBis = new DateTime(2055, 1, 1), Rente = 1500, Risikozuschlag = 5, Risikogruppe = "1", Beruf = "Arzt", Rendite = 4.25m, FondsTyp = "Aktien",
+            Investmentguthaben = 12_000.5m, InvestmentguthabenVom = new DateTime(2025, 6, 30), Ueberschussverwendung = "Fonds", Positionen = [Fonds("DE0001", 100)],
+        }),
+            v => { var d = (GFVDto)v; (d.Rente, d.Positionen[0].Anteil) = (1600, 70); d.Positionen.Add(Fonds("DE0002", 30)); },
+            v => v is GFVDto d ? (d.VP, d.BruttoBeitrag, d.LeistungBis, d.Rente, d.Risikozuschlag, d.Risikogruppe, d.Beruf, d.Rendite, d.FondsTyp, d.Investmentguthaben, d.InvestmentguthabenVom, d.Ueberschussverwendung, Fonds(d.Positionen)) : v),
+        "SG" => (() => Neu(new SGDto
+        {
+            VP1 = 21, BeguenstigtTod = 22, BruttoBeitrag = 20, GarRente = 300, TFVerlauf = "fallend", AnzahlKinder = 1, RentenDynamik = 1, VersSumme = 80_000, Ueberschuss = "Bonus", UZV = true, UZV_Summe = 5000,
+            BUZ = Buz(700), VerbundeneLeben = new() { VN = 21, VP = 22, BeguenstigtTod = 21 },
+        }),
+            v => { var d = (SGDto)v; (d.GarRente, d.VerbundeneLeben, d.UZV) = (350, null!, false); },
+            v => v is SGDto d ? (d.VP1, d.BeguenstigtTod, d.BruttoBeitrag, d.GarRente, d.TFVerlauf, d.AnzahlKinder, d.RentenDynamik, d.VersSumme, d.Ueberschuss, d.UZV, d.UZV_Summe, B(d.BUZ), L(d.VerbundeneLeben)) : v),
+        "BV" => (() => Neu(new BVDto { VPID = 21, VP = "Max Muster", Tarifart = 1, BruttoBeitrag = 25, BUZLst = new DateTime(2050, 1, 1), BUZRente = 800, BUZBeruf = "Pilot", BUZGruppe = "3", BUZRisiko = 15, Ueberschuss = "Bar", Rentensteigerung = 1 }),
+            v => { var d = (BVDto)v; (d.VPID, d.VP, d.BUZRente) = (22, "Erika Muster", 850); },
+            v => v is BVDto d ? (d.VPID, d.VP, d.Tarifart, d.BruttoBeitrag, d.BUZLst, d.BUZRente, d.BUZBeruf, d.BUZGruppe, d.BUZRisiko, d.Ueberschuss, d.Rentensteigerung) : v),
+        "GRV" => (() => Neu(new GRVDto
+        {
+            RADatumVon = new DateTime(2020, 1, 1), Rente = 1100, Rentenart = "Altersrente", DatumVon = "01.2020", Entgeltpunkte = 30.5m, VolleErwerbsminderungsrente = 900, HalbeErwerbsminderungsrente = 450,
+            KleineWitwenrente = 300, GrosseWitwenrente = 600, Halbwaisenrente = 100, EMBUWartezeiterfuellt = "ja", EinzahlungenBis = "2040", Rentenanpasssungssatz1 = 2.5m, RABemerkung = "Bescheid 2024",
+        }),
+            v => { var d = (GRVDto)v; (d.Rente, d.KleineWitwenrente, d.RentenKuenftig) = (1200, 350, 1500); },
+            v => v is GRVDto d ? (d.VNID, d.RADatumVon, d.Rente, d.Rentenart, d.DatumVon, d.Entgeltpunkte, d.VolleErwerbsminderungsrente, d.HalbeErwerbsminderungsrente, (d.KleineWitwenrente, d.GrosseWitwenrente, d.Halbwaisenrente, d.RentenKuenftig), d.EMBUWartezeiterfuellt, d.EinzahlungenBis, d.Rentenanpasssungssatz1, d.RABemerkung) : v),
+        "FLV" => (() => Neu(new FLVDto
+        {
+            Versperson = 21, BeguenstigtTod = 22, Foerderungsart = "Privat", TFSumme = 20_000, Dynamik = 3, BUZ = true, BUZ_Rente = 400, BUZ_Beitragsbefreiung = true, BUZ_Risikozuschlag = 10,
+            FondsTyp = "Misch", FondsName = "Global", Rendite = 5, UZV = 1, Verwendungszweck = "Rente", BeginnZahlung = 25, Fonds = [Fonds("LU0001", 50), Fonds("LU0002", 50)],
+        }),
+            v => { var d = (FLVDto)v; (d.TFSumme, d.Fonds) = (25_000, []); },
+            v => v is FLVDto d ? (d.Versperson, d.BeguenstigtTod, d.Foerderungsart, d.TFSumme, d.Dynamik, (d.BUZ, d.BUZ_Rente, d.BUZ_Beitragsbefreiung, d.BUZ_Risikozuschlag), d.FondsTyp, d.FondsName, d.Rendite, d.UZV, d.Verwendungszweck, d.BeginnZahlung, Fonds(d.Fonds)) : v),
+        "Beamtenversorgung" => (() => Neu(new BeamtenversorgungDto { Person = 21, Laufbahn = "gehoben", Besoldungsalter = 45, Altersgrenze = 67, Besoldungsordnung = "A", Besoldungsgruppe = 11, RuhegehaltMonatlich = 3000, JahreVollzeit = 20, JahreTeilzeit = 5, JahreTeilzeitSatz = 0.5m, POBemerkung = "Stand 2024" }),
+            v => { var d = (BeamtenversorgungDto)v; (d.RuhegehaltMonatlich, d.Laufbahn) = (3200, "höher"); },
+            v => v is BeamtenversorgungDto d ? (d.Person, d.Laufbahn, d.Besoldungsalter, d.Altersgrenze, d.Besoldungsordnung, d.Besoldungsgruppe, d.RuhegehaltMonatlich, d.JahreVollzeit, d.JahreTeilzeit, d.JahreTeilzeitSatz, d.POBemerkung) : v),
+        "Versorgungswerk" => (() => Neu(new VersorgungswerkDto { Person = 21, Nummer = "VW-1", Versorgungswerke = 5, Art = "Ärzte", Monatsrente = 2500, AbDatum = new DateTime(2050, 1, 1), BisDatum = new DateTime(2070, 1, 1), Beitrag = 900, KleineWitwenrente = 700, Bemerkung = "b", POBemerkung = "p", Memo = "m" }),
+            v => { var d = (VersorgungswerkDto)v; (d.Monatsrente, d.Memo) = (2600, "neu"); },
+            v => v is VersorgungswerkDto d ? (d.Person, d.Nummer, d.Versorgungswerke, d.Art, d.Monatsrente, d.AbDatum, d.BisDatum, d.Beitrag, d.KleineWitwenrente, d.Bemerkung, d.POBemerkung, d.Memo) : v),
+        _ => throw new ArgumentException(sparte),
+    };
+
+    public static TheoryData<string> Linien => [.. Sparten];
+
+    [Theory, MemberData(nameof(Linien))]
+    public async Task A_contract_of_the_line_reads_back_what_was_created_and_what_was_saved(string sparte)
+    {
+        var (neu, aendern, felder) = Fall(sparte);
+        var v = neu();
+        var erstellt = await svc.Update(v);
+        Assert.Equal((1m, sparte, "Max Muster"), (erstellt.Id, erstellt.Sparte, erstellt.VN));
+        Assert.Equal(felder(v), felder(erstellt));
+
+        var geladen = (await svc.GetSingle(erstellt.Id))!;
+        aendern(geladen);
+        geladen.Beitrag = 120;
+        var gespeichert = await svc.Update(geladen);
+        Assert.Equal(120m, gespeichert.Beitrag);
+        Assert.Equal(felder(geladen), felder(gespeichert));
+        Assert.NotEqual(felder(v), felder(gespeichert));
+    }
+}
