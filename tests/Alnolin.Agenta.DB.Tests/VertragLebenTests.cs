@@ -134,4 +134,78 @@ public class VertragLebenTests : ServiceTest
         Assert.Equal(felder(geladen), felder(gespeichert));
         Assert.NotEqual(felder(v), felder(gespeichert));
     }
+
+    /// <summary>Per rule, named by the field key its refusal names: the line and the change that breaks the rule (the pension checks of ValidateFrvRv that RV tests already are left out).</summary>
+    static readonly Dictionary<string, (string Sparte, Action<VertragsDto> Brechen)> Regeln = new()
+    {
+        ["Beitragsdynamik"] = ("FRV", v => ((FRVDto)v).Dynamik = 2.5m),
+        ["Rente"] = ("FRV", v => ((FRVDto)v).BUZ!.Rente = -1),
+        ["Fondsposition 2"] = ("FRV", v => ((FRVDto)v).Wertsicherungsfonds[0].Anteil = 10_000),
+        ["Zusage Witwenrente"] = ("KLV", v => ((KLVDto)v).BAV!.Anspruch_HR = 1.005m),
+        ["BU-Beitragsanteil"] = ("KLV", v => ((KLVDto)v).BUZ_Beitragsanteil = -1),
+        ["BeguenstigtTod"] = ("RLV", v => ((RLVDto)v).BeguenstigtTod = 21),
+        ["Überschuss"] = ("EUV", v => ((EUVDto)v).Ueberschuss = new string('x', 31)),
+        ["Bruttobeitrag"] = ("BV", v => ((BVDto)v).BruttoBeitrag = 25.1234m),
+        ["Risikozuschlag (GFV)"] = ("GFV", v => ((GFVDto)v).Risikozuschlag = 5.5m),
+        ["Rendite"] = ("GFV", v => ((GFVDto)v).Rendite = 1000),
+        ["Verlauf"] = ("SG", v => ((SGDto)v).TFVerlauf = new string('x', 31)),
+        ["Todesfallbezug"] = ("FLV", v => ((FLVDto)v).BeguenstigtTod = 21),
+        ["Risikozuschlag (FLV)"] = ("FLV", v => ((FLVDto)v).BUZ_Risikozuschlag = 2.5m),
+        ["Versicherungssumme"] = ("FRS", v => ((FRSDto)v).VersicherungssummeUnbegrenzt = true),
+        ["AnzahlPKW"] = ("FRS", v => ((FRSDto)v).AnzahlPKW = -1),
+    };
+
+    public static TheoryData<string> RegelNamen => [.. Regeln.Keys];
+
+    int Anzahl(string tabelle) => (int)Connection.ExecuteEx($"SELECT COUNT(*) FROM {tabelle}", null)!;
+
+    [Theory, MemberData(nameof(RegelNamen))]
+    public async Task A_contract_breaking_a_rule_of_its_line_is_refused_and_nothing_of_it_is_written(string regel)
+    {
+        var (sparte, brechen) = Regeln[regel];
+        var v = Fall(sparte).Neu();
+        brechen(v);
+        var e = await Assert.ThrowsAsync<ValidationException>(() => svc.Update(v));
+        Assert.Equal(regel.Split(" (")[0], e.Key);
+        Assert.Equal((0, 0, 0, 0), (Anzahl("Vertraege"), Anzahl("VersLV"), Anzahl("FLVZusaetze"), Anzahl("versFRS")));
+    }
+
+    [Fact]
+    public async Task A_refused_save_leaves_the_stored_contract_and_its_fund_positions_as_they_were()
+    {
+        var g = (GFVDto)await svc.Update(Fall("GFV").Neu());
+        (g.Rente, g.Positionen[0].Anteil) = (1700, 12.345m);
+        Assert.Equal("Fondsposition 1", (await Assert.ThrowsAsync<ValidationException>(() => svc.Update(g))).Key);
+        var geladen = (GFVDto)(await svc.GetSingle(g.Id))!;
+        Assert.Equal((1500m, 100m), (geladen.Rente, geladen.Positionen.Single().Anteil));
+
+        // Without a position list (null) the stored positions stay; the position keeps its key.
+        var id = geladen.Positionen[0].ID;
+        (geladen.Rente, geladen.Positionen) = (1800, null!);
+        var gespeichert = (GFVDto)await svc.Update(geladen);
+        Assert.Equal((1800m, id), (gespeichert.Rente, gespeichert.Positionen.Single().ID));
+    }
+
+    [Fact]
+    public async Task Riester_and_company_pension_data_are_kept_only_for_their_funding_type_and_path()
+    {
+        // Riester data of a contract funded otherwise are not stored.
+        var frv = (FRVDto)Fall("FRV").Neu();
+        frv.Foerderungsart = FrvRvDto.Foerderungsarten.Private;
+        frv = (FRVDto)await svc.Update(frv);
+        Assert.Equal((FrvRvDto.Foerderungsarten.Private, (FrvRvDto.FoerderungRiester?)null), (frv.Foerderungsart, frv.Riester));
+        Assert.Equal(DBNull.Value, Connection.ExecuteEx("SELECT LV_RiesterBerecht FROM VersLV WHERE LV_PoliceRef=@ID", null, "@ID", frv.Id));
+
+        // Company pension (bAV = BAV): only the fields of the chosen path are read back.
+        (frv.Foerderungsart, frv.BAV) = (FrvRvDto.Foerderungsarten.bAV, new() { Durchfuehrungsweg = FrvRvDto.FoerderungBAV.Durchfuehrungswege.Direktversicherung_40b, Pauschsteuer = true, PauschSteuerzahlt = "AG", Anspruch_AR = 300 });
+        frv = (FRVDto)await svc.Update(frv);
+        Assert.Equal((FrvRvDto.Foerderungsarten.BAV, FrvRvDto.FoerderungBAV.Durchfuehrungswege.Direktversicherung_40b, true, "AG", (decimal?)null),
+            (frv.Foerderungsart, frv.BAV!.Durchfuehrungsweg, frv.BAV.Pauschsteuer, frv.BAV.PauschSteuerzahlt, frv.BAV.Anspruch_AR));
+
+        var klv = (KLVDto)Fall("KLV").Neu();
+        (klv.Foerderungsart, klv.BAV!.Durchfuehrungsweg, klv.BAV.GespaltenesBezugsrecht) = (KLVDto.Foerderungsarten.bAV, KLVDto.FoerderungBAV.Durchfuehrungswege.Unterstuetzungskasse, true);
+        klv = (KLVDto)await svc.Update(klv);
+        Assert.Equal((KLVDto.Foerderungsarten.BAV, KLVDto.FoerderungBAV.Durchfuehrungswege.Unterstuetzungskasse, "AG", (decimal?)null, (string?)null, (bool?)null),
+            (klv.Foerderungsart, klv.BAV!.Durchfuehrungsweg, klv.BAV.Finanzierungdurch, klv.BAV.Anspruch_AR, klv.BAV.Fondsname, klv.BAV.GespaltenesBezugsrecht));
+    }
 }
