@@ -22,6 +22,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
     /// </summary>
     public async Task<VertragsDto> Update(VertragsDto v)
     {
+        NormalizeVertragsdaten(v);
         // Id 0 marks a contract not yet stored: it is inserted through Add.
         if (v.Id == 0) return (await Add(v))!;
         const string q = @"UPDATE Vertraege SET

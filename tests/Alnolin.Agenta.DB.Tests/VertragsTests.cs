@@ -59,6 +59,18 @@ public class VertragsTests : ServiceTest
     }
 
     [Fact]
+    public async Task An_end_before_the_start_is_stored_swapped_on_create_and_on_save()
+    {
+        VertragsDto k = Kfz();
+        (k.Beginndatum, k.EndeDatum) = (new DateTime(2035, 1, 1), new DateTime(2025, 1, 1));
+        k = await svc.Update(k);
+        Assert.Equal((new DateTime(2025, 1, 1), new DateTime(2035, 1, 1)), (k.Beginndatum, k.EndeDatum));
+        (k.Beginndatum, k.EndeDatum) = (new DateTime(2040, 1, 1), new DateTime(2030, 1, 1));
+        k = await svc.Update(k);
+        Assert.Equal((new DateTime(2030, 1, 1), new DateTime(2040, 1, 1)), (k.Beginndatum, k.EndeDatum));
+    }
+
+    [Fact]
     public async Task Contracts_of_several_lines_are_loaded_with_their_details_and_relations()
     {
         var k = await svc.Update(Kfz());
