@@ -9,24 +9,17 @@ namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>Contracts of the investment and savings lines: mandates (VM, DVM), depots with positions (DEP), loans (FIZ, BSD),
 /// building savings (BSV), participations (BET), the funds (over FondsDto) and the interest products (over ZinsprodukteDto).</summary>
-public class VertragAnlageTests : ServiceTest
+public class VertragAnlageTests : VertragsTest
 {
     static readonly string[] Fonds = ["AF", "DF", "GF", "MF", "RF", "SF", "ETF", "GMF", "KRF"];
     static readonly string[] Zins = ["BAR", "FG", "FWP", "KAS", "KTO", "PF", "SPA", "TG"];
     static readonly string[] Sparten = [.. new[] { "VM", "DVM", "DEP", "FIZ", "BSD", "BSV", "BET" }, .. Fonds, .. Zins];
     static readonly DateTime D1 = new(2025, 3, 1), D2 = new(2026, 6, 30);
 
-    readonly VertragsService svc;
-
     public VertragAnlageTests()
     {
-        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
-            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
-            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
         for (int i = 0; i < Sparten.Length; i++)
             Connection.ExecuteNonQueryEx("INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (@ID, @S, @S, 3)", null, "@ID", 100 + i, "@S", Sparten[i]);
-        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
-        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
     }
 
     /// <summary>A new contract of the line, with the line's own fields.</summary>

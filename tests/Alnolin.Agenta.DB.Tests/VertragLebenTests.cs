@@ -9,19 +9,12 @@ using Riester = Alnolin.Agenta.Vertrag.FrvRvDto.FoerderungRiester.Foerderungsber
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>Contracts of the life and pension lines: created (Update with Id 0), loaded and saved through their DetailsCreator paths.</summary>
-public class VertragLebenTests : ServiceTest
+public class VertragLebenTests : VertragsTest
 {
     static readonly string[] Sparten = ["BLV", "FRS", "FRV", "KLV", "RLV", "EUV", "GFV", "SG", "BV", "GRV", "FLV", "Beamtenversorgung", "Versorgungswerk"];
-    readonly VertragsService svc;
-
     public VertragLebenTests()
     {
-        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
-            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
-            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES " + string.Join(",", Sparten.Select((s, i) => $"({30 + i}, '{s}', 'Tarif {s}', 3)")) + ";"
-            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
-        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
-        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
+        Connection.ExecuteNonQuery("INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES " + string.Join(",", Sparten.Select((s, i) => $"({30 + i}, '{s}', 'Tarif {s}', 3)")));
     }
 
     static T Neu<T>(T v) where T : VertragsDto

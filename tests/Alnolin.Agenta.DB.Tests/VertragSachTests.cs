@@ -10,7 +10,7 @@ using Status = Alnolin.Agenta.Vertrag.VertragsstatusDto.Vertragsstatus;
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>Contracts of the property and liability lines: created (Update with Id 0), loaded and saved with their own fields and link lists.</summary>
-public class VertragSachTests : ServiceTest
+public class VertragSachTests : VertragsTest
 {
     static readonly (string Sparte, Func<VertragsDto> Neu)[] Linien =
     [
@@ -21,16 +21,9 @@ public class VertragSachTests : ServiceTest
 
     public static TheoryData<string> Sparten => new(Linien.Select(l => l.Sparte));
 
-    readonly VertragsService svc;
-
     public VertragSachTests()
     {
-        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
-            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
-            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES " + string.Join(", ", Linien.Select((l, i) => $"({30 + i}, '{l.Sparte}', 'Tarif {l.Sparte}', 3)")) + ";"
-            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max')");
-        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
-        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
+        Connection.ExecuteNonQuery("INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES " + string.Join(", ", Linien.Select((l, i) => $"({30 + i}, '{l.Sparte}', 'Tarif {l.Sparte}', 3)")));
     }
 
     static VertragsDto Neu(string sparte, int seed = 1)

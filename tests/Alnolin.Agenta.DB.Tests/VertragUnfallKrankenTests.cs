@@ -8,21 +8,14 @@ namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>Contracts of the accident lines (GUV, PUV), the private health lines (KVA, KVB, KVV, KVZ, KPZ, KVP) and the lines
 /// without details (DL, WS, SV, 041, IMO, MI, SO, IF): created (Update with Id 0), loaded and saved.</summary>
-public class VertragUnfallKrankenTests : ServiceTest
+public class VertragUnfallKrankenTests : VertragsTest
 {
     static readonly string[] Sparten = ["GUV", "PUV", "KVA", "KVB", "KVV", "KVZ", "KPZ", "KVP", "DL", "WS", "SV", "041", "IMO", "MI", "SO", "IF"];
     public static TheoryData<string> Linien => new(Sparten);
-    readonly VertragsService svc;
-
     public VertragUnfallKrankenTests()
     {
-        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
-            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
-            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
         for (int i = 0; i < Sparten.Length; i++)
             Connection.ExecuteNonQuery("INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (@ID, @Sparte, 'Tarif', 3)", null, "@ID", Produkt(Sparten[i]), "@Sparte", Sparten[i]);
-        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
-        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
     }
 
     static decimal Produkt(string sparte) => 100 + Array.IndexOf(Sparten, sparte);

@@ -8,18 +8,11 @@ using Status = Alnolin.Agenta.Vertrag.VertragsstatusDto.Vertragsstatus;
 namespace Alnolin.Agenta.DB.Tests;
 
 /// <summary>Contracts: created (Update with Id 0), loaded and saved for motor (KFZ), pension (RV with BUZ and company pension) and health (GKV).</summary>
-public class VertragsTests : ServiceTest
+public class VertragsTests : VertragsTest
 {
-    readonly VertragsService svc;
-
     public VertragsTests()
     {
-        Connection.ExecuteNonQuery("INSERT INTO Mandanten (ID, Name) VALUES (7, 'Nord'); INSERT INTO Mitarbeiter (ID, Name, Vorname) VALUES (1, 'Berater', 'Bea');"
-            + "INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung) VALUES (3, 'Allsicher AG', 'ALS');"
-            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (11, 'KFZ', 'Auto Komfort', 3), (12, 'RV', 'Rente Plus', 3), (13, 'GKV', 'Gesetzlich', 3), (14, 'XYZ', 'Unbekannt', 3);"
-            + "INSERT INTO Kunden (ID, Nummer, Name, Mitarbeiter) VALUES (20, '1', 'Muster', 1); INSERT INTO Person (ID, Kunden, Name, Vorname) VALUES (21, 20, 'Muster', 'Max'), (22, 20, 'Muster', 'Erika')");
-        User.Current.Rollen.Add(new Rolle { T = Rolle.Typen.Mandant, M = 7 });
-        svc = new VertragsService(Options, new RisikenService(Connection), Connection, User);
+        Connection.ExecuteNonQuery("INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (11, 'KFZ', 'Auto Komfort', 3), (12, 'RV', 'Rente Plus', 3), (13, 'GKV', 'Gesetzlich', 3), (14, 'XYZ', 'Unbekannt', 3)");
     }
 
     static T Neu<T>(T v, decimal produkt) where T : VertragsDto
