@@ -6,6 +6,7 @@ namespace Alnolin.Fib4.Shared;
 public class MitarbeiterMandantenDto : DetailDto
 {
     public decimal Mandant { get; set; }
+    public string? MandantName { get; set; }
     public DateTime Eintritt { get; set; }
     public DateTime Austritt { get; set; }
     public bool Abrechnen { get; set; }

@@ -10,4 +10,8 @@ public class StufenDto : DetailDto
     public DateTime Ende { get; set; }
     public decimal? Prozent { get; set; }
     public bool Teilen { get; set; }
+    public string? Bezeichnung { get; set; }
+    public decimal? Mandant { get; set; }
+    public decimal? SPProzent { get; set; }
+    public decimal? Stornofaktor { get; set; }
 }

@@ -104,6 +104,18 @@ public class MitarbeiterTests : ServiceTest
     }
 
     [Fact]
+    public async Task A_level_brings_its_description_client_and_percentages_and_a_membership_its_client_name()
+    {
+        Connection.Execute("INSERT INTO Karriereplan (ID, Stufe, Bezeichnung, Mandanten) VALUES (5, 3, 'Teamleiter', 20)");
+        Connection.Execute("INSERT INTO Prozente (ID, Stufe, Prozent, BPProzent, Stornoreserve, GueltigAb, GueltigBis) VALUES (1, 5, 55, 20, 10, '20000101', '99991231')");
+        var m = await Neu();
+        m.Stufen.Add(new StufenDto { KarriereplanID = 5, Beginn = Tag, Ende = Ende });
+        var g = await s.Update(m);
+        var st = g.Stufen[0];
+        Assert.Equal(("3 Teamleiter", 20m, 20m, 10m, "Nord"), (st.Bezeichnung, st.Mandant, st.SPProzent, st.Stornofaktor, g.Mandanten[0].MandantName));
+    }
+
+    [Fact]
     public async Task Update_refuses_values_the_database_cannot_hold()
     {
         Connection.Execute("INSERT INTO MitarbZusaetze (Art) VALUES ('Sprache')");
