@@ -193,7 +193,7 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
           JOIN Kunden AS k ON k.ID = kp.KundenID
             AND k.Mitarbeiter IN (" + maids.Concatenate(",") + @")
           JOIN VersLV AS lv ON lv.LV_PoliceRef = v.ID
-            AND NOT lv.LV_Foerderungsart IN('Riester', 'Rürup')
+            AND NOT ISNULL(lv.LV_Foerderungsart, '') IN('Riester', 'Rürup')
           JOIN Produkte AS prod ON prod.ID = v.Produkte
           JOIN Sparten AS s ON s.Nummer = prod.Sparte
             AND s.Gruppe = 'Vorsorge'

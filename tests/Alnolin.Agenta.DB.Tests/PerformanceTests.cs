@@ -38,7 +38,7 @@ public class PerformanceTests : ServiceTest
         Connection.Execute("INSERT INTO BER_Termin (Beratung, Berater, Zeit, Anlass) VALUES (1, 1, DATEADD(DAY, -1, GETDATE()), 'Protokoll')");
         Connection.Execute("INSERT INTO Kundenbesuche (ID, Kunden, Mitarbeiter, Zeit, Art, Grund, Wiedervorlage) VALUES (1, 10, 1, DATEADD(YEAR, -2, GETDATE()), 'Jahresgespräch', NULL, NULL), (2, 10, 1, DATEADD(MONTH, -13, GETDATE()), 'Jahresgespräch', NULL, GETDATE())");
         Connection.Execute("UPDATE Kundenbesuche SET Grund = 'anrufen' WHERE ID = 2");
-        Connection.Execute("INSERT INTO VersLV (LV_PoliceRef, LV_AblaufLst, LV_Foerderungsart) VALUES (20, 500.4, 'keine')");
+        Connection.Execute("INSERT INTO VersLV (LV_PoliceRef, LV_AblaufLst, LV_Foerderungsart) VALUES (20, 500.4, NULL)");
         Connection.Execute("INSERT INTO Vertragsstatus (Vertraege, Status, Datum, Gueltigbis) VALUES (20, 'Vertrag', '20000101', '99991231')");
 
         var kunden = await s.GetKunden(1);
