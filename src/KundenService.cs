@@ -83,6 +83,8 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
         foreach (string strKID in tokens)
         {
             decimal id = decimal.Parse(strKID);
+            // Permitted ids can have no customer row; such an id is left out.
+            if (d_Kunde.Select($"ID={id}").Length == 0) continue;
 
             KundenDto k = AgentaKundenSammler.DtoErstellen(id, d_Kunde, d_Pers, d_Konto, d_Komm, GetDatasDetail);
             k.Berechtigung = berechtigungen[id];

@@ -67,7 +67,7 @@ public class RisikenService : IRisikenService
             {
                 Id = r.Get<decimal>("Id"),
                 AbgeschAusbildung = (Risiken.AbgeschlosseneAusbildung)r.Get<int>("AbgeschAusbildung", 5),
-                Aufsichtfuehrend = r.Get<bool>("Aufsichtfuehrend"),
+                Aufsichtfuehrend = r.Get<bool?>("Aufsichtfuehrend"),
                 Ausbildung = (Risiken.Ausbildungsart)r.Get<int>("Ausbildung", -1),
                 BeruflicheGefahren = r.Get<int>("BeruflicheGefahren"),
                 Erfassungsdatum = r.Get<DateTime>("Erfassungsdatum"),
@@ -79,7 +79,7 @@ public class RisikenService : IRisikenService
                 Hobby = r.Get<int?>("Hobby"),
                 Kirche = r.Get<bool?>("Kirche"),
                 Konfession = r.Get("Konfession"),
-                LeitendTaetig = r.Get<bool>("LeitendTaetig"),
+                LeitendTaetig = r.Get<bool?>("LeitendTaetig"),
                 Motorradfahrer = r.Get<bool>("Motorradfahrer"),
                 Raucher = r.Get<bool>("Raucher"),
                 Abschluss = (Risiken.Schulabschluss)r.Get<int>("Schulabschluss", 0),

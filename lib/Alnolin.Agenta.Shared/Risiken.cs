@@ -32,7 +32,7 @@ public class Risiken
 
     public decimal Id { get; set; }
     public AbgeschlosseneAusbildung AbgeschAusbildung { get; set; } = AbgeschlosseneAusbildung.Keinen;
-    public bool Aufsichtfuehrend { get; set; }
+    public bool? Aufsichtfuehrend { get; set; }
     public Ausbildungsart Ausbildung { get; set; } = (Ausbildungsart)(-1);
     public int BeruflicheGefahren { get; set; }
     public DateTime Erfassungsdatum { get; set; }
@@ -44,7 +44,7 @@ public class Risiken
     public int? Hobby { get; set; }
     public bool? Kirche { get; set; }
     public string? Konfession { get; set; }
-    public bool LeitendTaetig { get; set; }
+    public bool? LeitendTaetig { get; set; }
     public bool Motorradfahrer { get; set; }
     public bool Raucher { get; set; }
     public Schulabschluss Abschluss { get; set; }

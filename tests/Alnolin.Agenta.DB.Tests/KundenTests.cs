@@ -201,6 +201,25 @@ public class KundenTests : ServiceTest
     }
 
     [Fact]
+    public async Task A_person_without_risk_entries_gets_no_risk_row()
+    {
+        var s = Service();
+        var h = await s.CreateDefaultHaushalt();
+        h.Personen.Add(new Fib4PersonenDto { Art = Personenarten.Kunde, Name = "Muster", Geburtsdatum = new DateTime(1980, 1, 1), Risiken = new Risiken() });
+        await s.Update(h);
+        Assert.Equal(0, Convert.ToInt32(Connection.ExecuteEx("SELECT COUNT(*) FROM Risiken", null)));
+    }
+
+    [Fact]
+    public async Task An_id_without_a_customer_row_is_left_out()
+    {
+        var s = Service();
+        var h = await s.CreateDefaultHaushalt();
+        Assert.Null(await s.GetSingle(4711));
+        Assert.Equal([h.Id], (await s.Get(4711, h.Id)).Select(k => k.Id));
+    }
+
+    [Fact]
     public async Task An_invalid_address_is_refused()
     {
         var h = new HaushaltsDto { Adresse = new Adresse { Postleitzahl = "123", Ort = "Berlin", Landeskennzeichen = "D" } };
