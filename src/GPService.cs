@@ -331,7 +331,7 @@ public class GPService : ApiService, IGPService
         ISNULL(fd.Absatzschwerpunkt, '') AS FirmaAbsatzschwerpunkt,
         CASE fd.Tarifgebunden WHEN 1 THEN 'Ja' WHEN 0 THEN 'Nein' ELSE '' END AS FirmaTarifgebunden,
         ISNULL(fd.Tarifvertrag, '') AS FirmaTarifvertrag,
-        ISNULL(ISNULL(' ' + m.Vorname, '') + m.Name, '')  AS FirmaSpezialist,
+        ISNULL(ISNULL(m.Vorname + ' ', '') + m.Name, '')  AS FirmaSpezialist,
         ISNULL(fj.MitarbeiterVollzeit, 0) AS FirmaMitarbeiterVollzeit,
         ISNULL(fj.MitarbeiterTeilzeit, 0) AS FirmaMitarbeiterTeilzeit,
         ISNULL(fj.MitarbeiterAushilfen, 0) AS FirmaMitarbeiterAushilfen,

@@ -133,8 +133,10 @@ public class GPTests : ServiceTest
     [Fact]
     public async Task Druckdaten_fills_the_print_fields_of_one_appointment()
     {
+        Connection.ExecuteNonQuery("INSERT INTO Firmendetails (Kunden, Spezialist) VALUES (10, 2)");
         var dto = await Gespeichert();
         var d = Service.Druckdaten(dto, dto.Termine[0].ID);
+        Assert.Equal("Ben Hahn", d["FirmaSpezialist"]);
         Assert.Equal(("Eva", "Jan", "15.06.1980", "und", "Nord", "Berg"), (d["HaushaltsvorstandVorname"], d["PartnerVorname"], d["HaushaltsvorstandGeburtsdatum"], d["Und"], d["MandantName"], d["FDLNachname"]));
         Assert.Equal(DateTime.Today.Year - 1980 - (DateTime.Today < new DateTime(DateTime.Today.Year, 6, 15) ? 1 : 0), Convert.ToInt32(d["HaushaltsvorstandAlter"]));
         Assert.Equal(2047, Convert.ToInt32(d["HaushaltsvorstandRentenjahr"]));
