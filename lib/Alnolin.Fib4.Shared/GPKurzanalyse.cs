@@ -9,8 +9,9 @@ public class GPKurzanalyse
     public List<GPBetrag> Ausgaben { get; set; } = [];
     public List<GPBetrag> Vermoegen { get; set; } = [];
     public List<GPBetrag> Verbindlichkeiten { get; set; } = [];
-    public decimal Einnahmensumme { get; set; }
-    public decimal Ausgabensumme { get; set; }
-    public decimal Liquiditaet { get; set; }
-    public decimal Nettovermoegen { get; set; }
+    /// <summary>The monthly incomes: the persons' net incomes, child benefit and maintenance, and the household's other incomes.</summary>
+    public decimal Einnahmensumme => Personen.Sum(p => p.Nettoeinkommen + p.Kindergeld + p.Unterhalt) + Haushaltseinnahmen.Sum(b => b.Wert);
+    public decimal Ausgabensumme => Ausgaben.Sum(b => b.Wert);
+    public decimal Liquiditaet => Einnahmensumme - Ausgabensumme;
+    public decimal Nettovermoegen => Vermoegen.Sum(b => b.Wert) - Verbindlichkeiten.Sum(b => b.Wert);
 }

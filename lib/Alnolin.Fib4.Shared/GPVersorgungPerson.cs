@@ -12,7 +12,8 @@ public class GPVersorgungPerson
     public decimal VermoegenswirksameLeistungen { get; set; }
     public decimal Kindergeld { get; set; }
     public decimal Unterhalt { get; set; }
-    public decimal Budget { get; set; }
+    /// <summary>The monthly rates of the person's goals.</summary>
+    public decimal Budget => Ziele.Sum(z => z.Beitrag);
     public int? Rentenjahr { get; set; }
     public List<GPVersorgungsziel> Ziele { get; set; } = [];
 }

@@ -8,7 +8,7 @@ public class GPVersorgungsziel
     public string Einheit { get; set; } = "";
     public decimal Soll { get; set; }
     public decimal Ist { get; set; }
-    public decimal Luecke { get; set; }
+    public decimal Luecke => Math.Max(0, Soll - Ist);
     public decimal Beitrag { get; set; }
     public int Prioritaet { get; set; }
     public bool Spezialanalyse { get; set; }

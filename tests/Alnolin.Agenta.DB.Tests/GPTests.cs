@@ -147,6 +147,18 @@ public class GPTests : ServiceTest
     }
 
     [Fact]
+    public async Task Druckdaten_prints_the_sums_and_gaps_of_the_short_analysis()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Einnahmen (Person, EI_EinkNetto_pm) VALUES (100, 3000); INSERT INTO Ausgaben (Person, AU_WohnenSum, AU_KinderSum, AU_MobilitaetSum) VALUES (100, 1000, 500, 290)");
+        var dto = await Gespeichert();
+        var k = dto.Kurzanalyse;
+        var bu = k.Personen[0].Ziele.Single(z => z.Art == "bu");
+        (bu.Ist, bu.Beitrag, k.Vermoegen[0].Wert, k.Verbindlichkeiten[0].Wert) = (200, 50, 5000, 1000);
+        var d = Service.Druckdaten(dto, dto.Termine[0].ID);
+        Assert.Equal((3000m, 1790m, 1210m, 4000m, 1800m, 50m), (d["EinnahmenSumme"], d["AusgabenSumme"], d["Liquiditaet"], d["Nettovermoegen"], d["buLuecke0"], d["EinkommenBudget0"]));
+    }
+
+    [Fact]
     public async Task DmsSpeichern_stores_the_pdf_with_its_relation_to_the_protocol()
     {
         var dto = await Service.FuerKunde(10, 1);
