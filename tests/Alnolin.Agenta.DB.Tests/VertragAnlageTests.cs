@@ -60,7 +60,7 @@ public class VertragAnlageTests : VertragsTest
 
     static FondsDto Fond(FondsDto f)
     {
-        (f.Vertragsnummer, f.Ausgabeauf, f.AnteilPreis, f.Anlageart, f.Riester, f.VWL, f.BeitragBis, f.WKN, f.ISIN) = ("F-1", 5, 101.123456m, "Aktien", true, false, D2, "A1B2C3", "LU0000000001");
+        (f.Gesellschaften, f.Vertragsnummer, f.Ausgabeauf, f.AnteilPreis, f.Anlageart, f.Riester, f.VWL, f.BeitragBis, f.WKN, f.ISIN) = (9, "F-1", 5, 101.123456m, "Aktien", true, false, D2, "A1B2C3", "LU0000000001");
         (f.AnlAktDatum, f.AnlAktWert, f.Kontokosten, f.Verwendungszweck, f.AnzAnteile, f.Kaufkurs, f.Zinssatz, f.Fristigkeit) = (D1, 5000.5m, 25, "Rente", 49.5m, 98.765432m, 6.5m, 3);
         return f;
     }
@@ -104,7 +104,7 @@ public class VertragAnlageTests : VertragsTest
         FIZDto or BSDDto => KreditFelder(v),
         BSVDto b => (b.SparZiel, b.Baupraemie, b.VWL, b.Zinssatz, b.MinSparLeistung, b.AktWert, b.Zuteilung, b.KostenKonto, b.Verwendungszweck, b.Darlehnzins, b.AktWertper, b.KostenAbschl, b.KostenSonst, b.Fristigkeit),
         BETDto b => (b.Verwendungszweck, b.Steuerfrei, b.SonstVerw, b.Rentenauszahlung, b.Fristigkeit),
-        FondsDto f => (f.Vertragsnummer, f.Ausgabeauf, f.AnteilPreis, f.Anlageart, f.Riester, f.VWL, f.BeitragBis, f.WKN, f.ISIN, f.AnlAktDatum, f.AnlAktWert, f.Kontokosten, f.Verwendungszweck, f.AnzAnteile, f.Kaufkurs, f.Zinssatz, f.Fristigkeit),
+        FondsDto f => (f.Gesellschaften, f.Vertragsnummer, f.Ausgabeauf, f.AnteilPreis, f.Anlageart, f.Riester, f.VWL, f.BeitragBis, f.WKN, f.ISIN, f.AnlAktDatum, f.AnlAktWert, f.Kontokosten, f.Verwendungszweck, f.AnzAnteile, f.Kaufkurs, f.Zinssatz, f.Fristigkeit),
         ZinsprodukteDto z => (z.Anlageart, z.Riester, z.VWL, z.Spardauer, z.AktWert, z.Zinssatz, z.Zinsfest, z.Nominal, z.SparZiel, z.SparWunsch, z.BonusArt, z.BonusArtEnde, z.BonusHoehe, z.BonusHoeheProz, z.KostenKonto, z.Verwendungszweck, z.Fristigkeit),
         _ => throw new ArgumentException(v.GetType().Name),
     };
@@ -202,6 +202,6 @@ public class VertragAnlageTests : VertragsTest
 
         var l = await svc.Get([.. ids]);
         Assert.Equal(["AFDto", "ETFDto", "BARDto", "TGDto", "BSVDto"], ids.Select(id => l.Single(v => v.Id == id).GetType().Name));
-        Assert.Equal((3m, 2.75m), (((FondsDto)l.Single(v => v is AFDto)).Gesellschaften, ((ZinsprodukteDto)l.Single(v => v is TGDto)).Zinssatz));
+        Assert.Equal((9m, 2.75m), (((FondsDto)l.Single(v => v is AFDto)).Gesellschaften, ((ZinsprodukteDto)l.Single(v => v is TGDto)).Zinssatz));
     }
 }
