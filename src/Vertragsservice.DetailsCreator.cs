@@ -218,10 +218,10 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                     case KLVDto.Foerderungsarten.Riester:
                         dto.Riester = new()
                         {
-                            Foerderungsberechtigt = row.Get<byte>("RiesterBerecht"),
-                            Beitragsbestimmung = row.Get<byte>("RiesterBeitragsbetimmung"),
+                            Foerderungsberechtigt = row.Get<byte?>("RiesterBerecht"),
+                            Beitragsbestimmung = row.Get<byte?>("RiesterBeitragsbetimmung"),
                             Aufbauphase = row.Get<bool?>("RiesterAufbauphase"),
-                            BeginnZahlung = row.Get<decimal>("RiesterBeginnZahlung")
+                            BeginnZahlung = row.Get<decimal?>("RiesterBeginnZahlung")
                         };
                         break;
                 }

@@ -55,7 +55,7 @@ public class VertragLebenTests : VertragsTest
             BAV = new() { Durchfuehrungsweg = KLVDto.FoerderungBAV.Durchfuehrungswege.Direktzusage, Finanzierungdurch = "AG", Anspruch_AR = 400, Fondsname = "F1", Hybridprodukt = true },
             BUZ = true, BUZ_Rente = 600, BUZ_Befreiung = true, BUZ_Risikozeit = new DateTime(2050, 1, 1), Ueberschuss = "Bonus", Verwendungszweck = "Alter",
         }),
-            v => { var d = (KLVDto)v; (d.Foerderungsart, d.BAV, d.VersSumme, d.BUZ, d.BUZ_Rente, d.BUZ_Befreiung, d.BUZ_Risikozeit) = (KLVDto.Foerderungsarten.Riester, null, 55_000, false, null, null, null); d.Riester = new() { Foerderungsberechtigt = 1, Beitragsbestimmung = 2, Aufbauphase = true, BeginnZahlung = 175 }; },
+            v => { var d = (KLVDto)v; (d.Foerderungsart, d.BAV, d.VersSumme, d.BUZ, d.BUZ_Rente, d.BUZ_Befreiung, d.BUZ_Risikozeit) = (KLVDto.Foerderungsarten.Riester, null, 55_000, false, null, null, null); d.Riester = new() { Aufbauphase = true }; },
             v => v is KLVDto d ? (d.Foerderungsart, d.BAV is { } b ? (b.Durchfuehrungsweg, b.Finanzierungdurch, b.Anspruch_AR, b.Fondsname, b.Hybridprodukt) : (object?)null, d.Riester is { } r ? (r.Foerderungsberechtigt, r.Beitragsbestimmung, r.Aufbauphase, r.BeginnZahlung) : (object?)null,
                 d.VersPerson, d.BeguenstigtTod, d.BeginnZahlung, d.VersSumme, d.BruttoBeitrag, d.UZV, d.UZVSumme, (d.BUZ, d.BUZ_Rente, d.BUZ_Befreiung, d.BUZ_Risikozeit), d.Ueberschuss, d.Verwendungszweck) : v),
         "RLV" => (() => Neu(new RLVDto
