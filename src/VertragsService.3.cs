@@ -63,6 +63,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
    public Task<ExplorerSetup> GetExplorerSetup()
    {
       var mandanten = ExplorerMandanten();
+      foreach (var m in mandanten) foreach (DataRow r in Connection.Fill("SELECT Nummer,Name FROM Mandanten WHERE ID=@ID", null, "@ID", m.ID).Rows) (m.Nummer, m.Name) = (r.Get<string>("Nummer"), r.Get<string>("Name"));
       // The IDs are formatted with the invariant culture so the IN list contains no
       // culture-specific separators. For example, IDs 12 and 15 give "12,15".
       var ids = string.Join(",", mandanten.Select(m => m.ID.ToString(CultureInfo.InvariantCulture)));

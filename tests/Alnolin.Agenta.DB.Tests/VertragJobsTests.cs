@@ -123,7 +123,7 @@ public class VertragJobsTests : ServiceTest
 
         var s = await svc.GetExplorerSetup();
 
-        Assert.Equal([7m], s.Mandanten.Select(m => m.ID));
+        Assert.Equal([(7m, "M7 – Nord")], s.Mandanten.Select(m => (m.ID, m.Name)));
         Assert.Equal("100 – Berater, Bea", Assert.Single(s.Mitarbeiter).Name);
         Assert.Equal(["Antrag", "Vertrag", "J", "M", "VNMail", "KBNr"], s.Status.Concat(s.Zahlweisen).Concat(s.Exportspalten));
     }
