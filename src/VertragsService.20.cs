@@ -52,13 +52,13 @@ namespace Alnolin.Agenta.DB
               Produkte, Antragsdatum, Beginndatum, Person, Policenummer, PolicenummerCleared, Mitarbeiter2,
               Zahlweise, Beitrag, Provisionsbeitrag, GemeinsamVermittelt, VollmachtKorrespondenz,
               Einheiten, Endedatum, Wertungssumme, Wiedervorlage, Umstellung,
-              Agenturnummer, Tarif, Vollmacht, Vermittlerprozente, SPAbDatum, Vorvertrag, Updatedatum, Username)
+              Agenturnummer, Tarif, Vollmacht, Vermittlerprozente, SPAbDatum, Vorvertrag, Updatedatum, Username, GewerbeVertrag, Bemerkung)
               VALUES (
               @ID, @Antragsnummer, @Mandanten, @MAID, @Kunden, @Gesellschaften,
               @Produkte, @Antragsdatum, @Beginndatum, @VN, @Policenummer, dbo.ClearChars5(@Policenummer), @Mitarbeiter2,
               @Zahlweise, @Beitrag, @Provisionsbeitrag, @GemeinsamVermittelt, @VollmachtKorrespondenz,
               @Einheiten, @Endedatum, @Wertungssumme, @Wiedervorlage, @Umstellung,
-              @Agenturnummer, @Tarif, @Vollmacht, @Vermittlerprozente, GETDATE(), @Vorvertrag, GETDATE(), @Username)";
+              @Agenturnummer, @Tarif, @Vollmacht, @Vermittlerprozente, GETDATE(), @Vorvertrag, GETDATE(), @Username, @Gewerbe, @Bemerkung)";
 
 				Connection.ExecuteNonQueryEx(sql, t, "@ID", v.Id, "@Antragsnummer", v.Antragsnummer,
 				  "@Mandanten", MandantID,
@@ -82,9 +82,10 @@ namespace Alnolin.Agenta.DB
 				  "@Vollmacht", v.Vollmacht,
 				  "@Vermittlerprozente", v.Vermittlerprozente,
 				  "@SPAbDatum", v.SPAbDatum,
-				  "@Vorvertrag", v.VerwandtMit.FirstOrDefault(VerwandtDto => VerwandtDto.VerwGrad == VerwandtDto.eVerwGrad.VersichertenGemeinschaftung)?.VertragsID,
+				  "@Vorvertrag", v.VerwandtMit.FirstOrDefault(VerwandtDto => VerwandtDto.VerwGrad == VerwandtDto.eVerwGrad.Vorvertrag)?.VertragsID,
 				  "@VN", v.VNID,
-				  "@Username", usvc.Current.Username
+				  "@Username", usvc.Current.Username,
+				  "@Gewerbe", v.Gewerbe ? "1" : "0", "@Bemerkung", v.Bemerkung
 					);
 
 				// Runs on the same transaction with the keys just drawn, so it is rolled back
@@ -97,9 +98,10 @@ namespace Alnolin.Agenta.DB
 				Connection.ExecuteNonQueryEx(sql, t, "@Vertraege", v.Id, "@Datum", BJ.Chronos.DateTools.Doomsday,
 				  "@Status", v.Vertragsstatus.ToString(), "@Username", usvc.Current.Username);
 
-				// Details are written last, after the contract row exists, because they point back
-				// to it through v.Id.
+				// Details and related contracts are written last, after the contract row exists,
+				// because they point back to it through v.Id.
 				DetailsCreator.Create(v, Connection, t, risikenService, this);
+				await UpdateVerwandt(v, t);
 
 				t.Commit();
 

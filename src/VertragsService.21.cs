@@ -32,28 +32,14 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
         Provisionsbeitrag=@Provisionsbeitrag, GemeinsamVermittelt=@GemeinsamVermittelt, VollmachtKorrespondenz=@VollmachtKorrespondenz,
         Einheiten=@Einheiten, EndeDatum=@EndeDatum, Wertungssumme=@Wertungssumme, Wiedervorlage=@Wiedervorlage,
         Umstellung=@Umstellung, Agenturnummer=@Agenturnummer, Tarif=@Tarif, Vollmacht=@Vollmacht,
-        Vermittlerprozente=@Vermittlerprozente, SPAbDatum=@SPAbDatum, Vorvertrag=@Vorvertrag, Updatedatum=GETDATE(), Username=@Username WHERE ID=@VID";
+        Vermittlerprozente=@Vermittlerprozente, SPAbDatum=@SPAbDatum, Vorvertrag=@Vorvertrag, Updatedatum=GETDATE(), Username=@Username, GewerbeVertrag=@Gewerbe, Bemerkung=@Bemerkung WHERE ID=@VID";
         // Every write below must use this transaction; a statement run without it would survive a
         // rollback.
         IDbTransaction t = Connection.BeginTransaction();
         try
         {
-            // The previous contract is taken from the first related entry with degree Vorvertrag;
-            // with none the column is set to null.
-            Connection.ExecuteNonQueryEx(q, t, new object[]{ "@Antragsnummer", v.Antragsnummer,
-                "@Policenummer", v.Policenummer, "@Beginndatum", v.Beginndatum,
-                "@VNID", v.VNID, "@AV1ID", v.AV1ID, "@AV2ID", v.AV2ID, "@Produkte", v.ProduktID, "@Mandanten", v.MandantID, "@Gesellschaften", v.GesellschaftsId,
-                "@Zahlweise", (char)v.Zahlweise, "@Beitrag", v.Beitrag, "@Antragsdatum", v.Antragsdatum,
-                "@Provisionsbeitrag", v.Provisionsbeitrag, "@GemeinsamVermittelt", v.GemeinsamVermittelt, "@VollmachtKorrespondenz", v.VollmachtKorrespondenz,
-                "@Einheiten", v.Einheiten, "@EndeDatum", v.EndeDatum, "@Wertungssumme", v.Wertungssumme, "@Wiedervorlage", v.Wiedervorlage,
-                "@Umstellung", v.Umstellung, "@Agenturnummer", v.Agenturnummer, "@Tarif", v.Tarif, "@Vollmacht", v.Vollmacht,
-                "@Vermittlerprozente", v.Vermittlerprozente, "@SPAbDatum", v.SPAbDatum, "@Vorvertrag", v.VerwandtMit.FirstOrDefault(vm => vm.VerwGrad == VerwandtDto.eVerwGrad.Vorvertrag)?.VertragsID, 
-                "@Username", usvc.Current.Username, "@VID", v.Id
-            });
-
-            // This read runs after the UPDATE, so it only supplies the old amounts if
-            // Fib4Data_Vertrag does not show the row just written; the comparison below depends on
-            // that.
+            // This read runs before the UPDATE, so it supplies the old amounts for the comparison
+            // below.
             const string q2 = @"SELECT Einheiten, Beitrag, Wertungssumme, Vertragsstatus FROM Fib4Data_Vertrag WHERE ID=@VID";
             DataTable _t = Connection.Fill(q2, t, "@VID", v.Id);
             // No row means the ID matched nothing, so the transaction is rolled back through the
@@ -66,6 +52,19 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
             var beitrag = dr.Get<decimal>("Beitrag");
             var wertungssumme = dr.Get<decimal>("Wertungssumme");
             VertragsstatusDto.Vertragsstatus vstat = VertragsstatusDto.ToVertragsstatus(dr["Vertragsstatus"].ToString());
+
+            // The previous contract is taken from the first related entry with degree Vorvertrag;
+            // with none the column is set to null.
+            Connection.ExecuteNonQueryEx(q, t, new object[]{ "@Antragsnummer", v.Antragsnummer,
+                "@Policenummer", v.Policenummer, "@Beginndatum", v.Beginndatum,
+                "@VNID", v.VNID, "@AV1ID", v.AV1ID, "@AV2ID", v.AV2ID, "@Produkte", v.ProduktID, "@Mandanten", v.MandantID, "@Gesellschaften", v.GesellschaftsId,
+                "@Zahlweise", (char)v.Zahlweise, "@Beitrag", v.Beitrag, "@Antragsdatum", v.Antragsdatum,
+                "@Provisionsbeitrag", v.Provisionsbeitrag, "@GemeinsamVermittelt", v.GemeinsamVermittelt, "@VollmachtKorrespondenz", v.VollmachtKorrespondenz,
+                "@Einheiten", v.Einheiten, "@EndeDatum", v.EndeDatum, "@Wertungssumme", v.Wertungssumme, "@Wiedervorlage", v.Wiedervorlage,
+                "@Umstellung", v.Umstellung, "@Agenturnummer", v.Agenturnummer, "@Tarif", v.Tarif, "@Vollmacht", v.Vollmacht,
+                "@Vermittlerprozente", v.Vermittlerprozente, "@SPAbDatum", v.SPAbDatum, "@Vorvertrag", v.VerwandtMit.FirstOrDefault(vm => vm.VerwGrad == VerwandtDto.eVerwGrad.Vorvertrag)?.VertragsID, 
+                "@Username", usvc.Current.Username, "@VID", v.Id, "@Gewerbe", v.Gewerbe ? "1" : "0", "@Bemerkung", v.Bemerkung
+            });
 
             const string q3 =
                 "EXEC NeuerStatusMitDetails @VID, @NeuerStatus, GETDATE(), '', @AlteEinheiten, @AlterBeitrag, @AlteWertungssumme, @Username";

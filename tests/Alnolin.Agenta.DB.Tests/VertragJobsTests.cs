@@ -66,6 +66,20 @@ public class VertragJobsTests : ServiceTest
         await Assert.ThrowsAsync<Exception>(() => svc.Suche(new Fib4SuchDto()));
     }
 
+    [Fact]
+    public async Task The_commercial_flag_and_remark_of_a_created_or_saved_contract_are_found_by_the_search()
+    {
+        var v = await Kfz("KB1803", new DateTime(2025, 1, 1));
+        await Kfz("KB1804", new DateTime(2025, 1, 1));
+        (v.Gewerbe, v.Bemerkung) = (true, "Firmenwagen");
+        await svc.Update(v);
+        v.Id = 0;
+        await svc.Update(v);
+
+        foreach (var s in new Fib4SuchDto[] { new() { Gewerbe = true }, new() { PNr = "KB1803 gv" }, new() { Bemerkung = "wagen" } })
+            Assert.Equal([1m, 3m], (await svc.Suche(s)).Select(e => e.VertragsId).Order());
+    }
+
     [Theory]
     [InlineData("heute", 0, 0)]
     [InlineData("vorgestern", 0, -2)]

@@ -39,7 +39,9 @@ public class VertragsTests : VertragsTest
     {
         var k = Assert.IsType<KFZDto>(await svc.Update(Kfz()));
         var r = Assert.IsType<RVDto>(await svc.Update(Rv()));
-        var g = Assert.IsType<GKVDto>(await svc.Update(Gkv()));
+        var gkv = Gkv();
+        gkv.VerwandtMit.Add(new VerwandtDto { VertragsID = 1, VerwGrad = VerwandtDto.eVerwGrad.Vorvertrag, Seit = new DateTime(2023, 5, 1) });
+        var g = Assert.IsType<GKVDto>(await svc.Update(gkv));
 
         Assert.Equal((1m, "1", "KFZ", 7m, Status.Antrag, "Max Muster", "Bea Berater"), (k.Id, k.Antragsnummer, k.Sparte, k.MandantID, k.Vertragsstatus, k.VN, k.Kundenbetreuer));
         Assert.Equal(("HH-AB 123", "SF 5", 300m, true), (k.Kennz, k.KaskoSF, k.VKSB, k.SFSondereinstufung));
@@ -48,6 +50,7 @@ public class VertragsTests : VertragsTest
         Assert.True(r.VPRisiken!.Raucher);
         Assert.Equal((FrvRvDto.FoerderungBAV.Durchfuehrungswege.Direktzusage, 500m, true), (r.BAV!.Durchfuehrungsweg, r.BAV.Anspruch_AR, r.BAV.GespaltenesBezugsrecht));
         Assert.Equal((3m, 22m, 410.5m, 6), (g.Id, g.VPID, g.KVBeitrag, g.LFZ));
+        Assert.Equal((1m, new DateTime(2023, 5, 1), 1m), (g.VerwandtMit.Single().VertragsID, g.VerwandtMit.Single().Seit, Connection.ExecuteEx("SELECT Vorvertrag FROM Vertraege WHERE ID=3", null)));
         Assert.Equal(3, (int)Connection.ExecuteEx("SELECT COUNT(*) FROM Vertragsstatus WHERE Status='Antrag'", null)!);
     }
 
@@ -94,8 +97,11 @@ public class VertragsTests : VertragsTest
         Assert.Equal(("HH-XY 9", 55m, Status.Vertrag, "Bea Berater"), (k2.Kennz, k2.Beitrag, k2.Vertragsstatus, k2.AV2));
         Assert.Equal((r.Id, new DateTime(2024, 1, 1)), (k2.VerwandtMit.Single().VertragsID, k2.VerwandtMit.Single().Seit));
         Assert.Equal(r.Id, Connection.ExecuteEx("SELECT Vorvertrag FROM Vertraege WHERE ID=@ID", null, "@ID", k.Id));
-        var h = Connection.Fill("SELECT Status, Gueltigbis, Username FROM Vertragsstatus WHERE Vertraege=@ID ORDER BY ID", null, "@ID", k.Id);
-        Assert.Equal(["Antrag", "Vertrag"], h.AsList<string>("Status"));
+        k2.Beitrag = 60;
+        await svc.Update(k2);
+        var h = Connection.Fill("SELECT Status, Beitrag, Gueltigbis, Username FROM Vertragsstatus WHERE Vertraege=@ID ORDER BY ID", null, "@ID", k.Id);
+        Assert.Equal(["Antrag", "Vertrag", "Vertrag"], h.AsList<string>("Status"));
+        Assert.Equal([0, 49.9m, 55], h.AsList<decimal>("Beitrag"));
         Assert.True(h.Rows[0].Get<DateTime>("Gueltigbis") < h.Rows[1].Get<DateTime>("Gueltigbis"));
 
         r = (RVDto)await svc.GetSingle(r.Id);
