@@ -1,7 +1,7 @@
 -- Vertragsanzeige: the contracts as the contract search shows and filters them (VID), by client (MAID), with the numbers
 -- and names of customer (KNr), account manager (KBNr), agents (AV1, AV2), client (MNr), company (GNr) and product (PNr),
 -- the status valid now and the first insured person (VPName) of a life, health, accident or income protection line;
--- a contract the insert (Add) gave no commercial flag (GewerbeVertrag) is not commercial.
+-- a contract without a commercial flag (GewerbeVertrag) is not commercial.
 CREATE VIEW Vertragsanzeige AS
 SELECT v.ID AS VID, v.Mandanten AS MAID, m.Nummer AS MNr, m.Name AS Mandant,
        k.Nummer AS KNr, k.Name AS Kunde, kb.Nummer AS KBNr, vn.Name AS VNName, vn.Vorname AS VNVorname,
