@@ -296,7 +296,7 @@ public class SearchCacheService : ISearchCacheService
     {
         if (exact)
         {
-            return $"{def.ValueExpr} = @Q";
+            return $"REPLACE(REPLACE(REPLACE(REPLACE({def.ValueExpr}, N'Ä', 'AE'), N'Ö', 'OE'), N'Ü', 'UE'), N'ß', 'SS') = @Q";
         }
 
         return $"{def.ValueExpr} LIKE @Q";

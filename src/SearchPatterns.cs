@@ -167,7 +167,7 @@ namespace Alnolin.Agenta.DB
         [GeneratedRegex(@"(?i)(?<Agenturnr>\A[\d\%\*\?_]{1,9}\Z)", RegexOptions.Compiled)]
         public static partial Regex Agenturnummer();
         
-        [GeneratedRegex(@"(?i)(?<PersonVorname>[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,})\s{1,}(?<PersonNachname>[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,})", RegexOptions.Compiled)]
+        [GeneratedRegex(@"(?i)(?<VNVorname>[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,})\s{1,}(?<VNName>[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,})", RegexOptions.Compiled)]
         public static partial Regex PersonVornameUndNachname();
     }
 }

@@ -243,7 +243,7 @@ namespace Alnolin.Agenta.DB
             /// "Neue"/"Neuer" joined by CHAR(255) to "Firma" or "Haushalt". The other queries
             /// exclude placeholder staff, insurers and products the same way.
             /// </summary>
-            const string KUNDENSQL = @"  SELECT kp.KundenID
+            const string KUNDENSQL = @"  SELECT DISTINCT kp.KundenID
   FROM KundenPersonen kp
   INNER JOIN Kunden k ON k.ID = kp.KundenID
   INNER JOIN Person p ON p.ID = kp.PersonID
@@ -365,7 +365,7 @@ namespace Alnolin.Agenta.DB
 
             /* *** Kunden: *** */
 
-            async Task<List<KundenDto>> KundenNachname() => await Exec<KundenDto>(@"  SELECT kp.KundenID
+            async Task<List<KundenDto>> KundenNachname() => await Exec<KundenDto>(@"  SELECT DISTINCT kp.KundenID
   FROM KundenPersonen kp
   INNER JOIN Kunden k ON k.ID = kp.KundenID
   INNER JOIN Person p ON p.ID = kp.PersonID
@@ -417,7 +417,7 @@ namespace Alnolin.Agenta.DB
         JOIN Person AS vp ON vp.ID = VertraegeVP.VPID
         WHERE (vp.[Name] $ @VNName AND vp.Vorname $ @VNVorname) OR (vp.[Name] $ @VNVorname AND vp.Vorname $ @VNName)
         UNION
-        SELECT ID
+        SELECT VID
         FROM VertraegeBeguenstigtP
         JOIN Person AS bp ON bp.ID = VertraegeBeguenstigtP.BeguenstigtID
         WHERE (bp.[Name] $ @VNName AND bp.Vorname $ @VNVorname) OR (bp.[Name] $ @VNVorname AND bp.Vorname $ @VNName)"

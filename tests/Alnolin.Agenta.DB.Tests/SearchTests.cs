@@ -25,17 +25,18 @@ public class SearchTests : ServiceTest
             : new SearchService2(Connection, Options, vs, Ks, ms, ps, bs, gs, User, new SearchCacheService(Db), new ImmobilienService(Connection, Options, User));
     }
 
-    async Task<decimal> Haushalt(string vorname, string name)
+    async Task<decimal> Haushalt(string vorname, string name, params string[] weitere)
     {
         var h = await Ks.CreateDefaultHaushalt();
-        h.Personen.Add(new Fib4PersonenDto { Art = Personenarten.Kunde, Vorname = vorname, Name = name, Geburtsdatum = new DateTime(1980, 5, 1) });
+        foreach (var v in weitere.Prepend(vorname))
+            h.Personen.Add(new Fib4PersonenDto { Art = Personenarten.Kunde, Vorname = v, Name = name, Geburtsdatum = new DateTime(1980, 5, 1) });
         return (await Ks.Update(h)).Id;
     }
 
     [Theory, InlineData(1), InlineData(2)]
-    public async Task Search_finds_a_household_by_the_last_name_of_its_person(int impl)
+    public async Task Search_finds_a_household_once_by_the_last_name_of_its_persons(int impl)
     {
-        decimal id = await Haushalt("Erika", "Musterfrau");
+        decimal id = await Haushalt("Erika", "Musterfrau", "Max");
         await Haushalt("Hans", "Anders");
 
         var erg = await Service(impl).Search("musterfrau", "4", "");
@@ -107,14 +108,24 @@ public class SearchTests : ServiceTest
         }
     }
 
-    [Fact]
-    public async Task SearchService2_finds_a_contract_by_the_name_of_its_beneficiary()
+    [Theory, InlineData(1), InlineData(2)]
+    public async Task Search_finds_a_contract_by_the_name_of_its_beneficiary(int impl)
     {
         var v = await Vertrag();
 
-        var erg = await Service(2).Search("Erika Muster", "1", "");
+        var erg = await Service(impl).Search("Erika Muster", "1", "");
 
         Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single(erg.All)).Id);
+    }
+
+    [Theory, InlineData(1), InlineData(2)]
+    public async Task Search_finds_a_company_by_its_own_name(int impl)
+    {
+        var f = (Fib4FirmenDto)await Ks.CreateDefaultFirma();
+        f.Name = "Weberwerk";
+        f = (Fib4FirmenDto)await Ks.Update(f);
+
+        Assert.Equal(f.Id, Assert.IsType<Fib4FirmenDto>(Assert.Single((await Service(impl).Search("Weberwerk", "8", "")).All)).Id);
     }
 
     [Theory, InlineData(1), InlineData(2)]
@@ -137,9 +148,10 @@ public class SearchTests : ServiceTest
     }
 
     [Fact]
-    public async Task The_cache_built_by_Run_finds_an_exact_term_and_serves_no_other()
+    public async Task The_cache_built_by_Run_finds_an_exact_term_also_with_umlauts_and_serves_no_other()
     {
         decimal id = await Haushalt("Erika", "Musterfrau");
+        decimal mueller = await Haushalt("Jörg", "Müller");
         var cache = new SearchCacheService(Db);
         using var cts = new CancellationTokenSource();
         var run = cache.Run(cts.Token);
@@ -148,6 +160,7 @@ public class SearchTests : ServiceTest
             ids = await cache.Search("KundenNachname", "musterfrau", true, 100) ?? await Task.Delay(50).ContinueWith(_ => (decimal[]?)null);
 
         Assert.Equal([id], ids);
+        Assert.Equal([mueller], await cache.Search("KundenNachname", "Müller", true, 100));
         Assert.Null(await cache.Search("KundenNachname", "Muster%", false, 100));
         Assert.Null(await cache.Search("Produktname", "musterfrau", true, 100));
         cts.Cancel();
@@ -182,13 +195,16 @@ public class SearchTests : ServiceTest
     }
 
     [Fact]
-    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number()
+    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number_with_the_household_persons()
     {
-        decimal kid = await Haushalt("Erika", "Musterfrau");
+        decimal kid = await Haushalt("Erika", "Musterfrau", "Max");
         var immo = await new ImmobilienService(Connection, Options, User).Create(new ImmobilienDto { KundenID = kid, Bezeichnung = "Ferienhaus", Adresse = new Adresse { Strasse = "Seeweg", Hausnummer = "1", Postleitzahl = "18055", Ort = "Rostock", Landeskennzeichen = "D" }, Eigentuemer = [] });
 
         var erg = await Service(2).Search(immo.Id + "*", "128", "");
 
         Assert.Equal(immo.Id, Assert.IsType<ImmobilienDto>(Assert.Single(erg.All)).Id);
+        var max = Assert.Single(erg.Personen);
+        Assert.Equal("Max", max.Vorname);
+        Assert.Equal([max.ID], erg.PersonenIdsJeKunde[kid]);
     }
 }

@@ -203,7 +203,7 @@ public class VertragJobsTests : ServiceTest
         Assert.Equal((1m, Status.Stammdaten, "Auto Komfort", "HH-X 1"), (k.Id, k.Vertragsstatus, k.Produkt, k.Kennz));
 
         Assert.Equal("Produkt", (await Assert.ThrowsAsync<ValidationException>(() => svc.CreateFromSparte("KFZ", 21, 12))).Key);
-        Assert.Equal("Versicherungsnehmer", (await Assert.ThrowsAsync<ValidationException>(() => svc.CreateFromSparte("KFZ", 31, 11))).Key);
+        Assert.Equal("Versicherungsnehmer", (await Assert.ThrowsAsync<ValidationException>(() => svc.CreateFromSparte("KFZ", 99, 11))).Key);
     }
 
     [Fact]
