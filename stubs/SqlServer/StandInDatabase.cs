@@ -73,7 +73,7 @@ public sealed class StandInDatabase : IFib4ConnectionFactory, IDisposable
     /// <summary>
     /// The database that each fresh one copies: compat.sql, then db/*.sql (the tables) and db/objects/*.sql (views, functions,
     /// procedures), each in name order. It is named
-    /// after a hash of those files, so it is built once for each version of the schema.
+    /// after a hash of those files and of the stand-in's build (the translator), so it is built once for each version of both.
     /// </summary>
     static string Template()
     {
@@ -87,7 +87,7 @@ public sealed class StandInDatabase : IFib4ConnectionFactory, IDisposable
             foreach (var (_, sql) in scripts.Skip(1))
                 foreach (Match m in Regex.Matches(sql, @"\[([^\]\r\n]+)\]|\b[A-Za-z_]\w*\b"))
                     Spellings.TryAdd((m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToLowerInvariant(), m.Groups[1].Success ? m.Groups[1].Value : m.Value);
-            string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("\0", scripts.Select(s => s.Name + "\0" + s.Sql)))))[..16].ToLowerInvariant();
+            string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(string.Join("\0", scripts.Select(s => s.Name + "\0" + s.Sql)) + typeof(TSqlTranslator).Module.ModuleVersionId)))[..16].ToLowerInvariant();
             string name = "agenta_tpl_" + hash;
             using var admin = new NpgsqlConnection(Server("postgres"));
             admin.Open();
