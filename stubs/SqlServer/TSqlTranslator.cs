@@ -48,6 +48,7 @@ public static class TSqlTranslator
         s = Calls(s, "CONVERT", a => a.Count == 3 && Regex.IsMatch(a[0], @"^\s*n?(var)?char\b", I)
             ? $"tsql_convert_varchar({a[1]}, {a[2]})"
             : a.Count >= 2 ? $"CAST({a[1]} AS {Type(a[0])})" : null);
+        s = Calls(s, "CONCAT", a => $"CAST(concat({string.Join(",", a)}) AS citext)");
         s = Apply(s);
         s = Top(s);
         s = CreateTable(s);
@@ -360,8 +361,8 @@ public static class TSqlTranslator
 
     static readonly (string TSql, string Pg)[] Types =
     [
+        (@"n?(var)?char\s*\(\s*(\d+|max)\s*\)|n?text|sysname", "citext"),
         (@"n?(var)?char\s*\(\s*max\s*\)|n?text", "text"),
-        (@"n?(var)?char\s*\(\s*\d+\s*\)|sysname", "citext"),
         (@"n?varchar", "varchar"),
         (@"nchar", "char"),
         (@"bit", "boolean"),
@@ -376,7 +377,7 @@ public static class TSqlTranslator
     ];
 
     /// <summary>Maps a T-SQL type name (with its size) to PostgreSQL; other text stays as it is.
-    /// Sized text columns (ddl) become citext, to compare case-insensitively as SQL Server does.</summary>
+    /// Text columns (ddl) become citext, to compare case-insensitively as SQL Server does.</summary>
     public static string Type(string t, bool ddl = false)
     {
         t = t.Trim();

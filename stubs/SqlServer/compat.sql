@@ -4,8 +4,11 @@
 CREATE SCHEMA IF NOT EXISTS lib;
 CREATE EXTENSION IF NOT EXISTS citext;
 
--- string concatenation with +
-CREATE OPERATOR + (leftarg = text, rightarg = text, function = textcat);
+-- string concatenation with + and LTRIM/RTRIM of citext give citext (compares case-insensitively, as all text in SQL Server)
+CREATE FUNCTION tsql_concat(text, text) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT $1 || $2';
+CREATE OPERATOR + (leftarg = text, rightarg = text, function = tsql_concat);
+CREATE FUNCTION ltrim(citext) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.ltrim($1::text)';
+CREATE FUNCTION rtrim(citext) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.rtrim($1::text)';
 
 -- GETDATE(), user_name(), SCOPE_IDENTITY() (identity keys take DEFAULT nextval(...))
 CREATE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT localtimestamp';

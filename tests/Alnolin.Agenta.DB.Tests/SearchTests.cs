@@ -182,13 +182,12 @@ public class SearchTests : ServiceTest
     }
 
     [Fact]
-    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number()
+    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number_and_by_its_address()
     {
         decimal kid = await Haushalt("Erika", "Musterfrau");
         var immo = await new ImmobilienService(Connection, Options, User).Create(new ImmobilienDto { KundenID = kid, Bezeichnung = "Ferienhaus", Adresse = new Adresse { Strasse = "Seeweg", Hausnummer = "1", Postleitzahl = "18055", Ort = "Rostock", Landeskennzeichen = "D" }, Eigentuemer = [] });
 
-        var erg = await Service(2).Search(immo.Id + "*", "128", "");
-
-        Assert.Equal(immo.Id, Assert.IsType<ImmobilienDto>(Assert.Single(erg.All)).Id);
+        foreach (string begriff in new[] { immo.Id + "*", "seeweg 1" })
+            Assert.Equal(immo.Id, Assert.IsType<ImmobilienDto>(Assert.Single((await Service(2).Search(begriff, "128", "")).All)).Id);
     }
 }

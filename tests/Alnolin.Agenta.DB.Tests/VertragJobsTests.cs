@@ -41,15 +41,16 @@ public class VertragJobsTests : ServiceTest
         await Kfz("AB-1", DateTime.Today.AddMonths(-2));
         await Kfz("AB-2", DateTime.Today.AddYears(-2));
         await Kfz("XY-3", DateTime.Today.AddMonths(-1));
+        Connection.ExecuteNonQuery("UPDATE Vertraege SET Bemerkung = 'Firmenwagen'");
 
-        var erg = await svc.Suche(new Fib4SuchDto { PNr = "AB*", Beginndatum = "vor 3 Monaten-heute", Sparte = "KFZ", Status = "Antrag", KNr = "1", VNr = "100", MNr = "M7" });
+        var erg = await svc.Suche(new Fib4SuchDto { PNr = "AB*", Beginndatum = "vor 3 Monaten-heute", Sparte = "KFZ", Status = "Antrag", KNr = "1", VNr = "100", MNr = "M7", Bemerkung = "firmenwagen" });
 
         var v = Assert.Single(erg);
         Assert.Equal((1m, "AB-1", "Muster", "Max", "Auto Komfort", "Allsicher AG", "Nord", "Bea Berater", "Antrag", "M", 49.9m), (v.VertragsId, v.VSNr, v.Name, v.Vorname, v.Produkt, v.Gesellschaft, v.MandantName, v.AV1Name, v.Status, v.ZW, v.Beitrag));
         Assert.Equal(("AB-1", "P11"), (v.Exportwerte["Policenummer"].Text, v.Exportwerte["PNr"].Text));
         Assert.Equal([3m], (await svc.Suche(new Fib4SuchDto { PNr = "xy-3", Beginndatum = "vor einem Monat" })).Select(e => e.VertragsId));
         await svc.Update(new RVDto { VertraegeKID = 20, VNID = 21, VP = 22, BeguenstigtTod = 21, ProduktID = 12, GesellschaftsId = 3, AV1ID = 1, Zahlweise = Zahlweisen.Jaehrlich, Beginndatum = new DateTime(2025, 1, 1), EndeDatum = new DateTime(2040, 1, 1), Vertragsstatus = Status.Antrag });
-        Assert.Equal([(4m, "Erika Muster")], (await svc.Suche(new Fib4SuchDto { VersichertePerson = "Erika", Gewerbe = false, Beitrag = "0-50" })).Select(e => (e.VertragsId, e.VPName)));
+        Assert.Equal([(4m, "Erika Muster")], (await svc.Suche(new Fib4SuchDto { VersichertePerson = "erika", Gewerbe = false, Beitrag = "0-50" })).Select(e => (e.VertragsId, e.VPName)));
     }
 
     [Fact]
