@@ -50,6 +50,7 @@ public static class TSqlTranslator
             : a.Count >= 2 ? $"CAST({a[1]} AS {Type(a[0])})" : null);
         s = Calls(s, "CONCAT", a => $"CAST(concat({string.Join(",", a)}) AS citext)");
         s = Apply(s);
+        s = OrderBy(s);
         s = Top(s);
         s = CreateTable(s);
         s = TempTables(s);
@@ -166,6 +167,18 @@ public static class TSqlTranslator
             string n = m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value;
             int end = QueryEnd(s, m.Index + m.Length);
             s = s[..m.Index] + m.Groups[1].Value + s[(m.Index + m.Length)..end].TrimEnd() + " LIMIT " + n + s[end..];
+        }
+        return s;
+    }
+
+    /// <summary>ORDER BY items (also in OVER and subqueries) sort NULL first ascending and last descending, as in SQL Server.</summary>
+    static string OrderBy(string s)
+    {
+        foreach (Match m in Regex.Matches(s, @"\bORDER\s+BY\b", I).Reverse())
+        {
+            int start = m.Index + m.Length, end = QueryEnd(s, start);
+            var items = SplitTop(s[start..end]).Select(x => x.TrimEnd() + (Regex.IsMatch(x, @"\bDESC\s*$", I) ? " NULLS LAST" : " NULLS FIRST") + x[x.TrimEnd().Length..]);
+            s = s[..start] + string.Join(",", items) + s[end..];
         }
         return s;
     }

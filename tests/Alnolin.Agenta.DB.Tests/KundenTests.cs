@@ -128,11 +128,12 @@ public class KundenTests : ServiceTest
         Connection.ExecuteNonQuery("INSERT INTO Kundenstatus (Art) VALUES ('Kunde'), ('Interessent')");
         Connection.ExecuteNonQuery("INSERT INTO Betriebsarten (Bezeichnung) VALUES ('Handel'), ('Dienstleistung')");
         Connection.ExecuteNonQuery("INSERT INTO Rechtsformen (Bezeichnung) VALUES ('GmbH'), ('OHG')");
+        Connection.ExecuteNonQuery("INSERT INTO Firmendetails (Kunden, Taetigkeit) VALUES (1, 'Zimmerei'), (2, NULL)");
         var s = Service();
         Assert.Equal(["Interessent", "Kunde"], await s.GetStatus());
         Assert.Equal(new Dictionary<int, string> { [2] = "Dienstleistung", [1] = "Handel" }, await s.GetBetriebsarten());
         Assert.Equal(new Dictionary<int, string> { [1] = "GmbH", [2] = "OHG" }, await s.GetRechtsformen());
-        Assert.Empty(await s.GetBranchen());
+        Assert.Equal(["", "Zimmerei"], await s.GetBranchen());
     }
 
     [Fact]
@@ -227,7 +228,7 @@ public class KundenTests : ServiceTest
         Connection.ExecuteNonQuery(@"INSERT INTO Mitarbeiter (ID, Nummer, Name, Vorname) VALUES (1, '100', 'Berater', 'Bernd');
             INSERT INTO Gesellschaften (ID, Name) VALUES (1, 'Allianz');
             INSERT INTO Produkte (ID, Nummer, Langbezeichnung) VALUES (1, 'P1', 'Hausrat');
-            INSERT INTO Vertraege (ID, Kunden, Mitarbeiter, Produkte, Gesellschaften, Antragsnummer, Antragsdatum) VALUES (1, @K, 1, 1, 1, 'A-1', '01.03.2024');
+            INSERT INTO Vertraege (ID, Kunden, Mitarbeiter, Produkte, Gesellschaften, Antragsnummer) VALUES (1, @K, 1, 1, 1, 'A-1');
             INSERT INTO Vertragsstatus (Vertraege, Status, Datum, Gueltigbis) VALUES (1, 'Vertrag', '01.03.2024', '31.12.9999');
             INSERT INTO Kundenbesuche (ID, Kunden, Mitarbeiter, Zeit, Grund) VALUES (1, @K, 1, '01.04.2024', 'Jahresgespräch');
             INSERT INTO Nacharbeiten (ID, Vertraege, Datum, Grundlang, Autor) VALUES (1, 1, '01.05.2024', 'Adressänderung', 1);
