@@ -10,6 +10,12 @@ CREATE OPERATOR + (leftarg = text, rightarg = text, function = tsql_concat);
 CREATE FUNCTION ltrim(citext) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.ltrim($1::text)';
 CREATE FUNCTION rtrim(citext) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.rtrim($1::text)';
 
+-- a uniqueidentifier converted to text is upper case
+CREATE FUNCTION tsql_uuid_text(uuid) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT upper(textin(uuid_out($1)))';
+CREATE CAST (uuid AS text) WITH FUNCTION tsql_uuid_text(uuid) AS ASSIGNMENT;
+CREATE CAST (uuid AS varchar) WITH FUNCTION tsql_uuid_text(uuid) AS ASSIGNMENT;
+CREATE CAST (uuid AS bpchar) WITH FUNCTION tsql_uuid_text(uuid) AS ASSIGNMENT;
+
 -- GETDATE(), user_name(), SCOPE_IDENTITY() (identity keys take DEFAULT nextval(...))
 CREATE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT localtimestamp';
 CREATE FUNCTION user_name() RETURNS text LANGUAGE sql STABLE AS 'SELECT current_user::text';

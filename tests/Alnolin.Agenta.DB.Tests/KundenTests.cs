@@ -161,7 +161,7 @@ public class KundenTests : ServiceTest
         Assert.Equal(doc.ToString(), k.Zusammenarbeit_Datenschutz);
         Assert.True(k.KundenhinweisAbgefehlt);
         Assert.Equal(1m, k.KBID);
-        Assert.Equal(new Dictionary<Dokumenttyp, string> { [Dokumenttyp.Datenschutz] = doc.ToString() }, await s.GetZusammenarbeit(pid));
+        Assert.Equal(new Dictionary<Dokumenttyp, string> { [Dokumenttyp.Datenschutz] = doc.ToString().ToUpper() }, await s.GetZusammenarbeit(pid));
 
         Assert.Equal(doc, await s.DeleteZusammenarbeit(h.Id, pid, (long)Dokumenttyp.Datenschutz));
         Assert.Empty(await s.GetZusammenarbeit(pid));
