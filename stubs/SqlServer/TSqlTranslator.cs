@@ -48,7 +48,9 @@ public static class TSqlTranslator
         s = Calls(s, "CONVERT", a => a.Count == 3 && Regex.IsMatch(a[0], @"^\s*n?(var)?char\b", I)
             ? $"tsql_convert_varchar({a[1]}, {a[2]})"
             : a.Count >= 2 ? $"CAST({a[1]} AS {Type(a[0])})" : null);
+        s = Calls(s, "CONCAT", a => $"CAST(concat({string.Join(",", a)}) AS citext)");
         s = Apply(s);
+        s = OrderBy(s);
         s = Top(s);
         s = CreateTable(s);
         s = TempTables(s);
@@ -165,6 +167,18 @@ public static class TSqlTranslator
             string n = m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value;
             int end = QueryEnd(s, m.Index + m.Length);
             s = s[..m.Index] + m.Groups[1].Value + s[(m.Index + m.Length)..end].TrimEnd() + " LIMIT " + n + s[end..];
+        }
+        return s;
+    }
+
+    /// <summary>ORDER BY items (also in OVER and subqueries) sort NULL first ascending and last descending, as in SQL Server.</summary>
+    static string OrderBy(string s)
+    {
+        foreach (Match m in Regex.Matches(s, @"\bORDER\s+BY\b", I).Reverse())
+        {
+            int start = m.Index + m.Length, end = QueryEnd(s, start);
+            var items = SplitTop(s[start..end]).Select(x => x.TrimEnd() + (Regex.IsMatch(x, @"\bDESC\s*$", I) ? " NULLS LAST" : " NULLS FIRST") + x[x.TrimEnd().Length..]);
+            s = s[..start] + string.Join(",", items) + s[end..];
         }
         return s;
     }
@@ -360,8 +374,8 @@ public static class TSqlTranslator
 
     static readonly (string TSql, string Pg)[] Types =
     [
+        (@"n?(var)?char\s*\(\s*(\d+|max)\s*\)|n?text|sysname", "citext"),
         (@"n?(var)?char\s*\(\s*max\s*\)|n?text", "text"),
-        (@"n?(var)?char\s*\(\s*\d+\s*\)|sysname", "citext"),
         (@"n?varchar", "varchar"),
         (@"nchar", "char"),
         (@"bit", "boolean"),
@@ -376,7 +390,7 @@ public static class TSqlTranslator
     ];
 
     /// <summary>Maps a T-SQL type name (with its size) to PostgreSQL; other text stays as it is.
-    /// Sized text columns (ddl) become citext, to compare case-insensitively as SQL Server does.</summary>
+    /// Text columns (ddl) become citext, to compare case-insensitively as SQL Server does.</summary>
     public static string Type(string t, bool ddl = false)
     {
         t = t.Trim();

@@ -195,7 +195,7 @@ public class SearchTests : ServiceTest
     }
 
     [Fact]
-    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number_with_the_household_persons()
+    public async Task SearchService2_finds_a_property_by_a_wildcard_on_its_number_with_the_household_persons_and_by_its_address()
     {
         decimal kid = await Haushalt("Erika", "Musterfrau", "Max");
         var immo = await new ImmobilienService(Connection, Options, User).Create(new ImmobilienDto { KundenID = kid, Bezeichnung = "Ferienhaus", Adresse = new Adresse { Strasse = "Seeweg", Hausnummer = "1", Postleitzahl = "18055", Ort = "Rostock", Landeskennzeichen = "D" }, Eigentuemer = [] });
@@ -206,5 +206,6 @@ public class SearchTests : ServiceTest
         var max = Assert.Single(erg.Personen);
         Assert.Equal("Max", max.Vorname);
         Assert.Equal([max.ID], erg.PersonenIdsJeKunde[kid]);
+        Assert.Equal(immo.Id, Assert.IsType<ImmobilienDto>(Assert.Single((await Service(2).Search("seeweg 1", "128", "")).All)).Id);
     }
 }

@@ -49,7 +49,7 @@ public class VertragJobsTests : ServiceTest
         Assert.Equal(("AB-1", "P11"), (v.Exportwerte["Policenummer"].Text, v.Exportwerte["PNr"].Text));
         Assert.Equal([3m], (await svc.Suche(new Fib4SuchDto { PNr = "xy-3", Beginndatum = "vor einem Monat" })).Select(e => e.VertragsId));
         await svc.Update(new RVDto { VertraegeKID = 20, VNID = 21, VP = 22, BeguenstigtTod = 21, ProduktID = 12, GesellschaftsId = 3, AV1ID = 1, Zahlweise = Zahlweisen.Jaehrlich, Beginndatum = new DateTime(2025, 1, 1), EndeDatum = new DateTime(2040, 1, 1), Vertragsstatus = Status.Antrag });
-        Assert.Equal([(4m, "Erika Muster")], (await svc.Suche(new Fib4SuchDto { VersichertePerson = "Erika", Gewerbe = false, Beitrag = "0-50" })).Select(e => (e.VertragsId, e.VPName)));
+        Assert.Equal([(4m, "Erika Muster")], (await svc.Suche(new Fib4SuchDto { VersichertePerson = "erika", Gewerbe = false, Beitrag = "0-50" })).Select(e => (e.VertragsId, e.VPName)));
     }
 
     [Fact]
@@ -76,7 +76,7 @@ public class VertragJobsTests : ServiceTest
         v.Id = 0;
         await svc.Update(v);
 
-        foreach (var s in new Fib4SuchDto[] { new() { Gewerbe = true }, new() { PNr = "KB1803 gv" }, new() { Bemerkung = "wagen" } })
+        foreach (var s in new Fib4SuchDto[] { new() { Gewerbe = true }, new() { PNr = "KB1803 gv" }, new() { Bemerkung = "firmenwagen" } })
             Assert.Equal([1m, 3m], (await svc.Suche(s)).Select(e => e.VertragsId).Order());
     }
 
