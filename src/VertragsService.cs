@@ -269,7 +269,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		// The list is built from decimal values only, so it holds nothing but numbers and commas
 		// when it is spliced into the SQL.
 		string strVIDListe = Ids.Concatenate(",");
-		string sql = "SELECT Id, Antragsnummer, Policenummer, Beginndatum, Zahlweise, ISNULL(Beitrag, 0) AS Beitrag, VN, VNID, VN_KID, Kundenbetreuer, Produkt, ProduktID, Sparte, Mandant, MandantID, Gesellschaft, GesellschaftsId, GesKurz, Antragsdatum, AV1, AV1ID, AV2, AV2ID, Provisionsbeitrag, GemeinsamVermittelt, VollmachtKorrespondenz, Einheiten, Endedatum, Wertungssumme, Wiedervorlage, Umstellung, Tarif, Vollmacht, Agenturnummer, Vermittlerprozente, SPAbDatum, KBID, VertraegeKID, Vertragsstatus FROM Fib4Data_Vertrag WHERE ID IN (" + strVIDListe + ")";
+		string sql = "SELECT Id, Antragsnummer, Policenummer, Beginndatum, Zahlweise, ISNULL(Beitrag, 0) AS Beitrag, VN, VNID, VN_KID, Kundenbetreuer, Produkt, ProduktID, Sparte, Mandant, MandantID, Gesellschaft, GesellschaftsId, GesKurz, Antragsdatum, AV1, AV1ID, AV2, AV2ID, Provisionsbeitrag, GemeinsamVermittelt, VollmachtKorrespondenz, Einheiten, Endedatum, Wertungssumme, Wiedervorlage, Umstellung, Tarif, Vollmacht, Agenturnummer, Vermittlerprozente, SPAbDatum, KBID, VertraegeKID, Vertragsstatus, GewerbeVertrag, Bemerkung FROM Fib4Data_Vertrag WHERE ID IN (" + strVIDListe + ")";
 		DataTable dtV = await Connection.FillAsync(sql);
 		if (dtV.Rows.Count < 1)
 			return new List<VertragsDto>();
@@ -352,6 +352,8 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 					_v.Vermittlerprozente = (decimal)r["Vermittlerprozente"];
 					_v.SPAbDatum = r.Get<DateTime?>("SPAbDatum", null);
 					_v.Sparte = r.fs("Sparte");
+					_v.Gewerbe = r.Get<string>("GewerbeVertrag") == "1";
+					_v.Bemerkung = r["Bemerkung"].ToString();
 					_v.VerwandtMit = new List<VerwandtDto>();
 					foreach (var vm in dtVM.Select($"Besitzer = {_v.Id}"))
 						_v.VerwandtMit.Add(LoadFromDataRowVerwandt(vm));

@@ -12,7 +12,8 @@ SELECT v.ID, v.Antragsnummer, v.Policenummer, v.Beginndatum, v.Zahlweise, v.Beit
        v.Provisionsbeitrag, v.GemeinsamVermittelt, v.VollmachtKorrespondenz, v.Einheiten, v.Endedatum, v.Wertungssumme,
        v.Wiedervorlage, v.Umstellung, v.Tarif, v.Vollmacht, v.Agenturnummer, v.Vermittlerprozente, v.SPAbDatum,
        v.Kunden AS VertraegeKID, st.Status AS Vertragsstatus,
-       vn.Name AS VNNachname, vn.Vorname AS VNVorname, m.Nummer AS MandantNr, g.Nummer AS GesNr, sp.Gruppe AS Spartengruppe, v.Updatedatum
+       vn.Name AS VNNachname, vn.Vorname AS VNVorname, m.Nummer AS MandantNr, g.Nummer AS GesNr, sp.Gruppe AS Spartengruppe, v.Updatedatum,
+       v.GewerbeVertrag, v.Bemerkung
 FROM Vertraege v
 LEFT JOIN Person vn ON vn.ID = v.Person
 LEFT JOIN Kunden k ON k.ID = v.Kunden

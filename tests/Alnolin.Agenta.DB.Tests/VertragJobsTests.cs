@@ -67,7 +67,7 @@ public class VertragJobsTests : ServiceTest
     }
 
     [Fact]
-    public async Task The_commercial_flag_and_remark_of_a_created_or_saved_contract_are_found_by_the_search()
+    public async Task The_commercial_flag_and_remark_of_a_created_or_saved_contract_are_found_by_the_search_and_kept_by_an_edit()
     {
         var v = await Kfz("KB1803", new DateTime(2025, 1, 1));
         await Kfz("KB1804", new DateTime(2025, 1, 1));
@@ -78,6 +78,13 @@ public class VertragJobsTests : ServiceTest
 
         foreach (var s in new Fib4SuchDto[] { new() { Gewerbe = true }, new() { PNr = "KB1803 gv" }, new() { Bemerkung = "firmenwagen" } })
             Assert.Equal([1m, 3m], (await svc.Suche(s)).Select(e => e.VertragsId).Order());
+
+        var g = await svc.GetSingle(3);
+        g.Tarif = "T2";
+        await svc.Update(g);
+        g = await svc.GetSingle(3);
+        Assert.Equal(("T2", true, "Firmenwagen"), (g.Tarif, g.Gewerbe, g.Bemerkung));
+        Assert.Equal("1Firmenwagen", Connection.ExecuteEx("SELECT GewerbeVertrag + Bemerkung FROM Vertraege WHERE ID=3", null));
     }
 
     [Theory]
