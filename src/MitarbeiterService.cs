@@ -236,10 +236,25 @@ public class MitarbeiterService : DataService<MitarbeiterDto>, IMitarbeiterServi
 
     if (dto.Id == Decimal.Zero)
     {
+      var erlaubt = this.GetAnlageMandanten();
+      if (erlaubt.Count == 0 || dto.Mandanten.Any(mm => !erlaubt.Contains(mm.Mandant)))
+      {
+        throw new ValidationException("Mandant", "Bitte einen Mandanten wählen, für den Sie Mitarbeiter bearbeiten dürfen.");
+      }
+
       return await this.Create(dto);
     }
 
+    this.SchreibrechtPruefen(dto.Id);
     return await this.Save(dto);
+  }
+
+  private void SchreibrechtPruefen(decimal mitarbeiterId)
+  {
+    if (!this.GetBerechtigungen(this.usvc.Current?.MAID, "Mitarbeiter", mitarbeiterId)[mitarbeiterId].HasFlag(Berechtigungen.Schreiben))
+    {
+      throw new System.Security.SecurityException("Sie dürfen diesen Mitarbeiter nicht bearbeiten.");
+    }
   }
 
   public List<decimal> GetAnlageMandanten()
@@ -541,6 +556,7 @@ public class MitarbeiterService : DataService<MitarbeiterDto>, IMitarbeiterServi
 
   public Task DeleteDetail(decimal mitarbeiterId, string detail, decimal detailId)
   {
+    this.SchreibrechtPruefen(mitarbeiterId);
     if (detail == "Vorgesetzte")
     {
       this.Connection.ExecuteNonQuery(

@@ -2,6 +2,7 @@ using BJ.DB;
 using Alnolin.Agenta.Shared;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
+using System.Security;
 using Xunit;
 
 namespace Alnolin.Agenta.DB.Tests;
@@ -36,6 +37,10 @@ public class MitarbeiterTests : ServiceTest
         Assert.Equal("2", (await s.CreateDefault(20)).Nummer);
         foreach (decimal? mandant in new decimal?[] { 30, 99, null })
             Assert.Equal("Mandant", (await Assert.ThrowsAsync<ValidationException>(() => s.CreateDefault(mandant))).Key);
+        // a new employee through Update needs an allowed client too
+        var fremd = new MitarbeiterDto { Adresse = new(), Mandanten = [new() { Mandant = 30, Eintritt = Tag, Austritt = Ende }] };
+        Assert.Equal("Mandant", (await Assert.ThrowsAsync<ValidationException>(() => s.Update(fremd))).Key);
+        Assert.Equal(2, Connection.ExecuteEx("SELECT COUNT(*) FROM Mitarbeiter", null));
     }
 
     [Fact]
@@ -181,6 +186,10 @@ public class MitarbeiterTests : ServiceTest
         var e = await Assert.ThrowsAsync<Exception>(() => s.Update(m));
         Assert.Equal("Der Mitarbeiter konnte nicht gespeichert werden!", e.Message);
         Assert.Equal("Neuer\u00ffMitarbeiter", Connection.ExecuteEx("SELECT Name FROM Mitarbeiter", null));
+        // without rights on the employee nothing is saved
+        m.Kontotyp = MitarbeiterDto.Kontotypen.Konto;
+        User.Current = null!;
+        await Assert.ThrowsAsync<SecurityException>(() => s.Update(m));
     }
 
     [Fact]
@@ -240,6 +249,10 @@ public class MitarbeiterTests : ServiceTest
         m.Bueros.Add(new BueroDetDto { Buero = 4, Beginn = Tag, Ende = Ende });
         var saved = await s.Update(m);
         Connection.Execute("INSERT INTO Mitarbeiterstrukt (_ID, Mitarbeiter, Vorgesetzter, Direkt) VALUES (1, 1, 2, 1)");
+        var user = User.Current;
+        User.Current = null!;
+        await Assert.ThrowsAsync<SecurityException>(() => s.DeleteDetail(m.Id, "Bueros", saved.Bueros[0].ID));
+        User.Current = user;
         await s.DeleteDetail(2, "Bueros", saved.Bueros[0].ID);
         Assert.Single((await s.GetSingle(m.Id))!.Bueros);
         await s.DeleteDetail(m.Id, "Bueros", saved.Bueros[0].ID);
