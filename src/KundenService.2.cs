@@ -297,14 +297,18 @@ namespace Alnolin.Agenta.DB
             wishes.PrioNachfolge = row.GetSafe<int>("ZW_Prio_Nachfolgeplanung", 0);
             wishes.PrioAusbildung = row.GetSafe<int>("ZW_Prio_Ausbildung", 0);
             wishes.PrioSelbstaendigkeit = row.GetSafe<int>("ZW_Prio_Selbststaendigkeit", 0);
-            string costText = row["ZW_KostenLeer"].ToStringSafe("");
-            // Cost is kept as text, so the culture is chosen per value: a comma switches to German
-            // parsing, otherwise invariant. Example: "1.500,50" parses as 1500.50, "1500.50" as
-            // 1500.50, but "1.500" without a comma parses as 1.5. Text that fails to parse throws
-            // a FormatException.
+            string costText = row["ZW_KostenLeer"].ToStringSafe("").Trim();
+            // Cost is kept as text, so the culture is chosen per value: the last comma or dot
+            // separates the decimals, unless it is the only kind of separator and exactly three
+            // digits follow it; then it groups thousands. Example: "1.500,50" and "1,500.50" parse
+            // as 1500.50, "1500,5" as 1500.5, "1.500" and "1,500" as 1500. Text that fails to
+            // parse throws a FormatException.
+            int trenner = Math.Max(costText.LastIndexOf(','), costText.LastIndexOf('.'));
+            bool komma = trenner >= 0 && costText[trenner] == ',';
+            bool tausender = trenner >= 0 && costText.Length - trenner == 4 && !costText.Contains(komma ? '.' : ',');
             wishes.Kosten = string.IsNullOrWhiteSpace(costText)
                 ? 0m
-                : decimal.Parse(costText, NumberStyles.Number, costText.Contains(',') ? CultureInfo.GetCultureInfo("de-DE") : CultureInfo.InvariantCulture);
+                : decimal.Parse(costText, NumberStyles.Number, komma != tausender ? CultureInfo.GetCultureInfo("de-DE") : CultureInfo.InvariantCulture);
             wishes.KostenJahr = row.GetSafe<int>("ZW_KostenWann", 0);
             wishes.SonstArt = row["ZW_Sonst"].ToStringSafe("");
             wishes.SonstKapital = row.GetSafe<decimal>("ZW_SonstBtr", 0m);

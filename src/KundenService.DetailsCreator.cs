@@ -235,6 +235,15 @@ namespace Alnolin.Agenta.DB
                             "Rabattvereinsmitgliedschaften.RabattvereinId",
                             "Bitte einen vorhandenen Rabattverein auswählen.");
 
+                    // The club may appear only once among the memberships kept after this save:
+                    // the submitted ones and the stored ones that were not submitted.
+                    if (requested.Select(r => r?.RabattvereinId)
+                            .Concat(current.Where(c => !requested.Any(r => r?.Id == c.Id)).Select(c => (decimal?)c.RabattvereinId))
+                            .Count(id => id == item.RabattvereinId) > 1)
+                        throw new ValidationException(
+                            "Rabattvereinsmitgliedschaften.RabattvereinId",
+                            "Dieser Rabattverein ist bei diesem Unternehmen bereits eingetragen.");
+
                     if (item.Id == 0)
                     {
                         using var command = RabattvereineCommand(

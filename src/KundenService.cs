@@ -106,7 +106,7 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
                     case (long)Dokumenttyp.VerbraucherinformationGrundbesitz: k.Zusammenarbeit_VerbraucherinformationGrundbesitz = row.fs("Kennzeichen"); break;
                     case (long)Dokumenttyp.VerbraucherinformationFondsnachranging: k.Zusammenarbeit_VerbraucherinformationFondsnachranging = row.fs("Kennzeichen"); break;
                     case (long)Dokumenttyp.Maklervertrag: k.Zusammenarbeit_Maklervertrag = row.fs("Kennzeichen"); break;
-                    case (long)Dokumenttyp.Vermittlervertrag_KrankenZahnKostEH: k.Zusammenarbeit_VertreterauftragHausratGebaeude = row.fs("Kennzeichen"); break;
+                    case (long)Dokumenttyp.Vermittlervertrag_KrankenZahnKostEH: k.Zusammenarbeit_VermittlervertragKrankenZahnKostEH = row.fs("Kennzeichen"); break;
                     case (long)Dokumenttyp.VerbraucherinformationKFZ: k.Zusammenarbeit_VerbraucherinformationKFZ = row.fs("Kennzeichen"); break;
                     case (long)Dokumenttyp.Widerrufsbelehrung: k.Zusammenarbeit_Widerrufsbelehrung = row.fs("Kennzeichen"); break;
                     case (long)Dokumenttyp.Ablehnungsbescheinigung: k.Zusammenarbeit_Ablehnungsbescheinigung = row.fs("Kennzeichen"); break;
@@ -379,6 +379,8 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
             "Kommunikation" => "KUKommunikation",
             _ => throw new ArgumentException("Unbekanntes Personendetail: " + detail)
         };
+        if (!GetBerechtigungen(usvc.Current?.MAID, "Kunden", kundenId)[kundenId].HasFlag(Berechtigungen.Schreiben))
+            throw new System.Security.SecurityException("Sie dürfen die Personen dieses Kunden nicht ändern.");
         Connection.ExecuteNonQuery(
             "DELETE d FROM " + table + " d INNER JOIN Person p ON p.ID=d.Person " +
             "WHERE p.Kunden=@KID AND p.ID=@PID AND d.ID=@ID",
@@ -388,6 +390,8 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
 
     public Task DeletePerson(decimal kundenId, decimal personenId)
     {
+        if (!GetBerechtigungen(usvc.Current?.MAID, "Kunden", kundenId)[kundenId].HasFlag(Berechtigungen.Schreiben))
+            throw new System.Security.SecurityException("Sie dürfen die Personen dieses Kunden nicht ändern.");
         Connection.Execute(
             "DELETE FROM Person WHERE Kunden=@KID AND ID=@PID",
             "@KID", kundenId, "@PID", personenId);

@@ -38,7 +38,7 @@ public class KundenDto : AgentaDto
     public string? Zusammenarbeit_VerbraucherinformationGrundbesitz { get; set; }
     public string? Zusammenarbeit_VerbraucherinformationFondsnachranging { get; set; }
     public string? Zusammenarbeit_Maklervertrag { get; set; }
-    public string? Zusammenarbeit_VertreterauftragHausratGebaeude { get; set; }
+    public string? Zusammenarbeit_VermittlervertragKrankenZahnKostEH { get; set; }
     public string? Zusammenarbeit_VerbraucherinformationKFZ { get; set; }
     public string? Zusammenarbeit_Widerrufsbelehrung { get; set; }
     public string? Zusammenarbeit_Ablehnungsbescheinigung { get; set; }

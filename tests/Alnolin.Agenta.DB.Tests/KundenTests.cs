@@ -72,6 +72,13 @@ public class KundenTests : ServiceTest
         Assert.Equal(("Erika Maria", 2600m, 3, 2), (p2.Vorname, p2.Einnahmen!.NettoMonatlich, p2.Steuern!.Steuerklasse, p2.Konten.Count));
         Assert.Empty(p2.Vermoegensziele);
         Assert.Equal(1, Convert.ToInt32(Connection.ExecuteEx("SELECT COUNT(*) FROM Einnahmen", null)));
+
+        // stored costs with thousands separators in German or English style
+        foreach (var (text, kosten) in new[] { ("1.500", 1500m), ("1,500.50", 1500.5m) })
+        {
+            Connection.ExecuteNonQuery("UPDATE ZielWunsch SET ZW_KostenLeer=@T", "@T", text);
+            Assert.Equal(kosten, Assert.Single((await s.GetSingle(h.Id)).Personen).Wuensche!.Kosten);
+        }
     }
 
     [Fact]
@@ -116,6 +123,9 @@ public class KundenTests : ServiceTest
         // an unknown club and an unknown legal form are refused before anything is written
         g = (Fib4FirmenDto)await s.GetSingle(g.Id);
         g.Rabattvereinsmitgliedschaften.Add(new() { RabattvereinId = 9 });
+        Assert.Equal("Rabattvereinsmitgliedschaften.RabattvereinId", (await Assert.ThrowsAsync<ValidationException>(() => s.Update(g))).Key);
+        // so is a club the company already has
+        g.Rabattvereinsmitgliedschaften[1].RabattvereinId = 2;
         Assert.Equal("Rabattvereinsmitgliedschaften.RabattvereinId", (await Assert.ThrowsAsync<ValidationException>(() => s.Update(g))).Key);
         g.Rabattvereinsmitgliedschaften.RemoveAt(1);
         g.Rechtsform = 7;
@@ -166,6 +176,8 @@ public class KundenTests : ServiceTest
         Assert.Equal(doc, await s.DeleteZusammenarbeit(h.Id, pid, (long)Dokumenttyp.Datenschutz));
         Assert.Empty(await s.GetZusammenarbeit(pid));
         await Assert.ThrowsAsync<ValidationException>(() => s.DeleteZusammenarbeit(h.Id + 1, pid, (long)Dokumenttyp.Datenschutz));
+        Connection.ExecuteNonQuery("INSERT INTO Zusammenarbeit (Person, Dokumenttyp, Kennzeichen) VALUES (@P, 12, @G)", "@P", pid, "@G", doc);
+        Assert.Equal(doc.ToString(), (await s.GetSingle(h.Id)).Zusammenarbeit_VermittlervertragKrankenZahnKostEH);
     }
 
     [Fact]
@@ -178,6 +190,11 @@ public class KundenTests : ServiceTest
         h = (HaushaltsDto)await s.Update(h);
         var (erika, kim) = (h.Personen[0], h.Personen[1]);
 
+        var user = User.Current;
+        User.Current = null!;
+        await Assert.ThrowsAsync<System.Security.SecurityException>(() => s.DeleteDetail(h.Id, erika.Id, "Konten", erika.Konten[0].ID));
+        await Assert.ThrowsAsync<System.Security.SecurityException>(() => s.DeletePerson(h.Id, kim.Id));
+        User.Current = user;
         await s.DeleteDetail(h.Id + 1, erika.Id, "Konten", erika.Konten[0].ID);
         await s.DeleteDetail(h.Id, erika.Id, "Kommunikation", erika.Kommunikation[0].ID);
         await Assert.ThrowsAsync<ArgumentException>(() => s.DeleteDetail(h.Id, erika.Id, "Steuern", 1));
