@@ -684,6 +684,8 @@ public class GPService : ApiService, IGPService
                     dto.Beisitzer[mitarbeiter] = value;
                     dto.Berater.TryAdd(mitarbeiter, value);
                 }
+                // A stored adviser from the allowed mandants is already an assessor, but must be an adviser too.
+                if (mitarbeiter == termin.Berater) dto.Berater.TryAdd(mitarbeiter, dto.Beisitzer[mitarbeiter]);
             }
         }
         // Rows are ordered by ID descending, and TryAdd keeps the first hit, so each adviser gets

@@ -79,6 +79,10 @@ public class GPTests : ServiceTest
         Assert.Equal("Ring 1, 10115 Berlin", Assert.Single(geladen.Termine).Ort);
         Assert.Equal("Wohnung", Connection.ExecuteEx("SELECT Wunsch FROM ZieleWuensche", null));
         Assert.Equal((1, 2), (Connection.ExecuteEx("SELECT COUNT(*) FROM ZieleWuensche", null), Connection.ExecuteEx("SELECT COUNT(*) FROM Versorgungsziele", null)));
+
+        // an appointment that another adviser of the client stored saves unchanged
+        Connection.ExecuteNonQuery("UPDATE BER_Termin SET Berater=2");
+        Assert.Equal(2m, Assert.Single((await Service.Save((await Service.Load(dto.BeratungsID, 1))!)).Termine).Berater);
     }
 
     [Fact]
