@@ -188,13 +188,17 @@ public static class DataRowEx
         {
             // Enum values are first parsed as a name or number text; if that fails the value is
             // read as a single character whose code becomes the enum number, so "A" gives 65.
-            // Longer text makes char.Parse throw, and that throw is not caught.
+            // Longer text is a failed conversion.
             if (!Enum.TryParse(targetType, value.ToString(), out object? result))
             {
+                if (!char.TryParse(value.ToString(), out char zeichen))
+                {
+                    return false;
+                }
 #pragma warning disable S2066
                 value = Enum.ToObject(
                     targetType,
-                    (ushort)char.Parse(value.ToString()!)
+                    (ushort)zeichen
                 );
 #pragma warning restore S2066
             }

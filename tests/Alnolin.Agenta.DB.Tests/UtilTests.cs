@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Alnolin.Agenta.DB.Tests;
 
-/// <summary>Util's keys and the Tabellen counters, each test on a fresh database of the SQL Server stand-in.</summary>
+/// <summary>Util's keys, the Tabellen counters and GetItem's copy of a row, each test on a fresh database of the SQL Server stand-in.</summary>
 public sealed class UtilTests : ServiceTest
 {
     readonly IDbConnection c;
@@ -61,5 +61,20 @@ public sealed class UtilTests : ServiceTest
         var e = Assert.Throws<Exception>(() => Util.UpdateTabellen(c, null, "Kunden", 5, "A-12"));
         Assert.Equal("MaxNummer muss numerisch sein!", e.Message);
         Assert.Null(Counter("Kunden"));
+    }
+
+    public enum Farbe { Rot = 1 }
+    public class Zeile { public Farbe Farbe { get; set; } }
+
+    [Fact]
+    public void GetItem_reads_an_enum_by_name_and_leaves_text_it_cannot_read_at_the_default()
+    {
+        var t = new DataTable();
+        t.Columns.Add("Farbe");
+        t.Rows.Add("Rot");
+        t.Rows.Add("Lila");
+        Assert.Equal(Farbe.Rot, t.Rows[0].GetItem<Zeile>().Farbe);
+        Assert.Equal((Farbe)0, t.Rows[1].GetItem<Zeile>().Farbe);
+        Assert.Throws<Exception>(() => t.Rows[1].GetItem<Zeile>(false));
     }
 }
