@@ -95,13 +95,13 @@ namespace Alnolin.Agenta.DB
         );
         Util.UpdateTabellen(Connection, trans, "Bueros", dto.Id, dto.Nummer);
         trans.Commit();
-        return await GetSingle(dto.Id);
       }
       catch
       {
         trans.Rollback();
         throw;
       }
+      return await GetSingle(dto.Id);
     }
 
     private async Task<BueroDto> Save(BueroDto dto)

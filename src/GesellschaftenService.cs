@@ -153,12 +153,11 @@ public class GesellschaftenService : DataService<GesellschaftsDto>, IGesellschaf
             SaveAnsprechpartner(dto, trans);
             UpdateGesellschaftZaehler(dto, trans);
             trans.Commit();
-            return await GetSingle(dto.Id);
         } catch {
             trans.Rollback();
             throw;
         }
-
+        return await GetSingle(dto.Id);
     }
 
     public async Task<GesellschaftsDto> Save(GesellschaftsDto dto) {
