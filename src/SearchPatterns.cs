@@ -35,7 +35,7 @@ namespace Alnolin.Agenta.DB
         /// 4 to 7 digits or 3 to 31 characters from the listed set. A single whitespace precedes
         /// the status, e.g. "1234567 storniert".
         /// </summary>
-        [GeneratedRegex(@"(?i)(?<VSNR>([\d]{4,7})|([\.\w\s\-\/\,\?\\\%_]{3,31}))\s(?<Status>((abgegangen)|(angebot)|(annahme)|(antrag)|(beitragsfrei)|(berechnung)|(fremdvertrag)|(invitatio)|(nzg)|(policiert)|(ruhend)|(spezialistenVorschlag)|(storniert)|(verkauft)|(vertrag)|(vertragsende)|(vorschlag)))", RegexOptions.Compiled)]
+        [GeneratedRegex(@"(?i)(?<VSNR>([\d]{4,7})|([\.\w\s\-\/\,\?\\\%_]{3,31}))\s(?<Status>((abgegangen)|(angebot)|(annahme)|(antrag)|(beitragsfrei)|(berechnung)|(fremdvertrag)|(invitatio)|(nzg)|(policiert)|(ruhend)|(spezialistenVorschlag)|(storniert)|(verkauft)|(vertragsende)|(vertrag)|(vorschlag)))", RegexOptions.Compiled)]
         public static partial Regex VSNRMitStatus();
 
         [GeneratedRegex(@"(?<NR>\A[\d\%\*\?_]{1,9}\Z)", RegexOptions.Compiled)]
@@ -54,14 +54,14 @@ namespace Alnolin.Agenta.DB
         /// Only the line-of-business code is anchored to the start, and the whitespace after it is
         /// optional. So "KFZAB" splits into Sparte "KFZ" and Kuerzel "AB".
         /// </summary>
-        [GeneratedRegex(@"(?i)(?<Sparte>\A((041)|(051)|(052)|(053)|(054)|(055)|(059)|(060)|(063)|(065)|(069)|(081)|(082)|(083)|(084)|(089)|(090)|(099)|(100)|(109)|(120)|(123)|(124)|(150)|(160)|(161)|(162)|(169)|(172)|(174)|(175)|(179)|(180)|(181)|(182)|(183)|(184)|(185)|(189)|(192)|(193)|(194)|(197)|(199)|(200)|(201)|(202)|(209)|(230)|(231)|(232)|(233)|(240)|(241)|(242)|(243)|(244)|(249)|(250)|(251)|(252)|(290)|(291)|(293)|(294)|(296)|(510)|(630)|(650)|(684)|(AF)|(AKT)|(ASB)|(BAR)|(BET)|(BH)|(BLV)|(BSD)|(BSV)|(BV)|(CVM)|(DEP)|(DF)|(DL)|(DVM)|(EIG)|(ETF)|(EUV)|(FEU)|(FG)|(FIZ)|(FIZ2)|(FLV)|(FRS)|(FRV)|(FWP)|(GF)|(GFV)|(GKV)|(GL)|(GMF)|(GUV)|(GV)|(HR)|(HW)|(IF)|(IMO)|(IPR)|(KAS)|(KAV)|(KFZ)|(KLV)|(KPZ)|(KRF)|(KTO)|(KVA)|(KVB)|(KVP)|(KVV)|(KVZ)|(MA)|(MF)|(MI)|(MO)|(MV)|(PE)|(PF)|(PH)|(PRH)|(PRS)|(PUV)|(RF)|(RG)|(RLV)|(RO)|(RV)|(SBT)|(SF)|(SG)|(SO)|(SPA)|(SV)|(TG)|(TRA)|(TS)|(TV)|(UR)|(VGV)|(VH)|(VM)|(WPS)|(WS)))\s*(?<Kuerzel>[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,})", RegexOptions.Compiled)]
+        [GeneratedRegex(@"(?i)(?<Sparte>\A((041)|(051)|(052)|(053)|(054)|(055)|(059)|(060)|(063)|(065)|(069)|(081)|(082)|(083)|(084)|(089)|(090)|(099)|(100)|(109)|(120)|(123)|(124)|(150)|(160)|(161)|(162)|(169)|(172)|(174)|(175)|(179)|(180)|(181)|(182)|(183)|(184)|(185)|(189)|(192)|(193)|(194)|(197)|(199)|(200)|(201)|(202)|(209)|(230)|(231)|(232)|(233)|(240)|(241)|(242)|(243)|(244)|(249)|(250)|(251)|(252)|(290)|(291)|(293)|(294)|(296)|(510)|(630)|(650)|(684)|(AF)|(AKT)|(ASB)|(BAR)|(BET)|(BH)|(BLV)|(BSD)|(BSV)|(BV)|(CVM)|(DEP)|(DF)|(DL)|(DVM)|(EIG)|(ETF)|(EUV)|(FEU)|(FG)|(FIZ)|(FIZ2)|(FLV)|(FRS)|(FRV)|(FWP)|(GFV)|(GF)|(GKV)|(GL)|(GMF)|(GUV)|(GV)|(HR)|(HW)|(IF)|(IMO)|(IPR)|(KAS)|(KAV)|(KFZ)|(KLV)|(KPZ)|(KRF)|(KTO)|(KVA)|(KVB)|(KVP)|(KVV)|(KVZ)|(MA)|(MF)|(MI)|(MO)|(MV)|(PE)|(PF)|(PH)|(PRH)|(PRS)|(PUV)|(RF)|(RG)|(RLV)|(RO)|(RV)|(SBT)|(SF)|(SG)|(SO)|(SPA)|(SV)|(TG)|(TRA)|(TS)|(TV)|(UR)|(VGV)|(VH)|(VM)|(WPS)|(WS)))\s*(?<Kuerzel>[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,})", RegexOptions.Compiled)]
         public static partial Regex SparteMitKuerzel();
         
         /// <summary>
         /// Codes are tried in the listed order with no separator required. "05112" gives Sparte
         /// "051" and GesNr "12".
         /// </summary>
-        [GeneratedRegex(@"(?i)(?<Sparte>\A((041)|(051)|(052)|(053)|(054)|(055)|(059)|(060)|(063)|(065)|(069)|(081)|(082)|(083)|(084)|(089)|(090)|(099)|(100)|(109)|(120)|(123)|(124)|(150)|(160)|(161)|(162)|(169)|(172)|(174)|(175)|(179)|(180)|(181)|(182)|(183)|(184)|(185)|(189)|(192)|(193)|(194)|(197)|(199)|(200)|(201)|(202)|(209)|(230)|(231)|(232)|(233)|(240)|(241)|(242)|(243)|(244)|(249)|(250)|(251)|(252)|(290)|(291)|(293)|(294)|(296)|(510)|(630)|(650)|(684)|(AF)|(AKT)|(ASB)|(BAR)|(BET)|(BH)|(BLV)|(BSD)|(BSV)|(BV)|(CVM)|(DEP)|(DF)|(DL)|(DVM)|(EIG)|(ETF)|(EUV)|(FEU)|(FG)|(FIZ)|(FIZ2)|(FLV)|(FRS)|(FRV)|(FWP)|(GF)|(GFV)|(GKV)|(GL)|(GMF)|(GUV)|(GV)|(HR)|(HW)|(IF)|(IMO)|(IPR)|(KAS)|(KAV)|(KFZ)|(KLV)|(KPZ)|(KRF)|(KTO)|(KVA)|(KVB)|(KVP)|(KVV)|(KVZ)|(MA)|(MF)|(MI)|(MO)|(MV)|(PE)|(PF)|(PH)|(PRH)|(PRS)|(PUV)|(RF)|(RG)|(RLV)|(RO)|(RV)|(SBT)|(SF)|(SG)|(SO)|(SPA)|(SV)|(TG)|(TRA)|(TS)|(TV)|(UR)|(VGV)|(VH)|(VM)|(WPS)|(WS)))\s*(?<GesNr>[\d\%\*\?_]{1,9})", RegexOptions.Compiled)]
+        [GeneratedRegex(@"(?i)(?<Sparte>\A((041)|(051)|(052)|(053)|(054)|(055)|(059)|(060)|(063)|(065)|(069)|(081)|(082)|(083)|(084)|(089)|(090)|(099)|(100)|(109)|(120)|(123)|(124)|(150)|(160)|(161)|(162)|(169)|(172)|(174)|(175)|(179)|(180)|(181)|(182)|(183)|(184)|(185)|(189)|(192)|(193)|(194)|(197)|(199)|(200)|(201)|(202)|(209)|(230)|(231)|(232)|(233)|(240)|(241)|(242)|(243)|(244)|(249)|(250)|(251)|(252)|(290)|(291)|(293)|(294)|(296)|(510)|(630)|(650)|(684)|(AF)|(AKT)|(ASB)|(BAR)|(BET)|(BH)|(BLV)|(BSD)|(BSV)|(BV)|(CVM)|(DEP)|(DF)|(DL)|(DVM)|(EIG)|(ETF)|(EUV)|(FEU)|(FG)|(FIZ2)|(FIZ)|(FLV)|(FRS)|(FRV)|(FWP)|(GF)|(GFV)|(GKV)|(GL)|(GMF)|(GUV)|(GV)|(HR)|(HW)|(IF)|(IMO)|(IPR)|(KAS)|(KAV)|(KFZ)|(KLV)|(KPZ)|(KRF)|(KTO)|(KVA)|(KVB)|(KVP)|(KVV)|(KVZ)|(MA)|(MF)|(MI)|(MO)|(MV)|(PE)|(PF)|(PH)|(PRH)|(PRS)|(PUV)|(RF)|(RG)|(RLV)|(RO)|(RV)|(SBT)|(SF)|(SG)|(SO)|(SPA)|(SV)|(TG)|(TRA)|(TS)|(TV)|(UR)|(VGV)|(VH)|(VM)|(WPS)|(WS)))\s*(?<GesNr>[\d\%\*\?_]{1,9})", RegexOptions.Compiled)]
         public static partial Regex SparteMitGesellschaftsnummer();
 
         [GeneratedRegex(@"(?i)(?<MAName>\A[\s\-]?[A-ZÄÖÜß.´`\-\%\*\?\s]{2,}\Z)", RegexOptions.Compiled)]
@@ -110,7 +110,7 @@ namespace Alnolin.Agenta.DB
         /// Accepts 1 to 3 letters, 1 to 2 letters and 1 to 4 digits, each joined by one space,
         /// hyphen or dot, e.g. "M-AB 1234". It also accepts 3 digits and 3 letters, e.g. "123 ABC".
         /// </summary>
-        [GeneratedRegex(@"(?i)(?<KFZ>\A[A-Z]{1,3}[\s\-\.]{1}[A-Z]{1,2}[\s\-\.]{1}[\d]{1,4}|[\d]{3}[\s\.\-]{1}[A-Z]{3}\Z)", RegexOptions.Compiled)]
+        [GeneratedRegex(@"(?i)(?<KFZ>\A(?:[A-Z]{1,3}[\s\-\.]{1}[A-Z]{1,2}[\s\-\.]{1}[\d]{1,4}|[\d]{3}[\s\.\-]{1}[A-Z]{3})\Z)", RegexOptions.Compiled)]
         public static partial Regex KFZKennzeichen();
 
         /// <summary>

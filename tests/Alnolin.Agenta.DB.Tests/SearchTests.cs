@@ -118,6 +118,28 @@ public class SearchTests : ServiceTest
         Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single(erg.All)).Id);
     }
 
+    [Fact]
+    public async Task Search_by_policy_number_and_status_tells_contract_end_from_contract()
+    {
+        var v = await Vertrag();
+        Connection.ExecuteNonQuery("UPDATE Vertragsstatus SET Status = 'Vertrag'");
+        var s = Service(1);
+
+        Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single((await s.Search("AB-12/3 vertrag", "1", "")).All)).Id);
+        Assert.Empty((await s.Search("AB-12/3 vertragsende", "1", "")).All);
+    }
+
+    [Fact]
+    public async Task Search_finds_a_product_by_the_line_of_business_GFV_or_FIZ2_with_the_insurers_code_or_number()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung, Nummer) VALUES (3, 'Allsicher AG', 'ABC', '12');"
+            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (12, 'GFV', 'Gefahr', 3), (13, 'FIZ2', 'Fonds', 3)");
+        var s = Service(1);
+
+        Assert.Equal(12m, Assert.IsType<Fib4ProduktDto>(Assert.Single((await s.Search("GFV ABC", "64", "")).All)).Id);
+        Assert.Equal(13m, Assert.IsType<Fib4ProduktDto>(Assert.Single((await s.Search("FIZ2 12", "64", "")).All)).Id);
+    }
+
     [Theory, InlineData(1), InlineData(2)]
     public async Task Search_finds_a_company_by_its_own_name(int impl)
     {
