@@ -105,8 +105,8 @@ namespace Alnolin.Agenta.DB
             // Saved tags are stored with a leading "#", so a caller passes the bare name. For
             // example, "kfz" looks up "#kfz".
             var dt = await Connection.FillAsync(sql, "@M", usvc.Current.MAID, "@Tag", "#" + q);
-            // With no matching row, Rows[0] throws.
-            erg.SystemNachricht = dt.Rows[0].ItemArray[0]?.ToString();
+            // With no matching row, the result is empty.
+            erg.Suchtext = dt.Rows.Count == 0 ? string.Empty : dt.Rows[0].ItemArray[0]?.ToString();
 
             return erg.Suchtext;
         }
@@ -184,8 +184,8 @@ namespace Alnolin.Agenta.DB
                 return;
 
             // The insert runs inside an explicit transaction, and Commit is the only step that
-            // makes the row durable.
-            var trans = Connection.BeginTransaction();
+            // makes the row durable. Disposing the transaction rolls back a failed insert.
+            using var trans = Connection.BeginTransaction();
             try
             {
                 const string sql = """
@@ -390,12 +390,11 @@ namespace Alnolin.Agenta.DB
 
             async Task<List<MitarbeiterDto>> MAName() => await Exec<MitarbeiterDto>(@"SELECT ID FROM Fib4Data_Mitarbeiter WHERE ISNULL(Nachname, '') <> 'Neuer' + CHAR(255) + 'Mitarbeiter' AND Nachname $ @MAName", "MAName");
             /// <summary>
-            /// AND binds tighter than OR in SQL, so the placeholder filter applies only to the
-            /// first name pairing, not to the swapped one.
+            /// The placeholder filter applies to both name pairings.
             /// </summary>
-            async Task<List<MitarbeiterDto>> MANameVorname() => await Exec<MitarbeiterDto>(@"SELECT ID FROM Fib4Data_Mitarbeiter WHERE ISNULL(Nachname, '') <> 'Neuer' + CHAR(255) + 'Mitarbeiter' AND (Nachname $ @MAName AND Vorname $ @MAVorname) OR (Nachname $ @MAVorname AND Vorname $ @MAName)", "MAVorname", "MAName");
+            async Task<List<MitarbeiterDto>> MANameVorname() => await Exec<MitarbeiterDto>(@"SELECT ID FROM Fib4Data_Mitarbeiter WHERE ISNULL(Nachname, '') <> 'Neuer' + CHAR(255) + 'Mitarbeiter' AND ((Nachname $ @MAName AND Vorname $ @MAVorname) OR (Nachname $ @MAVorname AND Vorname $ @MAName))", "MAVorname", "MAName");
             async Task<List<MitarbeiterDto>> MANameStatus() => await Exec<MitarbeiterDto>(@"SELECT ID FROM Fib4Data_Mitarbeiter WHERE ISNULL(Nachname, '') <> 'Neuer' + CHAR(255) + 'Mitarbeiter' AND Nachname $ @MAName AND Status = @MAStatus", "MAName", "MAStatus");
-            async Task<List<MitarbeiterDto>> MANameVornameStatus() => await Exec<MitarbeiterDto>(MITARBEITERSQL + " " + MNAMENSSQL, "MAVorname", "MAName", "MAStatus");
+            async Task<List<MitarbeiterDto>> MANameVornameStatus() => await Exec<MitarbeiterDto>(MITARBEITERSQL + " (" + MNAMENSSQL + ") AND Status = @MAStatus", "MAVorname", "MAName", "MAStatus");
             async Task<List<MitarbeiterDto>> MANummer() => await Exec<MitarbeiterDto>(@"SELECT ID FROM Fib4Data_Mitarbeiter WHERE ISNULL(Nachname, '') <> 'Neuer' + CHAR(255) + 'Mitarbeiter' AND Nummer $ @MANummer", "MANummer");
 
 

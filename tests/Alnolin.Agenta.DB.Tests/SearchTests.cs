@@ -55,6 +55,16 @@ public class SearchTests : ServiceTest
         Assert.Equal(new Dictionary<string, string> { ["#alle"] = "A%", ["#meine"] = "M%" }, erg.Tags);
     }
 
+    [Fact]
+    public async Task TagToQuery_gives_the_query_of_the_users_saved_tag_and_empty_for_an_unknown_one()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Suchtags (Tag, Query, Mitarbeiter) VALUES ('#kfz', 'KFZ%', 1)");
+        var s = (SearchService)Service(1);
+
+        Assert.Equal("KFZ%", await s.TagToQuery("kfz"));
+        Assert.Equal("", await s.TagToQuery("fremd"));
+    }
+
     [Theory, InlineData(1), InlineData(2)]
     public async Task DeleteTag_deletes_the_users_own_tag_and_reports_an_unknown_one_as_deleted(int impl)
     {
@@ -138,6 +148,14 @@ public class SearchTests : ServiceTest
 
         Assert.Equal(12m, Assert.IsType<Fib4ProduktDto>(Assert.Single((await s.Search("GFV ABC", "64", "")).All)).Id);
         Assert.Equal(13m, Assert.IsType<Fib4ProduktDto>(Assert.Single((await s.Search("FIZ2 12", "64", "")).All)).Id);
+    }
+
+    [Fact]
+    public async Task Search_finds_staff_by_first_name_last_name_and_status()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Mitarbeiter (ID, Name, Vorname, Status) VALUES (5, 'Meier', 'Hans', 'aktiv'), (6, 'Meier', 'Hans', 'passiv')");
+
+        Assert.Equal(5m, Assert.IsType<MitarbeiterDto>(Assert.Single((await Service(1).Search("Hans Meier aktiv", "2", "")).All)).Id);
     }
 
     [Theory, InlineData(1), InlineData(2)]
