@@ -595,8 +595,8 @@ WHERE (bp.[Name] $ @Name AND bp.Vorname $ @Vorname) OR (bp.[Name] $ @Vorname AND
       }
       if (name == "Geburtsdatum" || name == "Von" || name == "Bis") {
         // Both single-digit and padded day and month are accepted, for example "1.2.1990" and
-        // "01.02.1990". Any other shape throws FormatException.
-        return DateTime.ParseExact(value, new[] { "d.M.yyyy", "dd.MM.yyyy" }, CultureInfo.GetCultureInfo("de-DE"), DateTimeStyles.None);
+        // "01.02.1990". A date that does not exist ("31.2.1990") is sent as NULL, matching nothing.
+        return DateTime.TryParseExact(value, new[] { "d.M.yyyy", "dd.MM.yyyy" }, CultureInfo.GetCultureInfo("de-DE"), DateTimeStyles.None, out DateTime datum) ? datum : DBNull.Value;
       }
       return value;
     }
