@@ -55,6 +55,16 @@ public class SearchTests : ServiceTest
         Assert.Equal(new Dictionary<string, string> { ["#alle"] = "A%", ["#meine"] = "M%" }, erg.Tags);
     }
 
+    [Fact]
+    public async Task TagToQuery_gives_the_query_of_the_users_saved_tag_and_empty_for_an_unknown_one()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Suchtags (Tag, Query, Mitarbeiter) VALUES ('#kfz', 'KFZ%', 1)");
+        var s = (SearchService)Service(1);
+
+        Assert.Equal("KFZ%", await s.TagToQuery("kfz"));
+        Assert.Equal("", await s.TagToQuery("fremd"));
+    }
+
     [Theory, InlineData(1), InlineData(2)]
     public async Task DeleteTag_deletes_the_users_own_tag_and_reports_an_unknown_one_as_deleted(int impl)
     {
@@ -116,6 +126,36 @@ public class SearchTests : ServiceTest
         var erg = await Service(impl).Search("Erika Muster", "1", "");
 
         Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single(erg.All)).Id);
+    }
+
+    [Fact]
+    public async Task Search_by_policy_number_and_status_tells_contract_end_from_contract()
+    {
+        var v = await Vertrag();
+        Connection.ExecuteNonQuery("UPDATE Vertragsstatus SET Status = 'Vertrag'");
+        var s = Service(1);
+
+        Assert.Equal(v.Id, Assert.IsType<RVDto>(Assert.Single((await s.Search("AB-12/3 vertrag", "1", "")).All)).Id);
+        Assert.Empty((await s.Search("AB-12/3 vertragsende", "1", "")).All);
+    }
+
+    [Fact]
+    public async Task Search_finds_a_product_by_the_line_of_business_GFV_or_FIZ2_with_the_insurers_code_or_number()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Gesellschaften (ID, Name, Kurzbezeichnung, Nummer) VALUES (3, 'Allsicher AG', 'ABC', '12');"
+            + "INSERT INTO Produkte (ID, Sparte, Langbezeichnung, Gesellschaften) VALUES (12, 'GFV', 'Gefahr', 3), (13, 'FIZ2', 'Fonds', 3)");
+        var s = Service(1);
+
+        Assert.Equal(12m, Assert.IsType<Fib4ProduktDto>(Assert.Single((await s.Search("GFV ABC", "64", "")).All)).Id);
+        Assert.Equal(13m, Assert.IsType<Fib4ProduktDto>(Assert.Single((await s.Search("FIZ2 12", "64", "")).All)).Id);
+    }
+
+    [Fact]
+    public async Task Search_finds_staff_by_first_name_last_name_and_status()
+    {
+        Connection.ExecuteNonQuery("INSERT INTO Mitarbeiter (ID, Name, Vorname, Status) VALUES (5, 'Meier', 'Hans', 'aktiv'), (6, 'Meier', 'Hans', 'passiv')");
+
+        Assert.Equal(5m, Assert.IsType<MitarbeiterDto>(Assert.Single((await Service(1).Search("Hans Meier aktiv", "2", "")).All)).Id);
     }
 
     [Theory, InlineData(1), InlineData(2)]
