@@ -64,9 +64,8 @@ namespace Alnolin.Agenta.DB
                     "@LV_Raucher", v.VPRisiken?.Raucher);
 
                 // The smoker flag goes into VersLV as LV_Raucher, and the full risk details go
-                // through SaveRisk. This call passes no policy id, unlike the RLV, EUV, GFV and SG
-                // paths.
-                SaveRisk(v.VPRisiken, v.VP);
+                // through SaveRisk with the policy id.
+                SaveRisk(v.VPRisiken, v.VP, v.Id);
 
                 // Company-pension data is stored after the policy row, inside the same
                 // transaction.

@@ -369,14 +369,13 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 				"@" + nameof (v.BUZGruppe), v.BUZGruppe,
 				"@" + nameof (v.BUZRisiko), v.BUZRisiko,
 				"@" + nameof (v.VPID), v.VPID);
-			// VID is left at its default of 0 here, and VPID is cast so that the person overwrite
-			// in SaveRisk can run for this insured person.
-			SaveRisk(v.VPRisiken, (decimal?)v.VPID);
+			// VPID is cast so that the person overwrite in SaveRisk can run for this insured person.
+			SaveRisk(v.VPRisiken, (decimal?)v.VPID, v.Id);
 		}
 
 		/// <summary>
 		/// A null risk set saves nothing. VID defaults to 0 when the caller has no contract id to
-		/// pass, as in SaveBV.
+		/// pass, as for the second insured life.
 		/// </summary>
 		void SaveRisk(Alnolin.Agenta.Shared.Risiken r, decimal? PID, decimal VID = 0)
 		{

@@ -108,9 +108,9 @@ namespace Alnolin.Agenta.DB;
                                                         "@Foerderungsart", GetFoerderungsartValue(v.Foerderungsart),
                                                         "@Beitragsbestimmung", v.Foerderungsart == _Foerderungsarten.Riester ? v.Riester?.Beitragsbestimmung : null);
 
-            // Risk data is stored against the insured person, not the policy, so VP is passed
+            // Risk data is stored against the insured person and the policy, so VP is passed
             // along with it.
-            SaveRisk(v.VPRisiken, v.VP);
+            SaveRisk(v.VPRisiken, v.VP, v.Id);
             // Free funds and capital-protection funds are passed together as one list, free funds
             // first. Both collections must be non-null, because Concat throws on a null sequence.
             UpdateFLVZusaetze(Transaction, v.Id, v.FreieFonds.Concat(v.Wertsicherungsfonds).ToList());
@@ -206,7 +206,7 @@ namespace Alnolin.Agenta.DB;
 
             // Runs after the policy UPDATE inside the same transaction, so a failure here also
             // rolls back the VersLV changes.
-            SaveRisk(v.VPRisiken, v.VP);
+            SaveRisk(v.VPRisiken, v.VP, v.Id);
             UpdateBAV(Transaction, v);
         }
 

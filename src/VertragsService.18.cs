@@ -316,8 +316,8 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 					"@LV_Beitragsbestimmung", v.Foerderungsart == FrvRvDto.Foerderungsarten.Riester?v.Riester?.Beitragsbestimmung:null
 				});
 
-			// Risks are stored against the insured person v.VP, with 0 as the third argument.
-			SaveRisk(v.VPRisiken, v.VP, 0);
+			// Risks are stored against the insured person v.VP and the contract id.
+			SaveRisk(v.VPRisiken, v.VP, v.Id);
 			// Free funds come first and guarantee funds after them. The collection expression
 			// builds a new list, so the DTO's own lists stay unchanged.
 			List<FLVZusaetze> fonds = [.. v.FreieFonds, .. v.Wertsicherungsfonds];

@@ -166,9 +166,8 @@ namespace Alnolin.Agenta.DB {
                     "@Rentensteigerung", v.Rentensteigerung
                 );
 
-                // Unlike the other save methods, risks are saved here after the update, and always
-                // with 0 as the third argument.
-                SaveRisk(v.VPRisiken, v.Versperson, 0);
+                // Unlike the other save methods, risks are saved here after the update.
+                SaveRisk(v.VPRisiken, v.Versperson, v.Id);
             }
 
             private static void ValidateBruttobeitrag(decimal? beitrag) {

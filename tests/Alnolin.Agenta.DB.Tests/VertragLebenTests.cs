@@ -128,6 +128,21 @@ public class VertragLebenTests : VertragsTest
         Assert.NotEqual(felder(v), felder(gespeichert));
     }
 
+    static Risiken? R(VertragsDto v) => ((dynamic)v).VPRisiken;
+
+    [Theory, InlineData("FRV"), InlineData("EUV"), InlineData("BV")]
+    public async Task The_insured_persons_risks_stay_linked_to_the_contract_on_create_and_on_save(string sparte)
+    {
+        var v = Fall(sparte).Neu();
+        ((dynamic)v).VPRisiken = new Risiken { Raucher = true };
+        Assert.True(R(await svc.Update(v))?.Raucher);
+
+        // risks given to a saved contract that had none
+        var ohne = await svc.Update(Fall(sparte).Neu());
+        ((dynamic)ohne).VPRisiken = new Risiken { Motorradfahrer = true };
+        Assert.True(R(await svc.Update(ohne))?.Motorradfahrer);
+    }
+
     /// <summary>Per rule, named by the field key its refusal names: the line and the change that breaks the rule (the pension checks of ValidateFrvRv that RV tests already are left out).</summary>
     static readonly Dictionary<string, (string Sparte, Action<VertragsDto> Brechen)> Regeln = new()
     {

@@ -117,6 +117,20 @@ public class VertragsTests : VertragsTest
     }
 
     [Fact]
+    public async Task A_pension_contracts_risks_stay_linked_to_it_on_create_and_on_save()
+    {
+        var rv = Rv();
+        rv.VPRisiken!.Fragen = false;
+        Assert.True(((RVDto)await svc.Update(rv)).VPRisiken?.Raucher);
+
+        rv = Rv();
+        rv.VPRisiken = null;
+        rv = (RVDto)await svc.Update(rv);
+        rv.VPRisiken = new Risiken { Motorradfahrer = true };
+        Assert.True(((RVDto)await svc.Update(rv)).VPRisiken?.Motorradfahrer);
+    }
+
+    [Fact]
     public async Task An_unknown_line_of_business_is_refused_on_creation_and_left_out_on_loading()
     {
         var e = await Assert.ThrowsAsync<ValidationException>(() => svc.CreateFromSparte("XYZ", 21, 14));
