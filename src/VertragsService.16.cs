@@ -275,7 +275,7 @@ public partial class VertragsService
             ValidateVertragsdatum(v.Auszahlungsplan_LiquiVon, "Auszahlungsplan von");
             ValidateVertragsdatum(v.Auszahlungsplan_LiquiBis, "Auszahlungsplan bis");
             ValidateTextLength(v.Verwendungszweck, 30, "Verwendung");
-            foreach (var position in v.DepPositionen)
+            foreach (var position in v.DepPositionen ?? [])
             {
                 ValidateTextLength(position.WKN, 6, "WKN");
                 ValidateTextLength(position.ISIN, 12, "ISIN");
@@ -325,17 +325,20 @@ public partial class VertragsService
             RebuildVersAnlagen(v.Id, v.Fristigkeit);
             // New positions still carry the default ID of 0, so they add a 0 to this list. That 0
             // matches no stored row and does no harm.
-            var positionIDs = string.Join(",", v.DepPositionen.Select(p => p.ID));
+            var positionIDs = string.Join(",", v.DepPositionen?.Select(p => p.ID) ?? []);
             // This delete must run before the inserts below. Rows inserted afterwards get IDs that
             // are not in positionIDs, so running it later would delete them again. An empty list
-            // drops the NOT IN clause, so every position of the contract is removed. The list
-            // holds only integer IDs, so joining them into the SQL text cannot break the
-            // statement.
-            Connection.ExecuteNonQueryEx(
-                "DELETE FROM DEP_Positionen WHERE Vertraege=@VID" +
-                (positionIDs.Length == 0 ? "" : " AND ID NOT IN (" + positionIDs + ")"),
-                Transaction,
-                "@VID", v.Id);
+            // drops the NOT IN clause, so every position of the contract is removed; without a
+            // list (null) the stored positions stay, as below. The list holds only integer IDs,
+            // so joining them into the SQL text cannot break the statement.
+            if (v.DepPositionen != null)
+            {
+                Connection.ExecuteNonQueryEx(
+                    "DELETE FROM DEP_Positionen WHERE Vertraege=@VID" +
+                    (positionIDs.Length == 0 ? "" : " AND ID NOT IN (" + positionIDs + ")"),
+                    Transaction,
+                    "@VID", v.Id);
+            }
             const string sqlDepPos =
                 "UPDATE DEP_Positionen SET WKN=@WKN, ISIN=@ISIN, Name=@Name, Anteile=@Anteile, Anteilspreis=@Anteilspreis, Waehrung=@Waehrung, Wert=@Wert, WertDatum=@WertDatum, Updatedatum=GETDATE(), Username=@Username WHERE ID=@ID AND Vertraege=@VID";
             const string sqlDepPosNew =

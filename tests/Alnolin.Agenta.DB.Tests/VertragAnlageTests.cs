@@ -191,6 +191,11 @@ public class VertragAnlageTests : VertragsTest
         d = (DEPDto)await svc.Update(d);
         Assert.Equal((Zahlweisen.Unbekannt, 0), (d.Lfd_Zahlweise, d.DepPositionen.Count));
         Assert.Equal(vorher, Felder((await svc.GetSingle(andere.Id))!));
+
+        // without a position list (null) the depot is saved and its positions stay
+        (andere.Rendite, andere.DepPositionen) = (5, null!);
+        var gespeichert = (DEPDto)await svc.Update(andere);
+        Assert.Equal((5m, 2), (gespeichert.Rendite, gespeichert.DepPositionen.Count));
     }
 
     [Fact]
