@@ -319,7 +319,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         NormalizeVertragsdaten(v);
         using DbCommand cmd = Connection.NewCommand("INSERT INTO Vertraege ([Kunden],[Person],[Antragsnummer],[Policenummer],[Produkte],[Beginndatum],[Einheiten]," +
             "[Endedatum],[Antragsdatum],[Alte Policenummer],[Mandanten],[Beitrag],[GewerbeVertrag],[Zahlweise],[Fremdvermittlung],[Zahlungsquittierung],[Autogenerierung]," +
-            "[VertragGehoertZuMarketing],[NVM_MNr],[RightNowUmschuldung]," +
+            "[Generalagentur],[NVM_MNr],[RightNowUmschuldung]," +
             "Dynamik,Waehrung,Bemerkung,Kennzeichen,Sicherungsobergrenze " +
             ",Weitervermittlung,hierherWeitervermittelt,hierherWeitervermittelt_Datum," +
             "von_weitervermittelt,von_weitervermittelt_Datum) " +

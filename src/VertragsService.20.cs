@@ -104,10 +104,6 @@ namespace Alnolin.Agenta.DB
 				await UpdateVerwandt(v, t);
 
 				t.Commit();
-
-				// Reads the row back after the commit so the caller gets the values the database
-				// filled in, such as the GETDATE() columns and the cleared policy number.
-				return await GetSingle(v.Id);
 			}
 			catch (Exception ex)
 			{
@@ -117,6 +113,10 @@ namespace Alnolin.Agenta.DB
 				t.Rollback();
 				throw;
 			}
+
+			// Reads the row back after the commit so the caller gets the values the database
+			// filled in, such as the GETDATE() columns and the cleared policy number.
+			return await GetSingle(v.Id);
 		}
 
 		private partial class DetailsCreator
