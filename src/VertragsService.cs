@@ -428,12 +428,11 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 				Connection.ExecuteEx(
 					"DELETE FROM VertraegeVerwandschaft WHERE Vertraege=@Quelle AND Verwandt=@Ziel",
 					t, "@Quelle", quelle, "@Ziel", ziel);
-				// When an incoming link is removed, the source's Vorvertrag pointer is cleared as
-				// well. Otherwise Get would add it back as a Vorversicherung.
-				if (ziel == v.Id)
-					Connection.ExecuteEx(
-						"UPDATE Vertraege SET Vorvertrag=NULL WHERE ID=@Quelle AND Vorvertrag=@Ziel",
-						t, "@Quelle", quelle, "@Ziel", ziel);
+				// When a link is removed, incoming or outgoing, the source's Vorvertrag pointer is
+				// cleared as well. Otherwise Get would add it back as a Vorversicherung.
+				Connection.ExecuteEx(
+					"UPDATE Vertraege SET Vorvertrag=NULL WHERE ID=@Quelle AND Vorvertrag=@Ziel",
+					t, "@Quelle", quelle, "@Ziel", ziel);
 			}
 		}
 
