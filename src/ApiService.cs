@@ -17,7 +17,7 @@ namespace Alnolin.Agenta.DB
     public ApiService(IDbConnection Connection, IOptions<RepOptions> options, IUserService usvc)
     {
       this.options = options.Value;
-      this.Connection = (DbConnection)(object)Connection;
+      this.Connection = (DbConnection)Connection;
       this.usvc = usvc;
     }
     private readonly RepOptions options;

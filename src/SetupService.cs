@@ -154,7 +154,7 @@ public class SetupService : ApiService, ISetupService
             "INSERT INTO Betriebsarten (Bezeichnung, Username) VALUES (@Bezeichnung, @Username)";
         foreach (var falta in faltantes)
         {
-            Connection.Execute(Insert, "@Bezeichnung", falta, "@Username", ((GenericUser)usvc.Current).Username ?? "unbekannt");
+            Connection.Execute(Insert, "@Bezeichnung", falta, "@Username", usvc.Current.Username ?? "unbekannt");
         }
         return GetBetriebsarten();
     }
@@ -194,7 +194,7 @@ public class SetupService : ApiService, ISetupService
         {
             // The ID is computed right before each insert, so every new row sees the previous
             // insert. With IDs 1..4 stored, two new names get 5 and 6.
-            Connection.Execute(Insert, "@ID", Util.NewId(Connection, null, "Rabattvereine", "ID"), "@Name", falta, "@Kuerzel", falta, "@Username", ((GenericUser)usvc.Current).Username ?? "unbekannt");
+            Connection.Execute(Insert, "@ID", Util.NewId(Connection, null, "Rabattvereine", "ID"), "@Name", falta, "@Kuerzel", falta, "@Username", usvc.Current.Username ?? "unbekannt");
         }
         return GetRabattvereine();
     }

@@ -46,7 +46,7 @@ public class Util
         // Next ID is the current maximum plus one, or 1 on an empty table. Two callers reading
         // before either inserts get the same value unless the transaction prevents it.
         string sql = $"SELECT ISNULL(MAX({IdField}), 0) + 1 FROM {table}";
-        return Convert.ToDecimal((object)Connection.ExecuteEx(sql, Transaction));
+        return Convert.ToDecimal(Connection.ExecuteEx(sql, Transaction));
     }
 
     /// <summary>Liefert eine neue MandantenReferenz für die fortfolgend verwendete Tabelle.</summary>
