@@ -66,7 +66,7 @@ public class RisikenService : IRisikenService
             erg.Add(new Risiken
             {
                 Id = r.Get<decimal>("Id"),
-                AbgeschAusbildung = (Risiken.AbgeschlosseneAusbildung)r.Get<int>("AbgeschAusbildung", 5),
+                AbgeschAusbildung = (Risiken.AbgeschlosseneAusbildung)r.Get<int>("AbgeschAusbildung", (int)Risiken.AbgeschlosseneAusbildung.Keinen),
                 Aufsichtfuehrend = r.Get<bool?>("Aufsichtfuehrend"),
                 Ausbildung = (Risiken.Ausbildungsart)r.Get<int>("Ausbildung", -1),
                 BeruflicheGefahren = r.Get<int>("BeruflicheGefahren"),
@@ -82,8 +82,8 @@ public class RisikenService : IRisikenService
                 LeitendTaetig = r.Get<bool?>("LeitendTaetig"),
                 Motorradfahrer = r.Get<bool>("Motorradfahrer"),
                 Raucher = r.Get<bool>("Raucher"),
-                Abschluss = (Risiken.Schulabschluss)r.Get<int>("Schulabschluss", 0),
-                SonstGefahren = (Risiken.SonstigeGefahren)r.Get<int>("SonstigeGefahren", 1)
+                Abschluss = (Risiken.Schulabschluss)r.Get<int>("Schulabschluss", (int)Risiken.Schulabschluss.Keine),
+                SonstGefahren = (Risiken.SonstigeGefahren)r.Get<int>("SonstigeGefahren", (int)Risiken.SonstigeGefahren.Keiner)
             });
         }
         return erg;
