@@ -394,12 +394,12 @@ namespace Alnolin.Agenta.DB
                 bool aktiv = row.Get<bool>("Aktiv");
                 decimal id = row.Get<decimal>("ID");
                 string Nummer = row["Nummer"].ToString()!;
-                string langBez = row["Kurzbezeichnung"].ToString()!;
-                string kurzBez = row["Langbezeichnung"].ToString()!;
+                string kurzBez = row["Kurzbezeichnung"].ToString()!;
+                string langBez = row["Langbezeichnung"].ToString()!;
                 string sparte = row["Sparte"].ToString()!;
                 erg.Add(new ProdukteLookup() {
                     Aktiv = aktiv, 
-                    Bezeichnung = $"{sparte}: {(string.IsNullOrEmpty(langBez) ? kurzBez : langBez)} ({Nummer}){(aktiv ? "" : "INAKTIV")}",
+                    Bezeichnung = $"{sparte}: {(string.IsNullOrEmpty(kurzBez) ? langBez : kurzBez)} ({Nummer}){(aktiv ? "" : "INAKTIV")}",
                     Id = id,
                     Nummer = Nummer,
                 });
