@@ -157,14 +157,14 @@ namespace Alnolin.Agenta.DB
                 string q = "INSERT INTO Produkte (ID, Nummer, Sparte, Langbezeichnung, Tarif, gueltig_ab, gueltig_bis, Gesellschaften, Bemerkung, USt, Sterne, Haftpflichtarten, Updatedatum, Username)\r\n" +
                    "                   VALUES (@ID, @Nummer, @Sparte, @lang, @Tarif, @ab, @bis, @Ges, @Bemerkung, @USt, @Sterne, @Haftpflichtart, GETDATE(), @Username)";
 
-                DateTime gueltigBisMax = new DateTime(2100, 1, 1);
-                DateTime gueltigBisMin = new DateTime(1754,1,1);
+                DateTime gueltigVonMax = new DateTime(2100, 1, 1);
+                DateTime gueltigMin = new DateTime(1754,1,1);
 
 
-                if (dto.GueltigBis < gueltigBisMin)
+                if (dto.GueltigBis < gueltigMin)
                     dto.GueltigBis = new DateTime(9999, 12, 31);
 
-                if (dto.GueltigVon < gueltigBisMin || dto.GueltigVon > gueltigBisMax)
+                if (dto.GueltigVon < gueltigMin || dto.GueltigVon > gueltigVonMax)
                     dto.GueltigVon = DateTime.Now;
 
                 Connection.ExecuteNonQueryEx(q, trans, "@ID", dto.Id, "@Nummer", dto.Nummer, "@Sparte", dto.Sparte, "@lang", dto.Langbezeichnung, "@Tarif", dto.Tarif, "@von", dto.GueltigVon, "@bis", dto.GueltigBis, "@Ges", dto.GesellschaftsId, "@Bemerkung", dto.Bemerkung, "@ab", dto.GueltigVon, "@USt", dto.USt, "@Sterne", dto.Kompasse, "@Haftpflichtart", dto.Haftpflichtart, "@Username", usvc.Current.Username ?? "unbekannt");
