@@ -216,8 +216,7 @@ namespace Alnolin.Agenta.DB
             string filter = rollen.Any(r => r.M == null)
                 ? ""
                 : " WHERE ID IN (" + rollen.Select(r => r.M!.Value).Distinct().Concatenate(",") + ")";
-            var dt = Connection.ExecuteList<decimal>("SELECT ID FROM Mandanten" + filter + " ORDER BY Nummer, Name");
-            return dt.ToArray();
+            return Connection.ExecuteList<decimal>("SELECT ID FROM Mandanten" + filter + " ORDER BY Nummer, Name").ToArray();
         }
 
         /// <summary>
