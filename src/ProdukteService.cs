@@ -157,14 +157,14 @@ namespace Alnolin.Agenta.DB
                 string q = "INSERT INTO Produkte (ID, Nummer, Sparte, Langbezeichnung, Tarif, gueltig_ab, gueltig_bis, Gesellschaften, Bemerkung, USt, Sterne, Haftpflichtarten, Updatedatum, Username)\r\n" +
                    "                   VALUES (@ID, @Nummer, @Sparte, @lang, @Tarif, @ab, @bis, @Ges, @Bemerkung, @USt, @Sterne, @Haftpflichtart, GETDATE(), @Username)";
 
-                DateTime gueltigBisMax = new DateTime(2100, 1, 1);
-                DateTime gueltigBisMin = new DateTime(1754,1,1);
+                DateTime gueltigVonMax = new DateTime(2100, 1, 1);
+                DateTime gueltigMin = new DateTime(1754,1,1);
 
 
-                if (dto.GueltigBis < gueltigBisMin)
+                if (dto.GueltigBis < gueltigMin)
                     dto.GueltigBis = new DateTime(9999, 12, 31);
 
-                if (dto.GueltigVon < gueltigBisMin || dto.GueltigVon > gueltigBisMax)
+                if (dto.GueltigVon < gueltigMin || dto.GueltigVon > gueltigVonMax)
                     dto.GueltigVon = DateTime.Now;
 
                 Connection.ExecuteNonQueryEx(q, trans, "@ID", dto.Id, "@Nummer", dto.Nummer, "@Sparte", dto.Sparte, "@lang", dto.Langbezeichnung, "@Tarif", dto.Tarif, "@von", dto.GueltigVon, "@bis", dto.GueltigBis, "@Ges", dto.GesellschaftsId, "@Bemerkung", dto.Bemerkung, "@ab", dto.GueltigVon, "@USt", dto.USt, "@Sterne", dto.Kompasse, "@Haftpflichtart", dto.Haftpflichtart, "@Username", usvc.Current.Username ?? "unbekannt");
@@ -216,8 +216,7 @@ namespace Alnolin.Agenta.DB
             string filter = rollen.Any(r => r.M == null)
                 ? ""
                 : " WHERE ID IN (" + rollen.Select(r => r.M!.Value).Distinct().Concatenate(",") + ")";
-            var dt = Connection.ExecuteList<decimal>("SELECT ID FROM Mandanten" + filter + " ORDER BY Nummer, Name");
-            return dt.ToArray();
+            return Connection.ExecuteList<decimal>("SELECT ID FROM Mandanten" + filter + " ORDER BY Nummer, Name").ToArray();
         }
 
         /// <summary>
@@ -394,12 +393,12 @@ namespace Alnolin.Agenta.DB
                 bool aktiv = row.Get<bool>("Aktiv");
                 decimal id = row.Get<decimal>("ID");
                 string Nummer = row["Nummer"].ToString()!;
-                string langBez = row["Kurzbezeichnung"].ToString()!;
-                string kurzBez = row["Langbezeichnung"].ToString()!;
+                string kurzBez = row["Kurzbezeichnung"].ToString()!;
+                string langBez = row["Langbezeichnung"].ToString()!;
                 string sparte = row["Sparte"].ToString()!;
                 erg.Add(new ProdukteLookup() {
                     Aktiv = aktiv, 
-                    Bezeichnung = $"{sparte}: {(string.IsNullOrEmpty(langBez) ? kurzBez : langBez)} ({Nummer}){(aktiv ? "" : "INAKTIV")}",
+                    Bezeichnung = $"{sparte}: {(string.IsNullOrEmpty(kurzBez) ? langBez : kurzBez)} ({Nummer}){(aktiv ? "" : "INAKTIV")}",
                     Id = id,
                     Nummer = Nummer,
                 });
