@@ -77,7 +77,7 @@ namespace Alnolin.Agenta.DB
         /// </summary>
         private async Task<List<Risiken>> LoadRisks(List<decimal> risikenIds)
         {
-            return await risikenService2.Get(risikenIds.ToArray());
+            return await risikenService.Get(risikenIds.ToArray());
         }
 
         private async Task<DataTable> LoadProvisionGoals(string strPIDListe)

@@ -91,10 +91,10 @@ namespace Alnolin.Agenta.DB
                 var dtSteuern = Task.FromResult(await LoadTaxes(ids));
                 var dtVersorgungsziele = Task.FromResult(await LoadProvisionGoals(ids));
                 var dtWuensche = Task.FromResult(await LoadGoalWishes(ids));
-                var dtethi = Task.FromResult(await LoadInvestmentAttitudesEo(ids));
+                var dtEthOeko = Task.FromResult(await LoadInvestmentAttitudesEo(ids));
                 var dtImmo = Task.FromResult(await LoadRealEstateAttitudes(ids));
-                var dtAnlagepolL = Task.FromResult(await LoadInvestmentAttitudes(ids));
-                var dtRuhestandY = Task.FromResult(await LoadRetirementAttitudes(ids));
+                var dtAMVermoegen = Task.FromResult(await LoadInvestmentAttitudes(ids));
+                var dtRuhestand = Task.FromResult(await LoadRetirementAttitudes(ids));
                 var dtRuhestandAufteilung = Task.FromResult(await LoadRetirementAllocations(ids));
                 var dtVermoegensziele = Task.FromResult(await LoadGoalAssets(ids));
                 // Only person, document type and flag are read. They are grouped per person by
@@ -103,7 +103,7 @@ namespace Alnolin.Agenta.DB
                 // Risks are loaded by the Risiken key of each person row, not by person ID.
                 var risiken = Task.FromResult(await LoadRisks(dtStammdaten.Result.AsList<decimal>("Risiken", false)));
 
-                await Task.WhenAll(dtEinnahmen, dtAusgaben, dtSteuern, dtVersorgungsziele, dtWuensche, dtethi, dtImmo, dtAnlagepolL, dtRuhestandY, dtRuhestandAufteilung, dtVermoegensziele, dtZusammenarbeit, risiken);
+                await Task.WhenAll(dtEinnahmen, dtAusgaben, dtSteuern, dtVersorgungsziele, dtWuensche, dtEthOeko, dtImmo, dtAMVermoegen, dtRuhestand, dtRuhestandAufteilung, dtVermoegensziele, dtZusammenarbeit, risiken);
 
                 foreach (var kunde in dtos)
                 {
@@ -174,10 +174,10 @@ namespace Alnolin.Agenta.DB
                         p.Steuern = MapTaxes(personenID, dtSteuern.Result);
                         p.Versorgungsziele = MapProvisionGoals(personenID, dtVersorgungsziele.Result);
                         p.Wuensche = MapGoalWish(personenID, dtWuensche.Result);
-                        p.EthOeko = MapEthicalAttitude(personenID, dtethi.Result);
+                        p.EthOeko = MapEthicalAttitude(personenID, dtEthOeko.Result);
                         p.AMImmo = MapRealEstateAttitude(personenID, dtImmo.Result);
-                        p.AMVermoegen = MapAssetAttitude(personenID, dtAnlagepolL.Result);
-                        p.AMRuhestand = MapRetirementAttitude(personenID, dtRuhestandY.Result, dtRuhestandAufteilung.Result);
+                        p.AMVermoegen = MapAssetAttitude(personenID, dtAMVermoegen.Result);
+                        p.AMRuhestand = MapRetirementAttitude(personenID, dtRuhestand.Result, dtRuhestandAufteilung.Result);
                         // Assigning by key overwrites any entry already in the dictionary.
                         foreach (var vermoegensziel in BuildVermoegensZielMap(personenID, dtVermoegensziele.Result))
                         {

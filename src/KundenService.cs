@@ -22,13 +22,13 @@ namespace Alnolin.Agenta.DB;
 public partial class KundenService : DataService<KundenDto>, IKundenService
 {
 
-    private readonly IRisikenService risikenService2;
+    private readonly IRisikenService risikenService;
     private const string RabattvereineFeld = "Rabattvereinsmitgliedschaften";
 
     public KundenService(IDbConnection Connection, IOptions<RepOptions> options, IRisikenService risikenService, IUserService usvc)
         : base(Connection, options, usvc)
     {
-        risikenService2 = risikenService;
+        this.risikenService = risikenService;
     }
 
     public async Task<KundenDto> GetSingle(decimal Id)
@@ -176,7 +176,7 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
 
         try
         {
-            DetailsCreator.Update(k, Connection, t, risikenService2);
+            DetailsCreator.Update(k, Connection, t, risikenService);
 
             t.Commit();
         }
