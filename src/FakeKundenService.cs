@@ -55,15 +55,15 @@ public class FakeKundenService : IKundenService
     }
 
     /// <summary>
-    /// Keys are cast from plain numbers; these need not match named Dokumenttyp members.
+    /// The last two keys are cast from plain numbers that match no named Dokumenttyp member.
     /// </summary>
     public async Task<Dictionary<Dokumenttyp, string>> GetZusammenarbeit(decimal PID)
     {
         return await Task.FromResult(
             new Dictionary<Dokumenttyp, string>
             {
-                { (Dokumenttyp)1, "1" },
-                { (Dokumenttyp)2, "1" },
+                { Dokumenttyp.Dachvertrag_Sachversicherung, "1" },
+                { Dokumenttyp.Dachvertrag_Lebensversicherung, "1" },
                 { (Dokumenttyp)128, "2" },
                 { (Dokumenttyp)1024, "1" }
             });

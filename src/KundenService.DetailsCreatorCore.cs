@@ -447,13 +447,13 @@ namespace Alnolin.Agenta.DB
               // The Typ column must hold a byte. 1 means a household and 2 a company; anything
               // else throws.
               byte Typ = (byte)Daten["Typ"];
-              switch ( Typ )
+              switch ( (Kunde.KundenTyp)Typ )
               {
-                  case 1:
+                  case Kunde.KundenTyp.Haushalt:
                       this.dto = new Kunde.HaushaltsDto() { Id = Id };
                       GetHaushalt();
                       break;
-                  case 2:
+                  case Kunde.KundenTyp.Firma:
                       this.dto = new Fib4FirmenDto() { Id = Id };
                       GetFirma();
                       break;

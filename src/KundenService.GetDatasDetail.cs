@@ -45,8 +45,8 @@ namespace Alnolin.Agenta.DB
             if (dtKunde.Result.Rows.Count < 1) return new List<KundenDto>();
 
             // Batch 2: Haushalte + Firmendetails (benötigen den Kundentyp)
-            var idsHaushalt = dtKunde.Result.AsEnumerable().Where(r => (byte)r["Typ"] == 1).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
-            var idsFirma = dtKunde.Result.AsEnumerable().Where(r => (byte)r["Typ"] == 2).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
+            var idsHaushalt = dtKunde.Result.AsEnumerable().Where(r => (KundenTyp)(byte)r["Typ"] == KundenTyp.Haushalt).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
+            var idsFirma = dtKunde.Result.AsEnumerable().Where(r => (KundenTyp)(byte)r["Typ"] == KundenTyp.Firma).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
 
             // Skip the query when no customer of this type exists, so an empty IN list never
             // reaches SQL.

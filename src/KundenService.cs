@@ -324,7 +324,7 @@ public partial class KundenService : DataService<KundenDto>, IKundenService
                 DetailID = row.fd("DetailID"),
                 Erstellt = row.ft("Erstellt"),
                 Kennzeichen = row.Field<Guid>("Kennzeichen"),
-                Typ = (Dokumenttyp)(int)row.Field<long>("Dokumenttyp")
+                Typ = (Dokumenttyp)row.Field<long>("Dokumenttyp")
             });
 
         return erg;
