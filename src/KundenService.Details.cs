@@ -130,15 +130,15 @@ public partial class KundenService
                 // Gesellschaftsform.
                 if (f.Rechtsform.Value != 0)
                 {
-                    using (var check2RS = Connection.CreateCommand())
+                    using (var checkRechtsform = Connection.CreateCommand())
                     {
-                        check2RS.Transaction = trans;
-                        check2RS.CommandText = "SELECT COUNT(*) FROM Rechtsformen WHERE ID=@ID";
-                        var rf = check2RS.CreateParameter();
+                        checkRechtsform.Transaction = trans;
+                        checkRechtsform.CommandText = "SELECT COUNT(*) FROM Rechtsformen WHERE ID=@ID";
+                        var rf = checkRechtsform.CreateParameter();
                         rf.ParameterName = "@ID";
                         rf.Value = f.Rechtsform.Value;
-                        check2RS.Parameters.Add(rf);
-                        if (Convert.ToInt32(check2RS.ExecuteScalar()) == 0)
+                        checkRechtsform.Parameters.Add(rf);
+                        if (Convert.ToInt32(checkRechtsform.ExecuteScalar()) == 0)
                         {
                             throw new ValidationException(nameof(f.Rechtsform), $@"Bitte eine vorhandene Rechtsform auswaehlen.");
                         }
@@ -180,7 +180,6 @@ public partial class KundenService
 
         private void SaveBavDetails(FirmenDto firma)
         {
-            var from = "BavDetails";
             Fib4BAvDto? details = (firma as Fib4FirmenDto)?.BavDetails;
             // Read before details is filled from the older BAV data, so a fallback object never
             // counts as a real selection of ways or financing.
@@ -215,7 +214,7 @@ public partial class KundenService
             if (!Validator.TryValidateObject(details, new(details), valid, true))
             {
                 var first = valid[0];
-                throw new ValidationException(from + "." + first.MemberNames.First(), first.ErrorMessage);
+                throw new ValidationException("BavDetails." + first.MemberNames.First(), first.ErrorMessage);
             }
 
             if (details.Durchfuehrungswege != null)
@@ -227,15 +226,15 @@ public partial class KundenService
                 if ((details.Durchfuehrungswege & -16) != 0)
                 {
                     const string selectSql = $"SELECT Durchfuehrungswege FROM Firmendetails WHERE Kunden=@KID";
-                    using (var chfw = Connection.CreateCommand())
+                    using (var checkWege = Connection.CreateCommand())
                     {
-                        chfw.Transaction = trans;
-                        chfw.CommandText = selectSql;
-                        var kid = chfw.CreateParameter();
+                        checkWege.Transaction = trans;
+                        checkWege.CommandText = selectSql;
+                        var kid = checkWege.CreateParameter();
                         kid.ParameterName = "@KID";
                         kid.Value = firma.Id;
-                        chfw.Parameters.Add(kid);
-                        var storedValue = chfw.ExecuteScalar();
+                        checkWege.Parameters.Add(kid);
+                        var storedValue = checkWege.ExecuteScalar();
                         // A missing row or a NULL column counts as 0, so any high bit in the new
                         // value is then rejected.
                         int stored = storedValue is DBNull ? 0 : Convert.ToInt32(storedValue);

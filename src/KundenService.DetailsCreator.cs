@@ -349,13 +349,13 @@ namespace Alnolin.Agenta.DB
 
                 // This second statement depends on the row the first one created or found, so the
                 // order of the two must stay.
-                var insert = @"UPDATE Versorgungsziele SET ZieleinkommenKV=@KV, WertKV=@WertKV, ZieleinkommenBU=@BU, WertBU=@WertBU,
+                var updateBetraege = @"UPDATE Versorgungsziele SET ZieleinkommenKV=@KV, WertKV=@WertKV, ZieleinkommenBU=@BU, WertBU=@WertBU,
         ZieleinkommenUnfall=@Unfall, ZieleinkommenUnfallEinmalig=@UnfallEinmalig, WertUnfall=@WertUnfall,
         ZieleinkommenHinterbliebene=@Hinterbliebene, ZieleinkommenHinterbliebeneEinmalig=@HinterbliebeneEinmalig, WertHinterbliebene=@WertHinterbliebene,
         ZieleinkommenPflege=@Pflege, WertPflege=@WertPflege, SonderberechnungPflege=@PflegeDurchschnitt,
         RentenJahr=@RentenJahr, WertRuhestand=@WertRuhestand, WertRuhestandEinmalig=@RuhestandEinmalig, Inflation=@Inflation,
         Kapital=@Tilgung, KapitalJahr=@TilgungJahr, Kapitalwunsch=@Wunsch, KapitalwunschJahr=@WunschJahr, ZieleinkommenRente=@Rente, Bemerkung=@Bemerkung WHERE Person=@PID";
-                                             this.Connection.ExecuteNonQuery(insert, trans,
+                                             this.Connection.ExecuteNonQuery(updateBetraege, trans,
                         "@PID", pid,
                         "@KV", vz.Krankheit.BedarfMtl, "@WertKV", vz.Krankheit.RateMtl,
                         "@BU", vz.Berufsunfaehigkeit.BedarfMtl, "@WertBU", vz.Berufsunfaehigkeit.RateMtl,
@@ -380,7 +380,7 @@ namespace Alnolin.Agenta.DB
             /// </summary>
             public void UpdateWuensche(WuenscheDto w, decimal pid, decimal kid)
             {
-                var c = this.Connection.ExecuteEx(
+                var zielWunschId = this.Connection.ExecuteEx(
                     "SELECT ZielWunschId FROM ZielWunsch WHERE Kunden=@KID AND ZW_PersonID=@PID",
                     trans, "@KID", kid, "@PID", pid);
 
@@ -390,7 +390,7 @@ namespace Alnolin.Agenta.DB
                 string sql;
                 // A null result means no ZielWunsch row exists yet for this customer and person
                 // pair.
-                if (c == null)
+                if (zielWunschId == null)
                     sql = @"INSERT INTO ZielWunsch (Kunden, ZW_PersonID, ZW_Prio_Immobilienerwerb, ZW_Prio_Auszahlungsplan, ZW_Prio_Nachfolgeplanung, ZW_Prio_Ausbildung, ZW_Prio_Selbststaendigkeit, ZW_KostenLeer, ZW_KostenWann, ZW_Sonst, ZW_SonstBtr, ZW_SonstWann, ZW_LastUpdate)
             VALUES (@KID, @PID, @PrioImmo, @PrioAuszahlung, @PrioNachfolge, @PrioAusbildung, @PrioSelbststaendigkeit, @Kosten, @KostenJahr, @SonstArt, @SonstKapital, @SonstJahr, GETDATE())";
                 else
