@@ -68,18 +68,18 @@ public class MitarbeiterService : DataService<MitarbeiterDto>, IMitarbeiterServi
   private Dictionary<decimal, List<T>> Load<T>(params decimal[] MitarbeiterIDs)
   {
     var erg = new Dictionary<decimal, List<T>>();
-    decimal x;
+    decimal mitarbeiterId;
     var sql = this.DetailSql[typeof(T)];
     var dt = Connection.Fill(sql.Replace("@MIDs", MitarbeiterIDs.Concatenate(",")));
     foreach (DataRow row in dt.Rows)
     {
-      x = row.Get<decimal>("Mitarbeiter");
-      if (!erg.ContainsKey(x))
+      mitarbeiterId = row.Get<decimal>("Mitarbeiter");
+      if (!erg.ContainsKey(mitarbeiterId))
       {
-        erg.Add(x, []);
+        erg.Add(mitarbeiterId, []);
       }
 
-      erg[x].Add(row.GetItem<T>(true));
+      erg[mitarbeiterId].Add(row.GetItem<T>(true));
     }
 
     return erg;
@@ -137,8 +137,8 @@ public class MitarbeiterService : DataService<MitarbeiterDto>, IMitarbeiterServi
 
     var IdsString = Ids.Concatenate(",");
 
-    var dreamFactory = "SELECT f.*, m.Taetigkeit FROM Fib4Data_Mitarbeiter f INNER JOIN Mitarbeiter m ON m.ID=f.ID WHERE f.ID IN (" + IdsString + ")";
-    var dt = await this.Connection.FillAsync(dreamFactory);
+    var sql = "SELECT f.*, m.Taetigkeit FROM Fib4Data_Mitarbeiter f INNER JOIN Mitarbeiter m ON m.ID=f.ID WHERE f.ID IN (" + IdsString + ")";
+    var dt = await this.Connection.FillAsync(sql);
     if (dt.Rows.Count < 1)
     {
       return [];
@@ -435,7 +435,7 @@ public class MitarbeiterService : DataService<MitarbeiterDto>, IMitarbeiterServi
 
     foreach (var vorgesetzt in dto.Vorgesetzte)
     {
-      if (vorgesetzt.Beginn < new DateTime(1753, 1, 1) || vorgesetzt.Ende < new DateTime(1753, 1, 1))
+      if (vorgesetzt.Beginn < SqlDateTime.MinValue.Value || vorgesetzt.Ende < SqlDateTime.MinValue.Value)
       {
         throw new ValidationException("Vorgesetzte", "Bitte fuer die Vorgesetztenzuordnung ein gueltiges Beginn- und Enddatum eingeben.");
       }
