@@ -18,11 +18,10 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
     {
         List<K> Kunden = new List<K>();
 
-        List<decimal> MAIDs = new List<decimal>();
         // The passed value may be either the employee ID or the IdentifikationsID, so both are
         // matched and every hit is collected.
         string s = "Select ID from Mitarbeiter where ID = @MAID or IdentifikationsID = @MAID";
-        MAIDs = Connection.ExecuteList<decimal>(s, new object[] { "@MAID", maid });
+        List<decimal> MAIDs = Connection.ExecuteList<decimal>(s, new object[] { "@MAID", maid });
 
         // With no matching employee, no query runs and an empty list is returned.
         if (MAIDs.Count > 0)
@@ -32,7 +31,7 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
 
             // Lade WVL - Versicherungsverträge (Ereignis 0)
             await this.AddWvlEreignis<KundenDto.WvlVertraegeDto>(
-                Kunden, MAIDs, "WvlVertraege", "VID"); ;
+                Kunden, MAIDs, "WvlVertraege", "VID");
 
             // Lade WVL - Beratungen (Ereignis 0)
             await this.AddWvlEreignis<KundenDto.WvlBeratungDto>(
@@ -127,12 +126,12 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
     private async Task AddWvlEreignis<T>(List<K> kunden, List<decimal> maids, string prozedurName, string idFeldName) where T : KundenDto.EreignisDto, new()
     {
         // Local time is used; only the date part is passed, so the range ends at today's date.
-        DateTime utcNow = DateTime.Now;
+        DateTime now = DateTime.Now;
 
         // Fixed start date '17530101' leaves the lower bound open, so all overdue dates are
         // included.
-        string t = $"EXEC {prozedurName} '{maids.Concatenate(",")}', null, '17530101', '{utcNow:yyyyMMdd}', 'Oskar';";
-        DataTable wvls = await Connection.FillAsync(t);
+        string sql = $"EXEC {prozedurName} '{maids.Concatenate(",")}', null, '17530101', '{now:yyyyMMdd}', 'Oskar';";
+        DataTable wvls = await Connection.FillAsync(sql);
 
         // Placeholder customers are removed by a separate lookup, since the procedure result is
         // not filtered by name.
@@ -224,7 +223,7 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
                 kunden.Add(m);
             }
 
-            var nac = new K.AuslaufendeLVDto()
+            var lv = new K.AuslaufendeLVDto()
             {
                 ID = re.Get<decimal>("VID"),
                 Termin = re.Get<DateTime>("Vertragsende"),
@@ -236,7 +235,7 @@ public class PerformanceService(IDbConnection Connection, IOptions<RepOptions> o
                 m.Ereignise.Add(K.Ereignis.AuslaufendeLV, new List<K.EreignisDto>());
             }
 
-            m.Ereignise[K.Ereignis.AuslaufendeLV].Add(nac);
+            m.Ereignise[K.Ereignis.AuslaufendeLV].Add(lv);
         }
     }
 
