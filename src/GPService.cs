@@ -1,4 +1,5 @@
 using Alnolin.Agenta.DB;
+using Alnolin.Agenta.Kunde;
 using Alnolin.DBSpecial.Helper;
 using Alnolin.Fib4.Shared;
 using Alnolin.Shared;
@@ -679,10 +680,10 @@ public class GPService : ApiService, IGPService
             {
                 if (!dto.Beisitzer.ContainsKey(mitarbeiter))
                 {
-                    DataRow name = Query("SELECT Name,Vorname,Nummer FROM Mitarbeiter WHERE ID=@MID", ("@MID", mitarbeiter)).Rows[0];
-                    string value = (Text(name, "Vorname") + " " + Text(name, "Name") + " (" + Text(name, "Nummer") + ")").Trim();
-                    dto.Beisitzer[mitarbeiter] = value;
-                    dto.Berater.TryAdd(mitarbeiter, value);
+                    DataRow person = Query("SELECT Name,Vorname,Nummer FROM Mitarbeiter WHERE ID=@MID", ("@MID", mitarbeiter)).Rows[0];
+                    string name = (Text(person, "Vorname") + " " + Text(person, "Name") + " (" + Text(person, "Nummer") + ")").Trim();
+                    dto.Beisitzer[mitarbeiter] = name;
+                    dto.Berater.TryAdd(mitarbeiter, name);
                 }
                 // A stored adviser from the allowed mandants is already an assessor, but must be an adviser too.
                 if (mitarbeiter == termin.Berater) dto.Berater.TryAdd(mitarbeiter, dto.Beisitzer[mitarbeiter]);
@@ -948,8 +949,8 @@ public class GPService : ApiService, IGPService
         DataRow k = Query("SELECT Strasse,Hausnummer,Postleitzahl,Ort,Typ FROM Kunden WHERE ID=@KID", ("@KID", dto.KundenID)).Rows[0];
         foreach (string feld in new[] { "Strasse", "Hausnummer", "Postleitzahl", "Ort" }) d["Kunde" + feld] = Text(k, feld);
         // Client Typ 1 prints as a private client, and any other type as a company.
-        d["KundenBezeichnung"] = d["KundenBezeichnungE"] = Convert.ToInt32(k["Typ"]) == 1 ? "Kunde" : "Firma";
-        d["KundenBezeichnungM"] = Convert.ToInt32(k["Typ"]) == 1 ? "Kunden" : "Firmen";
+        d["KundenBezeichnung"] = d["KundenBezeichnungE"] = (KundenTyp)Convert.ToInt32(k["Typ"]) == KundenTyp.Haushalt ? "Kunde" : "Firma";
+        d["KundenBezeichnungM"] = (KundenTyp)Convert.ToInt32(k["Typ"]) == KundenTyp.Haushalt ? "Kunden" : "Firmen";
         // "und" is set only when a partner surname is present, so templates can join the two
         // names.
         d["Und"] = (d.GetValueOrDefault("PartnerNachname") is { } partner && partner.ToString()?.Length > 0) ? "und" : "";
@@ -1151,11 +1152,10 @@ public class GPService : ApiService, IGPService
             d[praefix + "NettoPflichtversichertAnteil"] = ktgNetto;
             d[praefix + "ktgLueckeNetto_pa"] = person.Nettoeinkommen - ktgNetto;
 
-            int anzahlRentenJahre = 0;
             // Without a retirement year, the remaining time is 0 years. A year already in the past
             // also gives 0, because of Math.Max.
-            int enderaltier = person.Rentenjahr ?? DateTime.Today.Year;
-            int restzeitInJahren = Math.Max(anzahlRentenJahre, enderaltier - DateTime.Today.Year);
+            int rentenjahr = person.Rentenjahr ?? DateTime.Today.Year;
+            int restzeitInJahren = Math.Max(0, rentenjahr - DateTime.Today.Year);
             // Yearly net income grows by 2% per year. For example, net 3000 × 12 salaries over 2
             // years gives 36000 + 36720 = 72720.
             d[praefix + "WertArbeitskraftDyn"] = Enumerable.Range(0, restzeitInJahren).Sum(j => person.Nettoeinkommen * person.AnzahlGehaelter * (decimal)Math.Pow(1.02, j));
