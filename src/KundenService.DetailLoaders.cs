@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Alnolin.Agenta.Kunde;
 using Alnolin.Agenta.Shared;
+using BJ.DB;
 
 namespace Alnolin.Agenta.DB
 {
@@ -41,7 +42,7 @@ namespace Alnolin.Agenta.DB
             // Blank or whitespace-only BIC becomes NULL. Bank falls back to Kreditinstitut when
             // Bank is NULL or empty, and both are cast to varchar(max) so the comparison and
             // ISNULL also work on text-typed columns.
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT ID, IBAN, NULLIF(LTRIM(RTRIM(BIC)), '') AS BIC, ISNULL(NULLIF(CONVERT(varchar(max), Bank), ''), CONVERT(varchar(max), Kreditinstitut)) AS Bank, Kontoinhaber AS Inhaber, Verwendungszweck, Kommentar, Freistellungsauftrag, Hauptbankverbindung, Person FROM KUBankverbindung WHERE Kunden IN (" + SanitizeIdList(strKIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT ID, IBAN, NULLIF(LTRIM(RTRIM(BIC)), '') AS BIC, ISNULL(NULLIF(CONVERT(varchar(max), Bank), ''), CONVERT(varchar(max), Kreditinstitut)) AS Bank, Kontoinhaber AS Inhaber, Verwendungszweck, Kommentar, Freistellungsauftrag, Hauptbankverbindung, Person FROM KUBankverbindung WHERE Kunden IN (" + SanitizeIdList(strKIDListe) + ")");
         }
 
         private async Task<DataTable> LoadCommunications(string strKIDListe)
@@ -49,7 +50,7 @@ namespace Alnolin.Agenta.DB
             // The inner join drops communication rows whose person no longer exists. Newsletter is
             // reduced to 1 or 0 depending on whether the column holds any non-empty text, and null
             // flags become 0.
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT kuk.ID, RTRIM(LTRIM(ISNULL(kuk.Art, ''))) As Art, RTRIM(LTRIM(ISNULL(kuk.Nummer, ''))) As Nummer, kuk.Bemerkung, p.ID As PersonID, CASE WHEN ISNULL(kuk.Newsletter, '') != '' THEN 1 ELSE 0 END As Newsletter, ISNULL(kuk.Korrespondenz, 0) As Kundenkorrespondenz, ISNULL(kuk.Datenaustauschordner, 0) As Datenaustauschordner, ISNULL(kuk.Rueckruf, 0) As DringendeRueckfragen FROM KUKommunikation kuk INNER JOIN Person p ON p.ID = kuk.Person WHERE kuk.Kunden IN (" + SanitizeIdList(strKIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT kuk.ID, RTRIM(LTRIM(ISNULL(kuk.Art, ''))) As Art, RTRIM(LTRIM(ISNULL(kuk.Nummer, ''))) As Nummer, kuk.Bemerkung, p.ID As PersonID, CASE WHEN ISNULL(kuk.Newsletter, '') != '' THEN 1 ELSE 0 END As Newsletter, ISNULL(kuk.Korrespondenz, 0) As Kundenkorrespondenz, ISNULL(kuk.Datenaustauschordner, 0) As Datenaustauschordner, ISNULL(kuk.Rueckruf, 0) As DringendeRueckfragen FROM KUKommunikation kuk INNER JOIN Person p ON p.ID = kuk.Person WHERE kuk.Kunden IN (" + SanitizeIdList(strKIDListe) + ")");
         }
 
         /// <summary>
@@ -58,17 +59,17 @@ namespace Alnolin.Agenta.DB
         /// </summary>
         private async Task<DataTable> LoadIncomes(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT ID, Person, EI_EinkBrutto_pm, EI_AnzahlGehalt, EI_SozEink_pa, EI_Gehaltsfortzahlung, EI_EinkBrutto_pa, EI_Berechnungsgrundlage, EI_EinkNetto_pm, EI_EinkzuVerJahr_pa FROM Einnahmen e WHERE e.Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT ID, Person, EI_EinkBrutto_pm, EI_AnzahlGehalt, EI_SozEink_pa, EI_Gehaltsfortzahlung, EI_EinkBrutto_pa, EI_Berechnungsgrundlage, EI_EinkNetto_pm, EI_EinkzuVerJahr_pa FROM Einnahmen e WHERE e.Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadExpenses(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT AusgabenId, Person, AU_Kaltmiete, AU_Wasser, AU_Heizung, AU_Strom, AU_Neuanschaffung, AU_Nebenkosten, AU_TelefonFest, AU_TelefonMobil, AU_Internet, AU_Fernsehgebuehren, AU_PayTV, AU_Kabel, AU_NeuanschaffungenTele, AU_Nahrung, AU_Shopping, AU_Restaurantbesuche, AU_Freizeit, AU_Sport, AU_Urlaub, AU_Gesundheit, AU_Bildung, AU_Kinderbetreuung, AU_Kinderfreizeit, AU_Ausbildung, AU_AutoVerkehr, AU_Ruecklagen, AU_SonstArt, AU_OEPNV, AU_Leasing, AU_Unterhalt, AU_FahrzeugFinanzierung, AU_Sparvertraege, AU_Versicherungsbeitraege FROM Ausgaben a WHERE a.Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT AusgabenId, Person, AU_Kaltmiete, AU_Wasser, AU_Heizung, AU_Strom, AU_Neuanschaffung, AU_Nebenkosten, AU_TelefonFest, AU_TelefonMobil, AU_Internet, AU_Fernsehgebuehren, AU_PayTV, AU_Kabel, AU_NeuanschaffungenTele, AU_Nahrung, AU_Shopping, AU_Restaurantbesuche, AU_Freizeit, AU_Sport, AU_Urlaub, AU_Gesundheit, AU_Bildung, AU_Kinderbetreuung, AU_Kinderfreizeit, AU_Ausbildung, AU_AutoVerkehr, AU_Ruecklagen, AU_SonstArt, AU_OEPNV, AU_Leasing, AU_Unterhalt, AU_FahrzeugFinanzierung, AU_Sparvertraege, AU_Versicherungsbeitraege FROM Ausgaben a WHERE a.Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadTaxes(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT ID, Person, Steuernummer, TIN, Steuerklasse, Finanzamt, Kinderfreibetrag, Steuerberater, Steuerberaterhausnummer, SteuerberaterPLZ, SteuerberaterOrt, SteuerberaterTelefon, SteuerberaterHandy, SteuerberaterFax, SteuerberaterMail, SteuerberaterWebsite, Steuerberaterstrasse FROM Steuern s WHERE s.Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT ID, Person, Steuernummer, TIN, Steuerklasse, Finanzamt, Kinderfreibetrag, Steuerberater, Steuerberaterhausnummer, SteuerberaterPLZ, SteuerberaterOrt, SteuerberaterTelefon, SteuerberaterHandy, SteuerberaterFax, SteuerberaterMail, SteuerberaterWebsite, Steuerberaterstrasse FROM Steuern s WHERE s.Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         /// <summary>
@@ -82,44 +83,44 @@ namespace Alnolin.Agenta.DB
 
         private async Task<DataTable> LoadProvisionGoals(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM Versorgungsziele v WHERE v.Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM Versorgungsziele v WHERE v.Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadGoalWishes(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM ZielWunsch w WHERE w.ZW_PersonID IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM ZielWunsch w WHERE w.ZW_PersonID IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadInvestmentAttitudesEo(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM AnlagementalitaetEO WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM AnlagementalitaetEO WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadRealEstateAttitudes(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM Immobilienmentalitaet WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM Immobilienmentalitaet WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadInvestmentAttitudes(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM Anlagementalitaet WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM Anlagementalitaet WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadRetirementAttitudes(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM AnlagementalitaetRuhestand WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM AnlagementalitaetRuhestand WHERE Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadRetirementAllocations(string strPIDListe)
         {
             // Joins through the retirement attitude table so allocations can be filtered by
             // person, even though the allocation table itself only carries the attitude's ID.
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT s.AnlagementalitaetRuhestand, s.Anlageschwerpunkte, s.Aufteilung FROM AnlagementalitaetRuhestand_Anlageschwerpunkt s JOIN AnlagementalitaetRuhestand r ON r.ID = s.AnlagementalitaetRuhestand WHERE r.Person IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT s.AnlagementalitaetRuhestand, s.Anlageschwerpunkte, s.Aufteilung FROM AnlagementalitaetRuhestand_Anlageschwerpunkt s JOIN AnlagementalitaetRuhestand r ON r.ID = s.AnlagementalitaetRuhestand WHERE r.Person IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         private async Task<DataTable> LoadGoalAssets(string strPIDListe)
         {
-            return await BJ.DB.DbConnectionExtension.FillAsync(Connection, "SELECT * FROM ZielVermoegen WHERE PersonID IN (" + SanitizeIdList(strPIDListe) + ")", System.Array.Empty<object>());
+            return await Connection.FillAsync("SELECT * FROM ZielVermoegen WHERE PersonID IN (" + SanitizeIdList(strPIDListe) + ")");
         }
 
         /// <summary>

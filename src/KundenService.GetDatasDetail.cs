@@ -99,7 +99,7 @@ namespace Alnolin.Agenta.DB
                 var dtVermoegensziele = Task.FromResult(await LoadGoalAssets(ids));
                 // Only person, document type and flag are read. They are grouped per person by
                 // ReadZusammenarbeit.
-                var dtZusammenarbeit = Task.FromResult(await BJ.DB.DbConnectionExtension.FillAsync(Connection, $"SELECT Person,Dokumenttyp,Kennzeichen FROM Zusammenarbeit WHERE Person IN ({ids})"));
+                var dtZusammenarbeit = Task.FromResult(await Connection.FillAsync($"SELECT Person,Dokumenttyp,Kennzeichen FROM Zusammenarbeit WHERE Person IN ({ids})"));
                 // Risks are loaded by the Risiken key of each person row, not by person ID.
                 var risiken = Task.FromResult(await LoadRisks(dtStammdaten.Result.AsList<decimal>("Risiken", false)));
 
