@@ -468,16 +468,16 @@ namespace Alnolin.Agenta.DB
           public static Kunde.KundenDto Get( decimal Id, DataRow r, DataRow detailDaten, IDbConnection Connection )
           {
 
-              DetailsCreator x = new  ()
+              DetailsCreator creator = new  ()
                   {
                       Id = Id,
                       Daten = r,
                       DetailDaten = detailDaten,
                       Connection = Connection
                   };
-              x.Get();
+              creator.Get();
               // dto is always set by Get, either in a case branch or by throwing.
-              return x.dto!;
+              return creator.dto!;
           }
 
         private void GetHaushalt()

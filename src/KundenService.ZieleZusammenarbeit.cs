@@ -17,7 +17,7 @@ namespace Alnolin.Agenta.DB
             /// </summary>
             public void UpdateZieleVermoegen(Dictionary<VermoegensZiel.ZielArt, VermoegensZiel> zv, decimal pid)
             {
-                void UpdateZv(VermoegensZiel f, VermoegensZiel.ZielArt ZielArt)
+                void UpdateZv(VermoegensZiel ziel, VermoegensZiel.ZielArt ZielArt)
                 {
                     // Checks whether a row already exists for this person and goal type, to choose
                     // between INSERT and UPDATE. This relies on at most one row per pair.
@@ -29,20 +29,20 @@ namespace Alnolin.Agenta.DB
                     Connection.ExecuteNonQuery(action, trans,
                         "@PID", pid,
                         "@ZielArt", ZielArt,
-                        "@Anlagehorizont", f.Anlagehorizont,
-                        "@ZielDatum", f.ZielDatum,
-                        "@BeginnZahlung", f.BeginnZahlung,
-                        "@FolgeZahlung", f.FolgeZahlung,
-                        "@FolgeZahlungsDatum", f.FolgeZahlungsDatum,
-                        "@FolgeRate", f.FolgeRate,
-                        "@FolgeRatenBeginn", f.FolgeRatenBeginn,
-                        "@FolgeRatenDauer", f.FolgeRatenDauer,
-                        "@KreditArt", f.KreditArt,
-                        "@KreditBetrag", f.KreditBetrag,
-                        "@KreditLaufzeit", f.KreditLaufzeit,
-                        "@LiquidierbarkeitFrist", f.LiquidierbarkeitFrist,
-                        "@AusschuettungsModus", f.AusschuettungsModus,
-                        "@Freitext", f.Freitext
+                        "@Anlagehorizont", ziel.Anlagehorizont,
+                        "@ZielDatum", ziel.ZielDatum,
+                        "@BeginnZahlung", ziel.BeginnZahlung,
+                        "@FolgeZahlung", ziel.FolgeZahlung,
+                        "@FolgeZahlungsDatum", ziel.FolgeZahlungsDatum,
+                        "@FolgeRate", ziel.FolgeRate,
+                        "@FolgeRatenBeginn", ziel.FolgeRatenBeginn,
+                        "@FolgeRatenDauer", ziel.FolgeRatenDauer,
+                        "@KreditArt", ziel.KreditArt,
+                        "@KreditBetrag", ziel.KreditBetrag,
+                        "@KreditLaufzeit", ziel.KreditLaufzeit,
+                        "@LiquidierbarkeitFrist", ziel.LiquidierbarkeitFrist,
+                        "@AusschuettungsModus", ziel.AusschuettungsModus,
+                        "@Freitext", ziel.Freitext
                     );
                 }
 
