@@ -45,8 +45,8 @@ namespace Alnolin.Agenta.DB
             if (dtKunde.Result.Rows.Count < 1) return new List<KundenDto>();
 
             // Batch 2: Haushalte + Firmendetails (benötigen den Kundentyp)
-            var idsHaushalt = dtKunde.Result.AsEnumerable().Where(r => (byte)r["Typ"] == 1).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
-            var idsFirma = dtKunde.Result.AsEnumerable().Where(r => (byte)r["Typ"] == 2).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
+            var idsHaushalt = dtKunde.Result.AsEnumerable().Where(r => (KundenTyp)(byte)r["Typ"] == KundenTyp.Haushalt).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
+            var idsFirma = dtKunde.Result.AsEnumerable().Where(r => (KundenTyp)(byte)r["Typ"] == KundenTyp.Firma).Select(r => r.GetSafe<decimal>("ID")).Concatenate(",");
 
             // Skip the query when no customer of this type exists, so an empty IN list never
             // reaches SQL.
@@ -91,19 +91,19 @@ namespace Alnolin.Agenta.DB
                 var dtSteuern = Task.FromResult(await LoadTaxes(ids));
                 var dtVersorgungsziele = Task.FromResult(await LoadProvisionGoals(ids));
                 var dtWuensche = Task.FromResult(await LoadGoalWishes(ids));
-                var dtethi = Task.FromResult(await LoadInvestmentAttitudesEo(ids));
+                var dtEthOeko = Task.FromResult(await LoadInvestmentAttitudesEo(ids));
                 var dtImmo = Task.FromResult(await LoadRealEstateAttitudes(ids));
-                var dtAnlagepolL = Task.FromResult(await LoadInvestmentAttitudes(ids));
-                var dtRuhestandY = Task.FromResult(await LoadRetirementAttitudes(ids));
+                var dtAMVermoegen = Task.FromResult(await LoadInvestmentAttitudes(ids));
+                var dtRuhestand = Task.FromResult(await LoadRetirementAttitudes(ids));
                 var dtRuhestandAufteilung = Task.FromResult(await LoadRetirementAllocations(ids));
                 var dtVermoegensziele = Task.FromResult(await LoadGoalAssets(ids));
                 // Only person, document type and flag are read. They are grouped per person by
                 // ReadZusammenarbeit.
-                var dtZusammenarbeit = Task.FromResult(await BJ.DB.DbConnectionExtension.FillAsync(Connection, $"SELECT Person,Dokumenttyp,Kennzeichen FROM Zusammenarbeit WHERE Person IN ({ids})"));
+                var dtZusammenarbeit = Task.FromResult(await Connection.FillAsync($"SELECT Person,Dokumenttyp,Kennzeichen FROM Zusammenarbeit WHERE Person IN ({ids})"));
                 // Risks are loaded by the Risiken key of each person row, not by person ID.
                 var risiken = Task.FromResult(await LoadRisks(dtStammdaten.Result.AsList<decimal>("Risiken", false)));
 
-                await Task.WhenAll(dtEinnahmen, dtAusgaben, dtSteuern, dtVersorgungsziele, dtWuensche, dtethi, dtImmo, dtAnlagepolL, dtRuhestandY, dtRuhestandAufteilung, dtVermoegensziele, dtZusammenarbeit, risiken);
+                await Task.WhenAll(dtEinnahmen, dtAusgaben, dtSteuern, dtVersorgungsziele, dtWuensche, dtEthOeko, dtImmo, dtAMVermoegen, dtRuhestand, dtRuhestandAufteilung, dtVermoegensziele, dtZusammenarbeit, risiken);
 
                 foreach (var kunde in dtos)
                 {
@@ -174,10 +174,10 @@ namespace Alnolin.Agenta.DB
                         p.Steuern = MapTaxes(personenID, dtSteuern.Result);
                         p.Versorgungsziele = MapProvisionGoals(personenID, dtVersorgungsziele.Result);
                         p.Wuensche = MapGoalWish(personenID, dtWuensche.Result);
-                        p.EthOeko = MapEthicalAttitude(personenID, dtethi.Result);
+                        p.EthOeko = MapEthicalAttitude(personenID, dtEthOeko.Result);
                         p.AMImmo = MapRealEstateAttitude(personenID, dtImmo.Result);
-                        p.AMVermoegen = MapAssetAttitude(personenID, dtAnlagepolL.Result);
-                        p.AMRuhestand = MapRetirementAttitude(personenID, dtRuhestandY.Result, dtRuhestandAufteilung.Result);
+                        p.AMVermoegen = MapAssetAttitude(personenID, dtAMVermoegen.Result);
+                        p.AMRuhestand = MapRetirementAttitude(personenID, dtRuhestand.Result, dtRuhestandAufteilung.Result);
                         // Assigning by key overwrites any entry already in the dictionary.
                         foreach (var vermoegensziel in BuildVermoegensZielMap(personenID, dtVermoegensziele.Result))
                         {

@@ -447,13 +447,13 @@ namespace Alnolin.Agenta.DB
               // The Typ column must hold a byte. 1 means a household and 2 a company; anything
               // else throws.
               byte Typ = (byte)Daten["Typ"];
-              switch ( Typ )
+              switch ( (Kunde.KundenTyp)Typ )
               {
-                  case 1:
+                  case Kunde.KundenTyp.Haushalt:
                       this.dto = new Kunde.HaushaltsDto() { Id = Id };
                       GetHaushalt();
                       break;
-                  case 2:
+                  case Kunde.KundenTyp.Firma:
                       this.dto = new Fib4FirmenDto() { Id = Id };
                       GetFirma();
                       break;
@@ -468,16 +468,16 @@ namespace Alnolin.Agenta.DB
           public static Kunde.KundenDto Get( decimal Id, DataRow r, DataRow detailDaten, IDbConnection Connection )
           {
 
-              DetailsCreator x = new  ()
+              DetailsCreator creator = new  ()
                   {
                       Id = Id,
                       Daten = r,
                       DetailDaten = detailDaten,
                       Connection = Connection
                   };
-              x.Get();
+              creator.Get();
               // dto is always set by Get, either in a case branch or by throwing.
-              return x.dto!;
+              return creator.dto!;
           }
 
         private void GetHaushalt()
