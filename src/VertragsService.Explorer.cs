@@ -51,7 +51,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
       if (dto is KVDto kv) kv.VPID = personenId;
       if (dto is MODto mo) mo.SFSondereinstufung = false;
       if (dto is IPRDto ipr) { ipr.Person = personenId; ipr.GarRente = 0; ipr.Todesfallleistung = 0; ipr.Beitragsschutz = 0; ipr.BeitragsbefreiungAb = 0; ipr.Sofortleistung = 0; }
-      // Not stored here: Create (2.cs) takes its key from an identity that Vertraege has not (Add draws it) and writes no
+      // Not stored here: Create (VertragsService.Suche.cs) takes its key from an identity that Vertraege has not (Add draws it) and writes no
       // status, company, agent or details, so the row could not be read back. The host saves it through Update (Id 0 -> Add).
       return dto;
    }
