@@ -75,7 +75,7 @@ SELECT CAST(SCOPE_IDENTITY() AS int) AS Id";
                 // This must run after the insert, because the linked locations are keyed by the
                 // TVID that was just returned. It runs on the same Transaction, so the detail row
                 // and its locations are written together or not at all.
-                RebuildImmoAnlagen("versTV", (decimal)v.TVID, v.Risikoorte);
+                RebuildImmoAnlagen("versTV", v.TVID, v.Risikoorte);
 
             }
 
@@ -118,7 +118,7 @@ SELECT CAST(SCOPE_IDENTITY() AS int) AS Id";
 
                 // Keep this after the insert. The business types are stored against VHID, so
                 // running this first would link them to a key that does not exist yet.
-                RebuildBetriebsarten("versVH", (decimal)v.VHID, v.Betriebsarten);
+                RebuildBetriebsarten("versVH", v.VHID, v.Betriebsarten);
             }
 
             /// <summary>
@@ -143,7 +143,7 @@ VALUES (@WGV_Nutzung,@WGV_Objekt,@WGV_VS_1914,@WGV_Neubauwert,@WGV_Bauart,@WGV_O
 
                 // This runs after the insert so that the business types are stored against the
                 // VGVID that was just assigned. It uses the same Transaction as the insert.
-                RebuildBetriebsarten("versWGV", (decimal)v.VGVID, v.Betriebsarten);
+                RebuildBetriebsarten("versWGV", v.VGVID, v.Betriebsarten);
             }
 
             /// <summary>

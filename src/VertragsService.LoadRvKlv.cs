@@ -179,7 +179,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                         // rather than picking one of several rows.
                         if (bavView.Count == 1)
                         {
-                            DataRow bavRow = ((DataRowView)bavView[0]).Row;
+                            DataRow bavRow = bavView[0].Row;
                             dto.BAV = new()
                             {
                                 Finanzierungdurch = bavRow.Get<string>("BAV_Finanzierungdurch"),

@@ -369,8 +369,8 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 				"@" + nameof (v.BUZGruppe), v.BUZGruppe,
 				"@" + nameof (v.BUZRisiko), v.BUZRisiko,
 				"@" + nameof (v.VPID), v.VPID);
-			// VPID is cast so that the person overwrite in SaveRisk can run for this insured person.
-			SaveRisk(v.VPRisiken, (decimal?)v.VPID, v.Id);
+			// VPID is passed so that the person overwrite in SaveRisk runs for this insured person.
+			SaveRisk(v.VPRisiken, v.VPID, v.Id);
 		}
 
 		/// <summary>

@@ -144,14 +144,14 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
             throw new ValidationException("Suchvorlage", "Noch nicht unterstützte Suchkriterien: " + string.Join(", ", invalidPairs));
         }
         bool gewerbeAsPnr = false;
-        result.addNummern("Antragsnummer", ((SuchDto)dto).ANR);
-        if (!string.IsNullOrWhiteSpace(((SuchDto)dto).PNr))
+        result.addNummern("Antragsnummer", dto.ANR);
+        if (!string.IsNullOrWhiteSpace(dto.PNr))
         {
             // The policy number field can also hold a commercial flag. "123 gv" searches policy
             // 123 and commercial contracts. "-gewerbe" searches only non-commercial contracts. "*"
             // and "?" are kept as wildcards for addMenge.
             Regex regGv = new Regex("^\\s*(?'nr'[0-9a-zA-Z\\*\\?]+)?\\s*(?'vz'-|\\+)?(?'g'gv|gewerbe)?\\s*$", RegexOptions.IgnoreCase);
-            MatchCollection matches = regGv.Matches(((SuchDto)dto).PNr);
+            MatchCollection matches = regGv.Matches(dto.PNr);
             if (matches.Count > 0)
             {
                 GroupCollection matchGroups = matches[0].Groups;
@@ -171,7 +171,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
             {
                 // Input the pattern cannot parse, such as text with internal spaces, is used
                 // unchanged as the policy number criterion.
-                result.addMenge("Policenummer", ((SuchDto)dto).PNr, true);
+                result.addMenge("Policenummer", dto.PNr, true);
             }
         }
         // A commercial flag given in the policy number field takes precedence over dto.Gewerbe.
@@ -186,29 +186,29 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         // Spaces are removed first so that "Fremdvertrag +" is recognised as well. "Fremdvertrag+"
         // and "Fremdvertrag-" select by VollmachtKorrespondenz 1 and 0. Both then become a plain
         // "Fremdvertrag" status. If both appear, both filters are added.
-        string statuses = (((SuchDto)dto).Status ?? "").Filter(" ".ToCharArray());
+        string statuses = (dto.Status ?? "").Filter(" ".ToCharArray());
         if (statuses.Contains("Fremdvertrag+", StringComparison.OrdinalIgnoreCase)) result.addNummern("VollmachtKorrespondenz", "1");
         if (statuses.Contains("Fremdvertrag-", StringComparison.OrdinalIgnoreCase)) result.addNummern("VollmachtKorrespondenz", "0");
         result.addMenge("Status", statuses.Replace("Fremdvertrag+", "Fremdvertrag", StringComparison.OrdinalIgnoreCase).Replace("Fremdvertrag-", "Fremdvertrag", StringComparison.OrdinalIgnoreCase), true);
-        result.addNummern("KNr", ((SuchDto)dto).KNr);
-        result.addNummern("KBNr", ((SuchDto)dto).Betreuer);
-        result.addNummern("AV1", ((SuchDto)dto).VNr);
-        result.addNummern("AV2", ((SuchDto)dto).V2);
-        result.addNummern("MNr", ((SuchDto)dto).MNr);
-        result.addNummern("GNr", ((SuchDto)dto).GNr);
-        result.addMenge("OriginalAgenturNr", ((SuchDto)dto).AgenturNr, true);
-        result.addNummern("PNr", ((SuchDto)dto).ProdNr);
-        result.addMenge("Sparte", (((SuchDto)dto).Sparte ?? "").Filter(" ".ToCharArray()), true);
-        result.addBereich("Antragsdatum", preProcessDate(((SuchDto)dto).Antragsdatum));
-        result.addBereich("Beginndatum", preProcessDate(((SuchDto)dto).Beginndatum));
+        result.addNummern("KNr", dto.KNr);
+        result.addNummern("KBNr", dto.Betreuer);
+        result.addNummern("AV1", dto.VNr);
+        result.addNummern("AV2", dto.V2);
+        result.addNummern("MNr", dto.MNr);
+        result.addNummern("GNr", dto.GNr);
+        result.addMenge("OriginalAgenturNr", dto.AgenturNr, true);
+        result.addNummern("PNr", dto.ProdNr);
+        result.addMenge("Sparte", (dto.Sparte ?? "").Filter(" ".ToCharArray()), true);
+        result.addBereich("Antragsdatum", preProcessDate(dto.Antragsdatum));
+        result.addBereich("Beginndatum", preProcessDate(dto.Beginndatum));
         result.addBereich("Umstellung", preProcessDate(dto.Umstellung));
         result.addBereich("Uebertragung", preProcessDate(dto.Uebertragung));
-        result.addBereich("Beitrag", ((SuchDto)dto).Beitrag);
+        result.addBereich("Beitrag", dto.Beitrag);
         result.addString("VPName", dto.VersichertePerson, Query.Match.Infix);
-        result.addString("Bemerkung", ((SuchDto)dto).Bemerkung, Query.Match.Infix);
+        result.addString("Bemerkung", dto.Bemerkung, Query.Match.Infix);
         // Kennzeichen uses infix matching only when it contains '%'. Otherwise the default match
         // mode applies.
-        result.addString("Kennzeichen", ((SuchDto)dto).Kennzeichen, ((SuchDto)dto).Kennzeichen != null && ((SuchDto)dto).Kennzeichen.Contains('%') ? Query.Match.Infix : default(Query.Match));
+        result.addString("Kennzeichen", dto.Kennzeichen, dto.Kennzeichen != null && dto.Kennzeichen.Contains('%') ? Query.Match.Infix : default(Query.Match));
         return result;
     }
 
