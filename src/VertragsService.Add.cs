@@ -82,7 +82,7 @@ namespace Alnolin.Agenta.DB
 				  "@Vollmacht", v.Vollmacht,
 				  "@Vermittlerprozente", v.Vermittlerprozente,
 				  "@SPAbDatum", v.SPAbDatum,
-				  "@Vorvertrag", v.VerwandtMit.FirstOrDefault(VerwandtDto => VerwandtDto.VerwGrad == VerwandtDto.eVerwGrad.Vorvertrag)?.VertragsID,
+				  "@Vorvertrag", v.VerwandtMit.FirstOrDefault(vm => vm.VerwGrad == VerwandtDto.eVerwGrad.Vorvertrag)?.VertragsID,
 				  "@VN", v.VNID,
 				  "@Username", usvc.Current.Username,
 				  "@Gewerbe", v.Gewerbe ? "1" : "0", "@Bemerkung", v.Bemerkung

@@ -40,7 +40,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 case HRDto hrDto: CreateHR(hrDto); break;
                 case BLVDto blvDto: CreateBLV(blvDto); break;
                 case FRSDto frsDto: CreateFRS(frsDto); break;
-                case VMDto vMDto: CreateVM(vMDto); break;
+                case VMDto vmDto: CreateVM(vmDto); break;
                 case GVDto gvDto: CreateGV(gvDto); break;
                 case GLDto glDto: CreateGL(glDto); break;
                 case KFZDto kfzDto: CreateKFZ(kfzDto); break;
@@ -80,7 +80,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 case BETDto betDto: CreateBET(betDto); break;
                 case DEPDto depDto: CreateDEP(depDto); break;
                 case DVMDto dvmDto: CreateDVM(dvmDto); break;
-                case FIZDto finDto: CreateFIZ(finDto); break;
+                case FIZDto fizDto: CreateFIZ(fizDto); break;
                 case FondsDto fondsDto: CreateFonds(fondsDto); break;
                 case ZinsprodukteDto zinsDto: CreateZinsprodukt(zinsDto); break;
                 // An unhandled contract type throws instead of skipping. This way a contract is

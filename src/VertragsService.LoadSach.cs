@@ -189,14 +189,14 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 // whole batch, so each contract gets only its own hazards. The Id is formatted
                 // into the filter text, so its string form must be a literal that DataTable.Select
                 // can parse.
-                foreach (var GV in gefahren.Select($"Vertraege = {Dto.Id}"))
+                foreach (var gefahr in gefahren.Select($"Vertraege = {Dto.Id}"))
                 {
                     var g = new Gefahren
                     {
-                        GefahrenID = GV.Get<int>("Gefahren"),
-                        SB = GV.Get<decimal>("SB"),
-                        VS = GV.Get<decimal>("VS"),
-                        Betriebsunterbrechung = GV.Get<decimal>("Betriebsunterbrechung"),
+                        GefahrenID = gefahr.Get<int>("Gefahren"),
+                        SB = gefahr.Get<decimal>("SB"),
+                        VS = gefahr.Get<decimal>("VS"),
+                        Betriebsunterbrechung = gefahr.Get<decimal>("Betriebsunterbrechung"),
                     };
                     Dto.Gefahren.Add(g);
                 }

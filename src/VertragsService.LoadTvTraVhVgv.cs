@@ -120,11 +120,10 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
         private void GetVh()
         {
             //Betriebsarten
-            var ortQuery = $"SELECT Betriebsarten, Vertraege FROM versVH_Betriebsarten JOIN Fib4Data_Vertrag_VH ON Fib4Data_Vertrag_VH.VHID = versVH_Betriebsarten.versVH WHERE Vertraege IN ({Ids.Concatenate(",")})";
+            var betriebsartenQuery = $"SELECT Betriebsarten, Vertraege FROM versVH_Betriebsarten JOIN Fib4Data_Vertrag_VH ON Fib4Data_Vertrag_VH.VHID = versVH_Betriebsarten.versVH WHERE Vertraege IN ({Ids.Concatenate(",")})";
             // The lookup is built the same way as the TV risk locations, keyed by decimal contract
-            // id with Betriebsarten ids as values. The variable name orte is reused even though it
-            // holds business types.
-            var orte = Connection.Fill(ortQuery).AsEnumerable().ToLookup(
+            // id with Betriebsarten ids as values.
+            var betriebsarten = Connection.Fill(betriebsartenQuery).AsEnumerable().ToLookup(
                     r => r.Get<decimal>("Vertraege"),
                     r => r.Get<int>("Betriebsarten"));
 
@@ -167,7 +166,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 
                 dto.Betriebsarten = [];
                 // A contract with no business type rows ends up with an empty list, never null.
-                dto.Betriebsarten.AddRange(orte[dto.Id]);
+                dto.Betriebsarten.AddRange(betriebsarten[dto.Id]);
 
                 this.dtos[i] = dto;
             }
@@ -176,8 +175,8 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
         private void GetVgv()
         {
             //Betriebsarten
-            var ortQuery = $"SELECT Betriebsarten, PoliceRef AS Vertraege FROM VersWGV_Betriebsarten JOIN Fib4Data_Vertrag_WGV ON Fib4Data_Vertrag_WGV.VGVID = VersWGV_Betriebsarten.VersWGV WHERE PoliceRef IN ({Ids.Concatenate(",")})";
-            var orte = Connection.Fill(ortQuery).AsEnumerable().ToLookup(
+            var betriebsartenQuery = $"SELECT Betriebsarten, PoliceRef AS Vertraege FROM VersWGV_Betriebsarten JOIN Fib4Data_Vertrag_WGV ON Fib4Data_Vertrag_WGV.VGVID = VersWGV_Betriebsarten.VersWGV WHERE PoliceRef IN ({Ids.Concatenate(",")})";
+            var betriebsarten = Connection.Fill(betriebsartenQuery).AsEnumerable().ToLookup(
                     r => r.Get<decimal>("Vertraege"),
                     r => r.Get<int>("Betriebsarten"));
 
@@ -256,7 +255,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 dto.Betriebsarten = [];
                 // Business types are taken from the lookup built on PoliceRef, so they match
                 // dto.Id, which was read from the same aliased column.
-                dto.Betriebsarten.AddRange(orte[dto.Id]);
+                dto.Betriebsarten.AddRange(betriebsarten[dto.Id]);
 
                 this.dtos[i] = dto;
             }

@@ -16,285 +16,285 @@ namespace Alnolin.Agenta.DB
                 // The checks run in order and the first matching pattern wins, followed by a
                 // return. A DTO type that derives from another type in this list must therefore be
                 // tested before its base type, or it would be saved by the base type's routine.
-                if (vertragsDto is BHDto v)
+                if (vertragsDto is BHDto bh)
                 {
-                    SaveBH(v);
+                    SaveBH(bh);
                     return;
                 }
 
-                if (vertragsDto is HRDto v2)
+                if (vertragsDto is HRDto hr)
                 {
-                    SaveHR(v2);
+                    SaveHR(hr);
                     return;
                 }
 
-                if (vertragsDto is BLVDto v3)
+                if (vertragsDto is BLVDto blv)
                 {
-                    SaveBLV(v3);
+                    SaveBLV(blv);
                     return;
                 }
 
-                if (vertragsDto is FRSDto v4)
+                if (vertragsDto is FRSDto frs)
                 {
-                    SaveFRS(v4);
+                    SaveFRS(frs);
                     return;
                 }
 
-                if (vertragsDto is VMDto v5)
+                if (vertragsDto is VMDto vm)
                 {
-                    SaveVM(v5);
+                    SaveVM(vm);
                     return;
                 }
 
-                if (vertragsDto is GVDto v6)
+                if (vertragsDto is GVDto gv)
                 {
-                    SaveGV(v6);
+                    SaveGV(gv);
                     return;
                 }
 
-                if (vertragsDto is GLDto v7)
+                if (vertragsDto is GLDto gl)
                 {
-                    SaveGL(v7);
+                    SaveGL(gl);
                     return;
                 }
 
-                if (vertragsDto is KFZDto v8)
+                if (vertragsDto is KFZDto kfz)
                 {
-                    SaveKFZ(v8);
+                    SaveKFZ(kfz);
                     return;
                 }
 
-                if (vertragsDto is MADto v9)
+                if (vertragsDto is MADto ma)
                 {
-                    SaveMA(v9);
+                    SaveMA(ma);
                     return;
                 }
 
-                if (vertragsDto is PHDto v10)
+                if (vertragsDto is PHDto ph)
                 {
-                    SavePH(v10);
+                    SavePH(ph);
                     return;
                 }
 
-                if (vertragsDto is RSDto v11)
+                if (vertragsDto is RSDto rs)
                 {
-                    SaveRS(v11);
+                    SaveRS(rs);
                     return;
                 }
 
-                if (vertragsDto is TVDto v12)
+                if (vertragsDto is TVDto tv)
                 {
-                    SaveTV(v12);
+                    SaveTV(tv);
                     return;
                 }
 
-                if (vertragsDto is TRADto v13)
+                if (vertragsDto is TRADto tra)
                 {
-                    SaveTRA(v13);
+                    SaveTRA(tra);
                     return;
                 }
 
-                if (vertragsDto is VHDto v14)
+                if (vertragsDto is VHDto vh)
                 {
-                    SaveVH(v14);
+                    SaveVH(vh);
                     return;
                 }
 
-                if (vertragsDto is VGVDto v15)
+                if (vertragsDto is VGVDto vgv)
                 {
-                    SaveVGV(v15);
+                    SaveVGV(vgv);
                     return;
                 }
 
-                if (vertragsDto is GUVDto v16)
+                if (vertragsDto is GUVDto guv)
                 {
-                    SaveGUV(v16);
+                    SaveGUV(guv);
                     return;
                 }
 
-                if (vertragsDto is PUVDto v17)
+                if (vertragsDto is PUVDto puv)
                 {
-                    SavePUV(v17);
+                    SavePUV(puv);
                     return;
                 }
 
-                if (vertragsDto is GRVDto v18)
+                if (vertragsDto is GRVDto grv)
                 {
-                    SaveGRV(v18);
+                    SaveGRV(grv);
                     return;
                 }
 
-                if (vertragsDto is BeamtenversorgungDto v19)
+                if (vertragsDto is BeamtenversorgungDto beamtenversorgung)
                 {
-                    SaveBeamtenversorgung(v19);
+                    SaveBeamtenversorgung(beamtenversorgung);
                     return;
                 }
 
-                if (vertragsDto is VersorgungswerkDto v20)
+                if (vertragsDto is VersorgungswerkDto versorgungswerk)
                 {
-                    SaveVersorgungswerk(v20);
+                    SaveVersorgungswerk(versorgungswerk);
                     return;
                 }
 
-                if (vertragsDto is BVDto v21)
+                if (vertragsDto is BVDto bv)
                 {
-                    SaveBV(v21);
+                    SaveBV(bv);
                     return;
                 }
 
-                if (vertragsDto is FRVDto v22)
+                if (vertragsDto is FRVDto frv)
                 {
-                    SaveFRV(v22);
+                    SaveFRV(frv);
                     return;
                 }
 
-                if (vertragsDto is RVDto v23)
+                if (vertragsDto is RVDto rv)
                 {
-                    SaveRV(v23);
+                    SaveRV(rv);
                     return;
                 }
 
-                if (vertragsDto is KLVDto v24)
+                if (vertragsDto is KLVDto klv)
                 {
-                    SaveKLV(v24);
+                    SaveKLV(klv);
                     return;
                 }
 
-                if (vertragsDto is RLVDto v25)
+                if (vertragsDto is RLVDto rlv)
                 {
-                    SaveRLV(v25);
+                    SaveRLV(rlv);
                     return;
                 }
 
-                if (vertragsDto is EUVDto v26)
+                if (vertragsDto is EUVDto euv)
                 {
-                    SaveEUV(v26);
+                    SaveEUV(euv);
                     return;
                 }
 
-                if (vertragsDto is GFVDto v27)
+                if (vertragsDto is GFVDto gfv)
                 {
-                    SaveGFV(v27);
+                    SaveGFV(gfv);
                     return;
                 }
 
-                if (vertragsDto is SGDto v28)
+                if (vertragsDto is SGDto sg)
                 {
-                    SaveSG(v28);
+                    SaveSG(sg);
                     return;
                 }
 
-                if (vertragsDto is URDto v29)
+                if (vertragsDto is URDto ur)
                 {
-                    SaveUR(v29);
+                    SaveUR(ur);
                     return;
                 }
 
-                if (vertragsDto is MODto v30)
+                if (vertragsDto is MODto mo)
                 {
-                    SaveMO(v30);
+                    SaveMO(mo);
                     return;
                 }
 
-                if (vertragsDto is IPRDto v31)
+                if (vertragsDto is IPRDto ipr)
                 {
-                    SaveIPR(v31);
+                    SaveIPR(ipr);
                     return;
                 }
 
-                if (vertragsDto is GKVDto v32)
+                if (vertragsDto is GKVDto gkv)
                 {
-                    SaveGKV(v32);
+                    SaveGKV(gkv);
                     return;
                 }
 
-                if (vertragsDto is KVVDto v33)
+                if (vertragsDto is KVVDto kvv)
                 {
-                    SaveKVV(v33);
+                    SaveKVV(kvv);
                     return;
                 }
 
-                if (vertragsDto is KVZDto v34)
+                if (vertragsDto is KVZDto kvz)
                 {
-                    SaveKVZ(v34);
+                    SaveKVZ(kvz);
                     return;
                 }
 
-                if (vertragsDto is KVBDto v35)
+                if (vertragsDto is KVBDto kvb)
                 {
-                    SaveKVB(v35);
+                    SaveKVB(kvb);
                     return;
                 }
 
-                if (vertragsDto is KPZDto v36)
+                if (vertragsDto is KPZDto kpz)
                 {
-                    SaveKPZ(v36);
+                    SaveKPZ(kpz);
                     return;
                 }
 
-                if (vertragsDto is KVPDto v37)
+                if (vertragsDto is KVPDto kvp)
                 {
-                    SaveKVP(v37);
+                    SaveKVP(kvp);
                     return;
                 }
 
-                if (vertragsDto is KVADto v38)
+                if (vertragsDto is KVADto kva)
                 {
-                    SaveKVA(v38);
+                    SaveKVA(kva);
                     return;
                 }
 
-                if (vertragsDto is FLVDto v39)
+                if (vertragsDto is FLVDto flv)
                 {
-                    SaveFLV(v39);
+                    SaveFLV(flv);
                     return;
                 }
 
-                if (vertragsDto is BSDDto v40)
+                if (vertragsDto is BSDDto bsd)
                 {
-                    SaveBSD(v40);
+                    SaveBSD(bsd);
                     return;
                 }
 
-                if (vertragsDto is BSVDto v41)
+                if (vertragsDto is BSVDto bsv)
                 {
-                    SaveBSV(v41);
+                    SaveBSV(bsv);
                     return;
                 }
 
-                if (vertragsDto is BETDto v42)
+                if (vertragsDto is BETDto bet)
                 {
-                    SaveBET(v42);
+                    SaveBET(bet);
                     return;
                 }
 
-                if (vertragsDto is DEPDto v43)
+                if (vertragsDto is DEPDto dep)
                 {
-                    SaveDEP(v43);
+                    SaveDEP(dep);
                     return;
                 }
 
-                if (vertragsDto is DVMDto v44)
+                if (vertragsDto is DVMDto dvm)
                 {
-                    SaveDVM(v44);
+                    SaveDVM(dvm);
                     return;
                 }
 
-                if (vertragsDto is FIZDto v45)
+                if (vertragsDto is FIZDto fiz)
                 {
-                    SaveFIZ(v45);
+                    SaveFIZ(fiz);
                     return;
                 }
 
-                if (vertragsDto is FondsDto v46)
+                if (vertragsDto is FondsDto fonds)
                 {
-                    SaveFonds(v46);
+                    SaveFonds(fonds);
                     return;
                 }
 
-                if (vertragsDto is ZinsprodukteDto v47)
+                if (vertragsDto is ZinsprodukteDto zinsprodukt)
                 {
-                    SaveZinsprodukt(v47);
+                    SaveZinsprodukt(zinsprodukt);
                     return;
                 }
 

@@ -41,13 +41,13 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
             // This read runs before the UPDATE, so it supplies the old amounts for the comparison
             // below.
             const string q2 = @"SELECT Einheiten, Beitrag, Wertungssumme, Vertragsstatus FROM Fib4Data_Vertrag WHERE ID=@VID";
-            DataTable _t = Connection.Fill(q2, t, "@VID", v.Id);
+            DataTable alteWerte = Connection.Fill(q2, t, "@VID", v.Id);
             // No row means the ID matched nothing, so the transaction is rolled back through the
             // catch block.
-            if (_t.Rows.Count < 1)
+            if (alteWerte.Rows.Count < 1)
                 throw new Exception("Vertrag ist verschwunden ;)");
 
-            DataRow dr = _t.Rows[0];
+            DataRow dr = alteWerte.Rows[0];
             var einheiten = dr.Get<decimal>("Einheiten");
             var beitrag = dr.Get<decimal>("Beitrag");
             var wertungssumme = dr.Get<decimal>("Wertungssumme");
