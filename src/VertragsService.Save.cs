@@ -253,7 +253,7 @@ namespace Alnolin.Agenta.DB {
                 // 5.5 is inside the range, so the Truncate comparison is needed as well:
                 // Truncate(5.5) is 5, not 5.5, so it is rejected. A null Risikozuschlag passes
                 // both tests.
-                if (v.Risikozuschlag is < -32768 or > 32767
+                if (v.Risikozuschlag is < short.MinValue or > short.MaxValue
                         || v.Risikozuschlag != null && decimal.Truncate(v.Risikozuschlag.Value) != v.Risikozuschlag.Value
                 ) {
                     throw new ValidationException("Risikozuschlag",

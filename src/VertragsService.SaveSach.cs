@@ -14,22 +14,20 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		/// </summary>
 		private static void ValidateGL(GLDto v)
 		{
-			(int?, string)[] tupArr = new(int?, string)[3]
+			(int?, string)[] counts = new(int?, string)[3]
 			{
 				(v.WohnFlaeche, "Wohnfläche"),
 				(v.Kochfelder, "Keramikkochfelder"),
 				(v.VolAqua, "Aquarien")
 			};
-			for (int i = 0; i < tupArr.Length; i++)
+			for (int i = 0; i < counts.Length; i++)
 			{
-				(int?, string) tuple = tupArr[i];
-				int? item = tuple.Item1;
-				string item2 = tuple.Item2;
+				(int? count, string label) = counts[i];
 				// The check uses lifted int? comparisons, so a missing value is allowed, while -1
 				// or 40000 throws with the field's display name.
-				if (item < 0 || item > 32767)
+				if (count < 0 || count > short.MaxValue)
 				{
-					throw new ValidationException(item2, item2 + " muss zwischen 0 und 32.767 liegen.");
+					throw new ValidationException(label, label + " muss zwischen 0 und 32.767 liegen.");
 				}
 			}
 			// The terrarium count arrives as text. Blank or whitespace input is left as it is, and
@@ -164,7 +162,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		{
 			// After this line VersUmfang is never NULL when it is written.
 			v.VersUmfang ??= 0;
-			(decimal?, string)[] items = new(decimal?, string)[7]
+			(decimal?, string)[] wholeAmounts = new(decimal?, string)[7]
 			{
 				(v.WerkversUmsatz, "Werkvers_Umsatz"),
 				(v.WerkversVSFahrzeuge, "Werkvers_VSFahrzeuge"),
@@ -174,33 +172,29 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 				(v.AusVS, "Aus_VS"),
 				(v.ReisegepVS, "Reisegep_VS")
 			};
-			for (int i = 0; i < items.Length; i++)
+			for (int i = 0; i < wholeAmounts.Length; i++)
 			{
-				(decimal?, string) tuple = items[i];
-				decimal? item = tuple.Item1;
-				string item2 = tuple.Item2;
+				(decimal? amount, string label) = wholeAmounts[i];
 				// Amounts in this group must be whole numbers. 1500.00 passes because truncating
 				// it gives an equal value, but 1500.50 throws. A null amount is skipped.
-				if (item.HasValue && decimal.Truncate(item.Value) != item.Value)
+				if (amount.HasValue && decimal.Truncate(amount.Value) != amount.Value)
 				{
-					throw new ValidationException(item2, item2 + " darf keine Nachkommastellen enthalten.");
+					throw new ValidationException(label, label + " darf keine Nachkommastellen enthalten.");
 				}
 			}
-			(int?, string)[] tupArr = new(int?, string)[2]
+			(int?, string)[] shortValues = new(int?, string)[2]
 			{
 				(v.WarentransportPolice, "Warentransport_Police"),
 				(v.FrachtHaftungshoehe, "Fracht_Haftungshoehe")
 			};
-			for (int j = 0; j < tupArr.Length; j++)
+			for (int j = 0; j < shortValues.Length; j++)
 			{
-				(int?, string) tuple2 = tupArr[j];
-				int? item3 = tuple2.Item1;
-				string item4 = tuple2.Item2;
+				(int? value, string label) = shortValues[j];
 				// These two values must fit a signed 16-bit range. A null value passes, because
 				// the lifted comparisons are false.
-				if (item3 < -32768 || item3 > 32767)
+				if (value < short.MinValue || value > short.MaxValue)
 				{
-					throw new ValidationException(item4, item4 + " muss zwischen -32.768 und 32.767 liegen.");
+					throw new ValidationException(label, label + " muss zwischen -32.768 und 32.767 liegen.");
 				}
 			}
 			// The address text is limited to 350 characters.
@@ -221,7 +215,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		/// </summary>
 		private static void ValidateVH(VHDto v)
 		{
-			(decimal?, string)[] items = new(decimal?, string)[7]
+			(decimal?, string)[] centAmounts = new(decimal?, string)[7]
 			{
 				(v.Jahresumsatz, "Jahresumsatz"),
 				(v.Versicherungssumme, "Versicherungssumme Vermögensschaden"),
@@ -231,49 +225,43 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 				(v.VertrauensschadenVersicherungssumme, "Versicherungssumme Vertrauensschaden"),
 				(v.WarenkreditVersicherungssumme, "Versicherungssumme Warenkredit")
 			};
-			for (int i = 0; i < items.Length; i++)
+			for (int i = 0; i < centAmounts.Length; i++)
 			{
-				(decimal?, string) tuple = items[i];
-				decimal? item = tuple.Item1;
-				string item2 = tuple.Item2;
+				(decimal? amount, string label) = centAmounts[i];
 				// Each amount is passed to the shared cent-amount check under its display name,
 				// which is used in the error message.
-				ValidateCentbetrag(item, item2);
+				ValidateCentbetrag(amount, label);
 			}
-			(decimal?, string)[] items2 = new(decimal?, string)[3]
+			(decimal?, string)[] deductibles = new(decimal?, string)[3]
 			{
 				(v.SelbstbehaltCyber, "Selbstbeteiligung Cyber"),
 				(v.SelbstbehaltVermoegenschaden, "Selbstbeteiligung Vermögensschaden"),
 				(v.SelbstbehaltVertrauensschaden, "Selbstbeteiligung Vertrauensschaden")
 			};
-			for (int j = 0; j < items2.Length; j++)
+			for (int j = 0; j < deductibles.Length; j++)
 			{
-				(decimal?, string) tuple2 = items2[j];
-				decimal? item3 = tuple2.Item1;
-				string item4 = tuple2.Item2;
+				(decimal? deductible, string label) = deductibles[j];
 				// Deductibles have no fractional part, so 250.00 passes while 250.25 throws. A
 				// null value is skipped.
-				if (item3.HasValue && decimal.Truncate(item3.Value) != item3.Value)
+				if (deductible.HasValue && decimal.Truncate(deductible.Value) != deductible.Value)
 				{
-					throw new ValidationException(item4, item4 + " darf keine Nachkommastellen enthalten.");
+					throw new ValidationException(label, label + " darf keine Nachkommastellen enthalten.");
 				}
 			}
-			(int?, string)[] tupArr = new(int?, string)[3]
+			(int?, string)[] caps = new(int?, string)[3]
 			{
 				(v.DnOMaximierung, "Maximierung D&O"),
 				(v.VertrauensschadenMaximierung, "Maximierung Vertrauensschaden"),
 				(v.MaximierungVermoegenschaden, "Maximierung Vermögensschaden")
 			};
-			for (int k = 0; k < tupArr.Length; k++)
+			for (int k = 0; k < caps.Length; k++)
 			{
-				(int?, string) tuple3 = tupArr[k];
-				int? item5 = tuple3.Item1;
-				string item6 = tuple3.Item2;
+				(int? cap, string label) = caps[k];
 				// A null cap passes. A cap of 40000 is rejected because it lies outside -32768 to
 				// 32767.
-				if (item5 < -32768 || item5 > 32767)
+				if (cap < short.MinValue || cap > short.MaxValue)
 				{
-					throw new ValidationException(item6, item6 + " muss zwischen -32.768 und 32.767 liegen.");
+					throw new ValidationException(label, label + " muss zwischen -32.768 und 32.767 liegen.");
 				}
 			}
 			ValidateTextLength(v.Bedingungswerk, 200, "Bedingungswerk");
