@@ -228,13 +228,11 @@ namespace Alnolin.Agenta.DB
                     bav.Durchfuehrungsweg = dataRow.Get<FrvRvDto.FoerderungBAV.Durchfuehrungswege?>("BAV_Durchfuehrungsweg");
                     bav.Finanzierungdurch = dataRow.Get("BAV_Finanzierungdurch");
                     bav.Tarifoption = dataRow.Get<FrvRvDto.FoerderungBAV.Tarifoptionen?>("BAV_Tarifoption");
-                    var b = bav.Durchfuehrungsweg;
-                    var durchfuehrungswege = b;
                     // Only the fields that belong to the chosen Durchfuehrungsweg are read. The
                     // other columns stay at their defaults even when the table holds values for
                     // them.
-                    if (durchfuehrungswege.HasValue)
-                        switch (durchfuehrungswege.GetValueOrDefault())
+                    if (bav.Durchfuehrungsweg.HasValue)
+                        switch (bav.Durchfuehrungsweg.GetValueOrDefault())
                         {
                             case FrvRvDto.FoerderungBAV.Durchfuehrungswege.Direktzusage:
                                 {

@@ -278,8 +278,7 @@ namespace Alnolin.Agenta.DB
                 // The ids of both persons are collected into one list so a single risk record load
                 // covers every row.
                 List<decimal> RisikenIDs = new List<decimal>();
-                List<decimal> VP1R = dt.AsList<decimal>("VP1Risiken");
-                RisikenIDs.AddRange(VP1R);
+                RisikenIDs.AddRange(dt.AsList<decimal>("VP1Risiken"));
                 RisikenIDs.AddRange(dt.AsList<decimal>("VP2Risiken"));
                 // Distinct avoids loading the same risk record twice. The call is waited on
                 // synchronously.

@@ -191,14 +191,13 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 // can parse.
                 foreach (var gefahr in gefahren.Select($"Vertraege = {Dto.Id}"))
                 {
-                    var g = new Gefahren
+                    Dto.Gefahren.Add(new Gefahren
                     {
                         GefahrenID = gefahr.Get<int>("Gefahren"),
                         SB = gefahr.Get<decimal>("SB"),
                         VS = gefahr.Get<decimal>("VS"),
                         Betriebsunterbrechung = gefahr.Get<decimal>("Betriebsunterbrechung"),
-                    };
-                    Dto.Gefahren.Add(g);
+                    });
                 }
                 dtos[i] = Dto;
             }

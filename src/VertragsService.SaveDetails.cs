@@ -410,44 +410,38 @@ namespace Alnolin.Agenta.DB
 
             private static void ValidateFRS(FRSDto v)
             {
-                decimal? versicherungssumme;
                 // When the sum is flagged as unlimited, the amount must stay null. A value such as
                 // 0 is refused too, so the flag and the amount can never both be set.
                 if (v.VersicherungssummeUnbegrenzt)
                 {
-                    versicherungssumme = v.Versicherungssumme;
-                    if (versicherungssumme.HasValue)
+                    if (v.Versicherungssumme.HasValue)
                     {
                         throw new ValidationException("Versicherungssumme", "Bei unbegrenzter Versicherungssumme muss der Betrag leer bleiben.");
                     }
                 }
 
-                versicherungssumme = v.Versicherungssumme;
                 // The non-short-circuit '&' still works here because GetValueOrDefault never
                 // throws. A null sum reads as 0 and fails HasValue, so it passes. Only a real
                 // negative value such as -1 is refused.
-                if (versicherungssumme.GetValueOrDefault() < decimal.Zero & versicherungssumme.HasValue)
+                if (v.Versicherungssumme.GetValueOrDefault() < decimal.Zero & v.Versicherungssumme.HasValue)
                 {
                     throw new ValidationException("Versicherungssumme", "Die Versicherungssumme darf nicht negativ sein.");
                 }
 
-                int? num = v.AnzahlPKW;
-                // Lifted comparison: a null count makes 'num < 0' false, so a missing count passes
-                // and only a negative one is refused. The same holds for the Lkw and trailer
-                // checks below.
-                if (num < 0)
+                // Lifted comparison: a null count makes '< 0' false, so a missing count passes and
+                // only a negative one is refused. The same holds for the Lkw and trailer checks
+                // below.
+                if (v.AnzahlPKW < 0)
                 {
                     throw new ValidationException("AnzahlPKW", "Die Anzahl der Pkw darf nicht negativ sein.");
                 }
 
-                num = v.AnzahlLKW;
-                if (num < 0)
+                if (v.AnzahlLKW < 0)
                 {
                     throw new ValidationException("AnzahlLKW", "Die Anzahl der Lkw darf nicht negativ sein.");
                 }
 
-                num = v.AnzahlAnhaenger;
-                if (num < 0)
+                if (v.AnzahlAnhaenger < 0)
                 {
                     throw new ValidationException("AnzahlAnhaenger", "Die Anzahl der Anhaenger darf nicht negativ sein.");
                 }
@@ -473,10 +467,9 @@ namespace Alnolin.Agenta.DB
                     }
                 }
 
-                int? num = v.VorschaedenAnzahl;
                 // The bound is byte.MaxValue, so the number of prior claims must lie between 0 and
                 // 255. Null passes.
-                if (num < 0 || num > byte.MaxValue)
+                if (v.VorschaedenAnzahl < 0 || v.VorschaedenAnzahl > byte.MaxValue)
                 {
                     throw new ValidationException("Vorschäden", "Vorschäden müssen zwischen 0 und 255 liegen.");
                 }

@@ -140,8 +140,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         Query result = new Query($"SELECT TOP 2500 * FROM Vertragsanzeige JOIN (SELECT ID AS AgenturVID,Agenturnummer AS OriginalAgenturNr FROM Vertraege) AS agentur ON AgenturVID=VID WHERE MAID IN ({mandanten1})");
         if (dto.WeitereKriterien.Count > 0)
         {
-            string[] invalidPairs = dto.WeitereKriterien.Keys.ToArray();
-            throw new ValidationException("Suchvorlage", "Noch nicht unterstützte Suchkriterien: " + string.Join(", ", invalidPairs));
+            throw new ValidationException("Suchvorlage", "Noch nicht unterstützte Suchkriterien: " + string.Join(", ", dto.WeitereKriterien.Keys));
         }
         bool gewerbeAsPnr = false;
         result.addNummern("Antragsnummer", dto.ANR);
@@ -228,7 +227,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         {
             if (berechtigungen[r.Field<decimal>("VID")].HasFlag(Berechtigungen.Anzeigen))
             {
-                var erg2 = new Fib4SuchErgebnisDto
+                erg.Add(new Fib4SuchErgebnisDto
                 {
                     VertragsId = r.Get<decimal>("VID"),
                     AgenturNr = r.Get<string>("OriginalAgenturNr", null),
@@ -262,8 +261,7 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
                     Prozent = r.Get<decimal>("Prozent"),
                     Sparte = r.Get<string>("Sparte"),
                     WS = r.Get<decimal>("WS"),
-                };
-                erg.Add(erg2);
+                });
             }
         }
         return erg;
