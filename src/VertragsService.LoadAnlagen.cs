@@ -188,13 +188,13 @@ namespace Alnolin.Agenta.DB
                     "LEFT JOIN DEP_Positionen p ON d.Vertraege=p.Vertraege WHERE d.Vertraege IN (" + Ids.Concatenate(",") + ") ORDER BY d.ID";
 
                 DataTable dt = Connection.Fill(sqlSelect);
-                List<DEPDto> dtosAux = [];
+                List<DEPDto> depots = [];
                 foreach (DataRow r in dt.Rows)
                 {
                     // Rows are grouped by contract id. The depot fields are taken from the first
                     // row seen for that id, and every later row only adds its position.
                     decimal VID = r.Get<decimal>("Vertraege");
-                    DEPDto dto = dtosAux.FirstOrDefault(d => d.Id == VID);
+                    DEPDto dto = depots.FirstOrDefault(d => d.Id == VID);
                     if (dto == null)
                     {
                         dto = new DEPDto
@@ -211,7 +211,7 @@ namespace Alnolin.Agenta.DB
                             Auszahlungsplan_LiquiVon = r.Get<DateTime?>("Auszahlungsplan_LiquiVon"),
                             Auszahlungsplan_LiquiBis = r.Get<DateTime?>("Auszahlungsplan_LiquiBis"),
                         };
-                        dtosAux.Add(dto);
+                        depots.Add(dto);
                     }
                     // Skips the null-position row of a depot without positions, so that depot
                     // keeps an empty position list.
@@ -222,7 +222,7 @@ namespace Alnolin.Agenta.DB
                 }
                 // Holds one DTO per distinct depot, in the order each depot first appears in the
                 // ORDER BY d.ID result.
-                dtos = [.. dtosAux];
+                dtos = [.. depots];
             }
             private void GetDvm()
             {

@@ -132,12 +132,12 @@ public partial class VertragsService : DataService<Alnolin.Agenta.Vertrag.Vertra
         {
             throw new Exception("Es konnte kein angemeldeter Benutzer oder kein Mandant zum angemeldeten Benutzer ermittelt werden!");
         }
-        string mandanten1 = IEnumerableHelper.Concatenate(
+        string mandanten = IEnumerableHelper.Concatenate(
             from m in Mandant.EigeneMandanten(rollen[0].M.Value)
             select m.ID, ",");
-        // mandanten1 is a comma-separated list of numeric IDs built from the database. It is
+        // mandanten is a comma-separated list of numeric IDs built from the database. It is
         // formatted directly into the SQL. An empty list would produce "IN ()".
-        Query result = new Query($"SELECT TOP 2500 * FROM Vertragsanzeige JOIN (SELECT ID AS AgenturVID,Agenturnummer AS OriginalAgenturNr FROM Vertraege) AS agentur ON AgenturVID=VID WHERE MAID IN ({mandanten1})");
+        Query result = new Query($"SELECT TOP 2500 * FROM Vertragsanzeige JOIN (SELECT ID AS AgenturVID,Agenturnummer AS OriginalAgenturNr FROM Vertraege) AS agentur ON AgenturVID=VID WHERE MAID IN ({mandanten})");
         if (dto.WeitereKriterien.Count > 0)
         {
             throw new ValidationException("Suchvorlage", "Noch nicht unterstützte Suchkriterien: " + string.Join(", ", dto.WeitereKriterien.Keys));

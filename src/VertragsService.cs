@@ -125,15 +125,15 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 		// Tage". The loop repeats until a pass changes nothing, so "morgen + 2 Wochen" first
 		// becomes "dd.MM.yyyy + 2 Wochen" and then a single date.
 		string prev = text;
-		string cur = preProcessDateI(prev);
+		string cur = preProcessDateOnce(prev);
 		while (cur != prev)
 		{
 			prev = cur;
-			cur = preProcessDateI(cur);
+			cur = preProcessDateOnce(cur);
 		}
 		return cur;
 	}
-	static string preProcessDateI(string text)
+	static string preProcessDateOnce(string text)
 	{
 		if (string.IsNullOrEmpty(text)) return text;
 		// The keys are regex patterns, not plain words. They are tried in insertion order, so
@@ -308,73 +308,73 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
 				foreach (DataRow r in dtV.Select("Sparte = '" + s + "'"))
 				{
 					decimal VID = r.Get<decimal>("ID");
-					VertragsDto _v = dtos.Where(v1 => v1.Id == VID).FirstOrDefault();
+					VertragsDto vertrag = dtos.Where(v1 => v1.Id == VID).FirstOrDefault();
 					// A row for which DetailsCreator returned no object is left out of the result.
-					if (_v == null)
+					if (vertrag == null)
 						continue;
-					_v.Vertragsstatus = VertragsstatusDto.ToVertragsstatus(r["Vertragsstatus"].ToString());
-					_v.Antragsnummer = r["Antragsnummer"].ToString();
-					_v.Policenummer = r["Policenummer"].ToString();
+					vertrag.Vertragsstatus = VertragsstatusDto.ToVertragsstatus(r["Vertragsstatus"].ToString());
+					vertrag.Antragsnummer = r["Antragsnummer"].ToString();
+					vertrag.Policenummer = r["Policenummer"].ToString();
 					// These direct casts need non-null columns. DBNull throws InvalidCastException
 					// here, while the r.Get calls with a default accept null.
-					_v.Beginndatum = (DateTime)r["Beginndatum"];
-					_v.Zahlweise = ToZahlweise(r["Zahlweise"].ToString());
-					_v.Beitrag = (decimal)r["Beitrag"];
-					_v.VertraegeKID = (decimal)r["VertraegeKID"];
-					_v.VN = r["VN"].ToString();
-					_v.VNID = (decimal)r["VNID"];
-					_v.VN_KID = (decimal)r["VN_KID"];
-					_v.Kundenbetreuer = r["Kundenbetreuer"].ToString();
-					_v.KBID = (decimal)r["KBID"];
-					_v.Produkt = r["Produkt"].ToString();
-					_v.ProduktID = (decimal)r["ProduktID"];
-					_v.Mandant = r["Mandant"].ToString();
-					_v.MandantID = (decimal)r["MandantID"];
-					_v.Gesellschaft = r["Gesellschaft"].ToString();
-					_v.GesellschaftsId = (decimal)r["GesellschaftsId"];
-					_v.GesKurz = r["GesKurz"].ToString();
-					_v.Antragsdatum = (DateTime)r["Antragsdatum"];
-					_v.Provisionsbeitrag = (decimal)r["Provisionsbeitrag"];
-					_v.GemeinsamVermittelt = (bool)r["GemeinsamVermittelt"];
-					_v.VollmachtKorrespondenz = (bool)r["VollmachtKorrespondenz"];
-					_v.Einheiten = (decimal)r["Einheiten"];
-					_v.AV1 = r["AV1"].ToString();
-					_v.AV1ID = (decimal)r["AV1ID"];
-					_v.AV2 = r["AV2"].ToString();
-					_v.AV2ID = r.Get<decimal?>("AV2ID", null);
-					_v.EndeDatum = (DateTime)r["EndeDatum"];
-					_v.Wertungssumme = r.Get<decimal>("Wertungssumme");
-					_v.Wiedervorlage = r.Get<DateTime?>("Wiedervorlage", null);
-					_v.Umstellung = r.Get<DateTime?>("Umstellung", null);
-					_v.Tarif = r["Tarif"].ToString();
-					_v.Vollmacht = r.Get<bool>("Vollmacht");
-					_v.Agenturnummer = r["Agenturnummer"].ToString();
-					_v.Vermittlerprozente = (decimal)r["Vermittlerprozente"];
-					_v.SPAbDatum = r.Get<DateTime?>("SPAbDatum", null);
-					_v.Sparte = r.fs("Sparte");
-					_v.Gewerbe = r.Get<string>("GewerbeVertrag") == "1";
-					_v.Bemerkung = r["Bemerkung"].ToString();
-					_v.VerwandtMit = new List<VerwandtDto>();
-					foreach (var vm in dtVM.Select($"Besitzer = {_v.Id}"))
-						_v.VerwandtMit.Add(LoadFromDataRowVerwandt(vm));
-					var vorvs = dtVorvertraege.Select($"Vertraege = {_v.Id}");
+					vertrag.Beginndatum = (DateTime)r["Beginndatum"];
+					vertrag.Zahlweise = ToZahlweise(r["Zahlweise"].ToString());
+					vertrag.Beitrag = (decimal)r["Beitrag"];
+					vertrag.VertraegeKID = (decimal)r["VertraegeKID"];
+					vertrag.VN = r["VN"].ToString();
+					vertrag.VNID = (decimal)r["VNID"];
+					vertrag.VN_KID = (decimal)r["VN_KID"];
+					vertrag.Kundenbetreuer = r["Kundenbetreuer"].ToString();
+					vertrag.KBID = (decimal)r["KBID"];
+					vertrag.Produkt = r["Produkt"].ToString();
+					vertrag.ProduktID = (decimal)r["ProduktID"];
+					vertrag.Mandant = r["Mandant"].ToString();
+					vertrag.MandantID = (decimal)r["MandantID"];
+					vertrag.Gesellschaft = r["Gesellschaft"].ToString();
+					vertrag.GesellschaftsId = (decimal)r["GesellschaftsId"];
+					vertrag.GesKurz = r["GesKurz"].ToString();
+					vertrag.Antragsdatum = (DateTime)r["Antragsdatum"];
+					vertrag.Provisionsbeitrag = (decimal)r["Provisionsbeitrag"];
+					vertrag.GemeinsamVermittelt = (bool)r["GemeinsamVermittelt"];
+					vertrag.VollmachtKorrespondenz = (bool)r["VollmachtKorrespondenz"];
+					vertrag.Einheiten = (decimal)r["Einheiten"];
+					vertrag.AV1 = r["AV1"].ToString();
+					vertrag.AV1ID = (decimal)r["AV1ID"];
+					vertrag.AV2 = r["AV2"].ToString();
+					vertrag.AV2ID = r.Get<decimal?>("AV2ID", null);
+					vertrag.EndeDatum = (DateTime)r["EndeDatum"];
+					vertrag.Wertungssumme = r.Get<decimal>("Wertungssumme");
+					vertrag.Wiedervorlage = r.Get<DateTime?>("Wiedervorlage", null);
+					vertrag.Umstellung = r.Get<DateTime?>("Umstellung", null);
+					vertrag.Tarif = r["Tarif"].ToString();
+					vertrag.Vollmacht = r.Get<bool>("Vollmacht");
+					vertrag.Agenturnummer = r["Agenturnummer"].ToString();
+					vertrag.Vermittlerprozente = (decimal)r["Vermittlerprozente"];
+					vertrag.SPAbDatum = r.Get<DateTime?>("SPAbDatum", null);
+					vertrag.Sparte = r.fs("Sparte");
+					vertrag.Gewerbe = r.Get<string>("GewerbeVertrag") == "1";
+					vertrag.Bemerkung = r["Bemerkung"].ToString();
+					vertrag.VerwandtMit = new List<VerwandtDto>();
+					foreach (var vm in dtVM.Select($"Besitzer = {vertrag.Id}"))
+						vertrag.VerwandtMit.Add(LoadFromDataRowVerwandt(vm));
+					var vorvs = dtVorvertraege.Select($"Vertraege = {vertrag.Id}");
 					if (vorvs.Length > 0)
 					{
 						// The predecessor contract is added as a Vorversicherung link only if no
 						// explicit link to it exists. This keeps it from appearing twice.
 						decimal? Vorvertrag = vorvs[0].Get<decimal?>("Vorvertrag", null);
-						if (Vorvertrag.HasValue && !_v.VerwandtMit.Any(vm => vm.VertragsID == Vorvertrag.Value))
-							_v.VerwandtMit.Add(new VerwandtDto
+						if (Vorvertrag.HasValue && !vertrag.VerwandtMit.Any(vm => vm.VertragsID == Vorvertrag.Value))
+							vertrag.VerwandtMit.Add(new VerwandtDto
 							{
 								VertragsID = Vorvertrag.Value,
 								Antragsnummer = vorvs[0]["Antragsnummer"].ToString(),
 								VerwGrad = VerwandtDto.eVerwGrad.Vorversicherung
 							});
 					}
-					_v.VerwandtVon = new List<VerwandtDto>();
-					foreach (var vv in dtVV.Select($"Besitzer = {_v.Id}"))
-						_v.VerwandtVon.Add(LoadFromDataRowVerwandt(vv));
-					erg.Add(_v);
+					vertrag.VerwandtVon = new List<VerwandtDto>();
+					foreach (var vv in dtVV.Select($"Besitzer = {vertrag.Id}"))
+						vertrag.VerwandtVon.Add(LoadFromDataRowVerwandt(vv));
+					erg.Add(vertrag);
 				}
 			}
 			catch (SparteNotFoundException ex)
