@@ -16,285 +16,285 @@ namespace Alnolin.Agenta.DB
                 // The checks run in order and the first matching pattern wins, followed by a
                 // return. A DTO type that derives from another type in this list must therefore be
                 // tested before its base type, or it would be saved by the base type's routine.
-                if (vertragsDto is BHDto v)
+                if (vertragsDto is BHDto bh)
                 {
-                    SaveBH(v);
+                    SaveBH(bh);
                     return;
                 }
 
-                if (vertragsDto is HRDto v2)
+                if (vertragsDto is HRDto hr)
                 {
-                    SaveHR(v2);
+                    SaveHR(hr);
                     return;
                 }
 
-                if (vertragsDto is BLVDto v3)
+                if (vertragsDto is BLVDto blv)
                 {
-                    SaveBLV(v3);
+                    SaveBLV(blv);
                     return;
                 }
 
-                if (vertragsDto is FRSDto v4)
+                if (vertragsDto is FRSDto frs)
                 {
-                    SaveFRS(v4);
+                    SaveFRS(frs);
                     return;
                 }
 
-                if (vertragsDto is VMDto v5)
+                if (vertragsDto is VMDto vm)
                 {
-                    SaveVM(v5);
+                    SaveVM(vm);
                     return;
                 }
 
-                if (vertragsDto is GVDto v6)
+                if (vertragsDto is GVDto gv)
                 {
-                    SaveGV(v6);
+                    SaveGV(gv);
                     return;
                 }
 
-                if (vertragsDto is GLDto v7)
+                if (vertragsDto is GLDto gl)
                 {
-                    SaveGL(v7);
+                    SaveGL(gl);
                     return;
                 }
 
-                if (vertragsDto is KFZDto v8)
+                if (vertragsDto is KFZDto kfz)
                 {
-                    SaveKFZ(v8);
+                    SaveKFZ(kfz);
                     return;
                 }
 
-                if (vertragsDto is MADto v9)
+                if (vertragsDto is MADto ma)
                 {
-                    SaveMA(v9);
+                    SaveMA(ma);
                     return;
                 }
 
-                if (vertragsDto is PHDto v10)
+                if (vertragsDto is PHDto ph)
                 {
-                    SavePH(v10);
+                    SavePH(ph);
                     return;
                 }
 
-                if (vertragsDto is RSDto v11)
+                if (vertragsDto is RSDto rs)
                 {
-                    SaveRS(v11);
+                    SaveRS(rs);
                     return;
                 }
 
-                if (vertragsDto is TVDto v12)
+                if (vertragsDto is TVDto tv)
                 {
-                    SaveTV(v12);
+                    SaveTV(tv);
                     return;
                 }
 
-                if (vertragsDto is TRADto v13)
+                if (vertragsDto is TRADto tra)
                 {
-                    SaveTRA(v13);
+                    SaveTRA(tra);
                     return;
                 }
 
-                if (vertragsDto is VHDto v14)
+                if (vertragsDto is VHDto vh)
                 {
-                    SaveVH(v14);
+                    SaveVH(vh);
                     return;
                 }
 
-                if (vertragsDto is VGVDto v15)
+                if (vertragsDto is VGVDto vgv)
                 {
-                    SaveVGV(v15);
+                    SaveVGV(vgv);
                     return;
                 }
 
-                if (vertragsDto is GUVDto v16)
+                if (vertragsDto is GUVDto guv)
                 {
-                    SaveGUV(v16);
+                    SaveGUV(guv);
                     return;
                 }
 
-                if (vertragsDto is PUVDto v17)
+                if (vertragsDto is PUVDto puv)
                 {
-                    SavePUV(v17);
+                    SavePUV(puv);
                     return;
                 }
 
-                if (vertragsDto is GRVDto v18)
+                if (vertragsDto is GRVDto grv)
                 {
-                    SaveGRV(v18);
+                    SaveGRV(grv);
                     return;
                 }
 
-                if (vertragsDto is BeamtenversorgungDto v19)
+                if (vertragsDto is BeamtenversorgungDto beamtenversorgung)
                 {
-                    SaveBeamtenversorgung(v19);
+                    SaveBeamtenversorgung(beamtenversorgung);
                     return;
                 }
 
-                if (vertragsDto is VersorgungswerkDto v20)
+                if (vertragsDto is VersorgungswerkDto versorgungswerk)
                 {
-                    SaveVersorgungswerk(v20);
+                    SaveVersorgungswerk(versorgungswerk);
                     return;
                 }
 
-                if (vertragsDto is BVDto v21)
+                if (vertragsDto is BVDto bv)
                 {
-                    SaveBV(v21);
+                    SaveBV(bv);
                     return;
                 }
 
-                if (vertragsDto is FRVDto v22)
+                if (vertragsDto is FRVDto frv)
                 {
-                    SaveFRV(v22);
+                    SaveFRV(frv);
                     return;
                 }
 
-                if (vertragsDto is RVDto v23)
+                if (vertragsDto is RVDto rv)
                 {
-                    SaveRV(v23);
+                    SaveRV(rv);
                     return;
                 }
 
-                if (vertragsDto is KLVDto v24)
+                if (vertragsDto is KLVDto klv)
                 {
-                    SaveKLV(v24);
+                    SaveKLV(klv);
                     return;
                 }
 
-                if (vertragsDto is RLVDto v25)
+                if (vertragsDto is RLVDto rlv)
                 {
-                    SaveRLV(v25);
+                    SaveRLV(rlv);
                     return;
                 }
 
-                if (vertragsDto is EUVDto v26)
+                if (vertragsDto is EUVDto euv)
                 {
-                    SaveEUV(v26);
+                    SaveEUV(euv);
                     return;
                 }
 
-                if (vertragsDto is GFVDto v27)
+                if (vertragsDto is GFVDto gfv)
                 {
-                    SaveGFV(v27);
+                    SaveGFV(gfv);
                     return;
                 }
 
-                if (vertragsDto is SGDto v28)
+                if (vertragsDto is SGDto sg)
                 {
-                    SaveSG(v28);
+                    SaveSG(sg);
                     return;
                 }
 
-                if (vertragsDto is URDto v29)
+                if (vertragsDto is URDto ur)
                 {
-                    SaveUR(v29);
+                    SaveUR(ur);
                     return;
                 }
 
-                if (vertragsDto is MODto v30)
+                if (vertragsDto is MODto mo)
                 {
-                    SaveMO(v30);
+                    SaveMO(mo);
                     return;
                 }
 
-                if (vertragsDto is IPRDto v31)
+                if (vertragsDto is IPRDto ipr)
                 {
-                    SaveIPR(v31);
+                    SaveIPR(ipr);
                     return;
                 }
 
-                if (vertragsDto is GKVDto v32)
+                if (vertragsDto is GKVDto gkv)
                 {
-                    SaveGKV(v32);
+                    SaveGKV(gkv);
                     return;
                 }
 
-                if (vertragsDto is KVVDto v33)
+                if (vertragsDto is KVVDto kvv)
                 {
-                    SaveKVV(v33);
+                    SaveKVV(kvv);
                     return;
                 }
 
-                if (vertragsDto is KVZDto v34)
+                if (vertragsDto is KVZDto kvz)
                 {
-                    SaveKVZ(v34);
+                    SaveKVZ(kvz);
                     return;
                 }
 
-                if (vertragsDto is KVBDto v35)
+                if (vertragsDto is KVBDto kvb)
                 {
-                    SaveKVB(v35);
+                    SaveKVB(kvb);
                     return;
                 }
 
-                if (vertragsDto is KPZDto v36)
+                if (vertragsDto is KPZDto kpz)
                 {
-                    SaveKPZ(v36);
+                    SaveKPZ(kpz);
                     return;
                 }
 
-                if (vertragsDto is KVPDto v37)
+                if (vertragsDto is KVPDto kvp)
                 {
-                    SaveKVP(v37);
+                    SaveKVP(kvp);
                     return;
                 }
 
-                if (vertragsDto is KVADto v38)
+                if (vertragsDto is KVADto kva)
                 {
-                    SaveKVA(v38);
+                    SaveKVA(kva);
                     return;
                 }
 
-                if (vertragsDto is FLVDto v39)
+                if (vertragsDto is FLVDto flv)
                 {
-                    SaveFLV(v39);
+                    SaveFLV(flv);
                     return;
                 }
 
-                if (vertragsDto is BSDDto v40)
+                if (vertragsDto is BSDDto bsd)
                 {
-                    SaveBSD(v40);
+                    SaveBSD(bsd);
                     return;
                 }
 
-                if (vertragsDto is BSVDto v41)
+                if (vertragsDto is BSVDto bsv)
                 {
-                    SaveBSV(v41);
+                    SaveBSV(bsv);
                     return;
                 }
 
-                if (vertragsDto is BETDto v42)
+                if (vertragsDto is BETDto bet)
                 {
-                    SaveBET(v42);
+                    SaveBET(bet);
                     return;
                 }
 
-                if (vertragsDto is DEPDto v43)
+                if (vertragsDto is DEPDto dep)
                 {
-                    SaveDEP(v43);
+                    SaveDEP(dep);
                     return;
                 }
 
-                if (vertragsDto is DVMDto v44)
+                if (vertragsDto is DVMDto dvm)
                 {
-                    SaveDVM(v44);
+                    SaveDVM(dvm);
                     return;
                 }
 
-                if (vertragsDto is FIZDto v45)
+                if (vertragsDto is FIZDto fiz)
                 {
-                    SaveFIZ(v45);
+                    SaveFIZ(fiz);
                     return;
                 }
 
-                if (vertragsDto is FondsDto v46)
+                if (vertragsDto is FondsDto fonds)
                 {
-                    SaveFonds(v46);
+                    SaveFonds(fonds);
                     return;
                 }
 
-                if (vertragsDto is ZinsprodukteDto v47)
+                if (vertragsDto is ZinsprodukteDto zinsprodukt)
                 {
-                    SaveZinsprodukt(v47);
+                    SaveZinsprodukt(zinsprodukt);
                     return;
                 }
 
@@ -328,7 +328,7 @@ namespace Alnolin.Agenta.DB
                 // written in this transaction.
                 ValidateBH(v);
                 string sql = "UPDATE versBH SET Personenschaeden=@Personenschaeden, Auszubildende=@Auszubildende,Sachschaeden=@Sachschaeden,Vermoegensschaeden=@Vermoegensschaeden,Versicherungssumme=@Versicherungssumme,Taetigkeitsschaeden=@Taetigkeitsschaeden,Selbstbehalt=@Selbstbehalt,Maximierung=@Maximierung,Privathaftpflicht=@Privathaftpflicht,Tierhaftpflicht=@Tierhaftpflicht,Hundehaftpflicht=@Hundehaftpflicht,Pferdehaftpflicht=@Pferdehaftpflicht,Gewaesserschadenhaftpflicht=@Gewaesserschadenhaftpflicht,Aushilfen=@Aushilfen,Jahresumsatz=@Jahresumsatz,LohnGehaltssumme=@LohnGehaltssumme,VollzeitMitarbeiter=@AnzVollzeitMitarbeiter,TeilzeitMitarbieter=@AnzTeilzeitMitarbeiter,ErweiterteProdukthaftpflicht=@ErweiterteProduktionshaftpflicht,UpdateGarantie=@UpdateGarantie,BesondereEinschluesse=@BesondereEinschluesse,Bedingungswerk=@Bedingungswerk WHERE Vertraege=@VID";
-                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", ((VertragsDto)v).Id, "@Personenschaeden", v.Personenschaeden, "@Auszubildende", v.AnzAzubis, "@Sachschaeden", v.Sachschaeden, "@Vermoegensschaeden", v.Vermoegensschaeden, "@Versicherungssumme", v.Versicherungssumme, "@Taetigkeitsschaeden", v.Taetigkeitsschaeden, "@Selbstbehalt", v.Selbstbehalt, "@Maximierung", v.Maximierung, "@Privathaftpflicht", v.Privathaftpflicht, "@Tierhaftpflicht", v.Tierhaftpflicht, "@Hundehaftpflicht", v.Hundehaftpflicht, "@Pferdehaftpflicht", v.Pferdehaftpflicht, "@Gewaesserschadenhaftpflicht", v.Gewaesserschadenhaftpflicht, "@Aushilfen", v.AnzAushilfen, "@Jahresumsatz", v.Jahresumsatz, "@LohnGehaltssumme", v.LohnGehaltssumme, "@AnzVollzeitMitarbeiter", v.AnzVollzeitMitarbeiter, "@AnzTeilzeitMitarbeiter", v.AnzTeilzeitMitarbeiter, "@ErweiterteProduktionshaftpflicht", v.ErweiterteProduktionshaftpflicht, "@UpdateGarantie", v.UpdateGarantie, "@BesondereEinschluesse", v.BesondereEinschluesse, "@Bedingungswerk", v.Bedingungswerk);
+                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", v.Id, "@Personenschaeden", v.Personenschaeden, "@Auszubildende", v.AnzAzubis, "@Sachschaeden", v.Sachschaeden, "@Vermoegensschaeden", v.Vermoegensschaeden, "@Versicherungssumme", v.Versicherungssumme, "@Taetigkeitsschaeden", v.Taetigkeitsschaeden, "@Selbstbehalt", v.Selbstbehalt, "@Maximierung", v.Maximierung, "@Privathaftpflicht", v.Privathaftpflicht, "@Tierhaftpflicht", v.Tierhaftpflicht, "@Hundehaftpflicht", v.Hundehaftpflicht, "@Pferdehaftpflicht", v.Pferdehaftpflicht, "@Gewaesserschadenhaftpflicht", v.Gewaesserschadenhaftpflicht, "@Aushilfen", v.AnzAushilfen, "@Jahresumsatz", v.Jahresumsatz, "@LohnGehaltssumme", v.LohnGehaltssumme, "@AnzVollzeitMitarbeiter", v.AnzVollzeitMitarbeiter, "@AnzTeilzeitMitarbeiter", v.AnzTeilzeitMitarbeiter, "@ErweiterteProduktionshaftpflicht", v.ErweiterteProduktionshaftpflicht, "@UpdateGarantie", v.UpdateGarantie, "@BesondereEinschluesse", v.BesondereEinschluesse, "@Bedingungswerk", v.Bedingungswerk);
                 // The business types are rebuilt after the main row is written. This step is keyed
                 // by BHID, while the UPDATE above is keyed by the contract Id.
                 RebuildBetriebsarten("versBH", v.BHID, v.Betriebsarten);
@@ -376,13 +376,13 @@ namespace Alnolin.Agenta.DB
                 // leaves the row untouched.
                 ValidateHR(v);
                 string sql = "UPDATE versHR SET HR_Wohnflaeche=@Wohnflaeche, HR_Glas=@Glas, HR_Fahrrad=@Fahrrad, HR_Bauartklasse=@Bauartklasse, HR_KellerflaecheWohn=@Kellerwohnflaeche,HR_Kellerflaeche=@Kellerflaeche, HR_VersSumme=@Versicherungssumme, HR_Durchgehend_VV=@DurchgehendVersichert,HR_Vorschaeden_Anzahl=@VorschaedenAnzahl, HR_Vorschaeden_Hoehe=@VorschaedenHoehe, HR_Elementarsch=@Elementar,HR_ZuersZone=@ZuersZone, HR_Bedingungswerk=@Bedingungswerk, HR_SB_Abs=@Selbstbeteiligung,HR_VorvertragGekuendigtDurch=@VorvertragGekuendigtDurch, HR_Diebstahl=@Diebstahl, HR_Nutzung=@StaendigBewohnt, HR_Aussen=@Aussen, HR_Wertsachen=@Wertsachen, HR_Info=@Objektart WHERE HR_PoliceRef=@VID";
-                Connection.ExecuteNonQueryEx(sql, Transaction, "@Wohnflaeche", v.Wohnflaeche, "@Glas", v.Glas, "@Fahrrad", v.Fahrrad, "@Bauartklasse", v.Bauartklasse, "@Kellerwohnflaeche", v.Kellerwohnflaeche, "@Kellerflaeche", v.Kellerflaeche, "@Versicherungssumme", v.Versicherungssumme, "@DurchgehendVersichert", v.DurchgehendVersichert, "@VorschaedenAnzahl", v.VorschaedenAnzahl, "@VorschaedenHoehe", v.VorschaedenHoehe, "@Wertsachen", v.Wertsachen, "@Elementar", v.Elementar, "@ZuersZone", v.ZuersZone, "@Bedingungswerk", v.Bedingungswerk, "@Selbstbeteiligung", v.Selbstbeteiligung, "@VorvertragGekuendigtDurch", v.VorvertragGekuendigtDurch, "@Diebstahl", v.Diebstahl, "@StaendigBewohnt", v.StaendigBewohnt, "@Aussen", v.Aussen, "@Objektart", v.Objektart, "@VID", ((VertragsDto)v).Id);
+                Connection.ExecuteNonQueryEx(sql, Transaction, "@Wohnflaeche", v.Wohnflaeche, "@Glas", v.Glas, "@Fahrrad", v.Fahrrad, "@Bauartklasse", v.Bauartklasse, "@Kellerwohnflaeche", v.Kellerwohnflaeche, "@Kellerflaeche", v.Kellerflaeche, "@Versicherungssumme", v.Versicherungssumme, "@DurchgehendVersichert", v.DurchgehendVersichert, "@VorschaedenAnzahl", v.VorschaedenAnzahl, "@VorschaedenHoehe", v.VorschaedenHoehe, "@Wertsachen", v.Wertsachen, "@Elementar", v.Elementar, "@ZuersZone", v.ZuersZone, "@Bedingungswerk", v.Bedingungswerk, "@Selbstbeteiligung", v.Selbstbeteiligung, "@VorvertragGekuendigtDurch", v.VorvertragGekuendigtDurch, "@Diebstahl", v.Diebstahl, "@StaendigBewohnt", v.StaendigBewohnt, "@Aussen", v.Aussen, "@Objektart", v.Objektart, "@VID", v.Id);
             }
 
             private void SaveBLV(BLVDto v)
             {
                 string sql = "Update VersBLV SET Versicherungssumme=@Versicherungssumme, Selbstbeteiligung=@Selbstbeteiligung WHERE Vertraege=@VID";
-                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", ((VertragsDto)v).Id, "@Versicherungssumme", v.Versicherungssumme, "@Selbstbeteiligung", v.Selbstbeteiligung);
+                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", v.Id, "@Versicherungssumme", v.Versicherungssumme, "@Selbstbeteiligung", v.Selbstbeteiligung);
                 // The risk locations are rebuilt under BLVID after the main UPDATE. No validation
                 // runs for this type, so the values go to the database as given.
                 RebuildImmoAnlagen("versBLV", v.BLVID, v.Risikoorte);
@@ -410,44 +410,38 @@ namespace Alnolin.Agenta.DB
 
             private static void ValidateFRS(FRSDto v)
             {
-                decimal? versicherungssumme;
                 // When the sum is flagged as unlimited, the amount must stay null. A value such as
                 // 0 is refused too, so the flag and the amount can never both be set.
                 if (v.VersicherungssummeUnbegrenzt)
                 {
-                    versicherungssumme = v.Versicherungssumme;
-                    if (versicherungssumme.HasValue)
+                    if (v.Versicherungssumme.HasValue)
                     {
                         throw new ValidationException("Versicherungssumme", "Bei unbegrenzter Versicherungssumme muss der Betrag leer bleiben.");
                     }
                 }
 
-                versicherungssumme = v.Versicherungssumme;
                 // The non-short-circuit '&' still works here because GetValueOrDefault never
                 // throws. A null sum reads as 0 and fails HasValue, so it passes. Only a real
                 // negative value such as -1 is refused.
-                if (versicherungssumme.GetValueOrDefault() < decimal.Zero & versicherungssumme.HasValue)
+                if (v.Versicherungssumme.GetValueOrDefault() < decimal.Zero & v.Versicherungssumme.HasValue)
                 {
                     throw new ValidationException("Versicherungssumme", "Die Versicherungssumme darf nicht negativ sein.");
                 }
 
-                int? num = v.AnzahlPKW;
-                // Lifted comparison: a null count makes 'num < 0' false, so a missing count passes
-                // and only a negative one is refused. The same holds for the Lkw and trailer
-                // checks below.
-                if (num < 0)
+                // Lifted comparison: a null count makes '< 0' false, so a missing count passes and
+                // only a negative one is refused. The same holds for the Lkw and trailer checks
+                // below.
+                if (v.AnzahlPKW < 0)
                 {
                     throw new ValidationException("AnzahlPKW", "Die Anzahl der Pkw darf nicht negativ sein.");
                 }
 
-                num = v.AnzahlLKW;
-                if (num < 0)
+                if (v.AnzahlLKW < 0)
                 {
                     throw new ValidationException("AnzahlLKW", "Die Anzahl der Lkw darf nicht negativ sein.");
                 }
 
-                num = v.AnzahlAnhaenger;
-                if (num < 0)
+                if (v.AnzahlAnhaenger < 0)
                 {
                     throw new ValidationException("AnzahlAnhaenger", "Die Anzahl der Anhaenger darf nicht negativ sein.");
                 }
@@ -473,10 +467,9 @@ namespace Alnolin.Agenta.DB
                     }
                 }
 
-                int? num = v.VorschaedenAnzahl;
                 // The bound is byte.MaxValue, so the number of prior claims must lie between 0 and
                 // 255. Null passes.
-                if (num < 0 || num > byte.MaxValue)
+                if (v.VorschaedenAnzahl < 0 || v.VorschaedenAnzahl > byte.MaxValue)
                 {
                     throw new ValidationException("Vorschäden", "Vorschäden müssen zwischen 0 und 255 liegen.");
                 }
@@ -525,7 +518,7 @@ namespace Alnolin.Agenta.DB
                 // refused before the UPDATE.
                 ValidateFRS(v);
                 string sql = "Update VersFRS SET Versicherungssumme=@Versicherungssumme,MitarbeiterVollzeit =@AnzMitarbeiterVollzeit,MitarbeiterTeilzeit =@AnzMitarbeiterTeilzeit,Jahresumsatz=@Jahresumsatz,VS_Unbegrenzt=@VersicherungssummeUnbegrenzt,Selbstbehalt=@Selbstbehalt,Bedingungswerk=@Bedingungswerk,VersichertesRisiko=@VersichertesRisiko,WeiterePrivatRS_GF=@WeiterePrivatRS_GF,AnzahlPKW=@AnzahlPKW,AnzahlLKW=@AnzahlLKW,AnzahlAnhaenger=@AnzahlAnhaenger,Inkassodienstleistung=@Inkassodienstleistung,RechtsberatungTelefonisch=@RechtsberatungTelefonisch WHERE Vertraege=@VID";
-                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", ((VertragsDto)v).Id, "@Versicherungssumme", v.Versicherungssumme, "@AnzMitarbeiterVollzeit", v.AnzMitarbeiterVollzeit, "@AnzMitarbeiterTeilzeit", v.AnzMitarbeiterTeilzeit, "@Jahresumsatz", v.Jahresumsatz, "@VersicherungssummeUnbegrenzt", v.VersicherungssummeUnbegrenzt, "@Selbstbehalt", v.Selbstbehalt, "@Bedingungswerk", v.Bedingungswerk, "@VersichertesRisiko", v.VersichertesRisiko, "@WeiterePrivatRS_GF", v.WeiterePrivatRS_GF, "@AnzahlPKW", v.AnzahlPKW, "@AnzahlLKW", v.AnzahlLKW, "@AnzahlAnhaenger", v.AnzahlAnhaenger, "@Inkassodienstleistung", v.Inkassodienstleistung, "@RechtsberatungTelefonisch", v.RechtsberatungTelefonisch);
+                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", v.Id, "@Versicherungssumme", v.Versicherungssumme, "@AnzMitarbeiterVollzeit", v.AnzMitarbeiterVollzeit, "@AnzMitarbeiterTeilzeit", v.AnzMitarbeiterTeilzeit, "@Jahresumsatz", v.Jahresumsatz, "@VersicherungssummeUnbegrenzt", v.VersicherungssummeUnbegrenzt, "@Selbstbehalt", v.Selbstbehalt, "@Bedingungswerk", v.Bedingungswerk, "@VersichertesRisiko", v.VersichertesRisiko, "@WeiterePrivatRS_GF", v.WeiterePrivatRS_GF, "@AnzahlPKW", v.AnzahlPKW, "@AnzahlLKW", v.AnzahlLKW, "@AnzahlAnhaenger", v.AnzahlAnhaenger, "@Inkassodienstleistung", v.Inkassodienstleistung, "@RechtsberatungTelefonisch", v.RechtsberatungTelefonisch);
                 // The business types are rebuilt under FRSID after the main row is written.
                 RebuildBetriebsarten("versFRS", v.FRSID, v.Betriebsarten);
             }
@@ -537,14 +530,14 @@ namespace Alnolin.Agenta.DB
                 ValidateVertragsdatum(v.Datenverwendung, "Datenverwendung");
                 ValidateVertragsdatum(v.Kommunikation, "Kommunikation");
                 string sql = "UPDATE VersVM SET VM_Datenverwendung=@Datenverwendung, VM_Kommunikation=@Kommunikation WHERE VM_PoliceRef=@VID";
-                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", ((VertragsDto)v).Id, "@Datenverwendung", v.Datenverwendung, "@Kommunikation", v.Kommunikation);
+                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", v.Id, "@Datenverwendung", v.Datenverwendung, "@Kommunikation", v.Kommunikation);
             }
 
             private void SaveGV(GVDto v)
             {
                 // This type is written to the VersGI table, not to a table named after GV.
                 string sql = "Update VersGI SET Betriebsart=@Betriebsart,VSGesamt=@VSGesamt,VSEinrichtung=@VSEinrichtung,VSWarenVorraete=@VSWarenVorraete,VSVorsorge=@VSVorsorge,VSElektronik=@VSElektronik,VSAutoinhalt=@VSAutoinhalt,VSWerbeanlagen=@VSWerbeanlagen,VSBetriebsschliessung=@VSBetriebsschliessung,VSBetriebsunterbrechung=@VSBetriebsunterbrechung,Bedingungswerk=@Bedingungswerk,UpdateGarantie=@UpdateGarantie,GoldeneRegel=@GoldeneRegel,VerzichtGrobeFahrlaessigkeit=@VerzichtGrobeFahrlaessigkeit,UnterversicherungsverzichtBis=@UnterversicherungsverzichtBis WHERE Vertraege=@VID";
-                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", ((VertragsDto)v).Id, "@Betriebsart", v.Betriebsart, "@VSGesamt", v.VSGesamt, "@VSEinrichtung", v.VSEinrichtung, "@VSWarenVorraete", v.VSWarenVorraete, "@VSVorsorge", v.VSVorsorge, "@VSElektronik", v.VSElektronik, "@VSAutoinhalt", v.VSAutoinhalt, "@VSWerbeanlagen", v.VSWerbeanlagen, "@VSBetriebsschliessung", v.VSBetriebsschliessung, "@VSBetriebsunterbrechung", v.VSBetriebsunterbrechung, "@Bedingungswerk", v.Bedingungswerk, "@UpdateGarantie", v.UpdateGarantie, "@GoldeneRegel", v.GoldeneRegel, "@VerzichtGrobeFahrlaessigkeit", v.VerzichtGrobeFahrlaessigkeit, "@UnterversicherungsverzichtBis", v.UnterversicherungsverzichtBis);
+                Connection.ExecuteNonQueryEx(sql, Transaction, "@VID", v.Id, "@Betriebsart", v.Betriebsart, "@VSGesamt", v.VSGesamt, "@VSEinrichtung", v.VSEinrichtung, "@VSWarenVorraete", v.VSWarenVorraete, "@VSVorsorge", v.VSVorsorge, "@VSElektronik", v.VSElektronik, "@VSAutoinhalt", v.VSAutoinhalt, "@VSWerbeanlagen", v.VSWerbeanlagen, "@VSBetriebsschliessung", v.VSBetriebsschliessung, "@VSBetriebsunterbrechung", v.VSBetriebsunterbrechung, "@Bedingungswerk", v.Bedingungswerk, "@UpdateGarantie", v.UpdateGarantie, "@GoldeneRegel", v.GoldeneRegel, "@VerzichtGrobeFahrlaessigkeit", v.VerzichtGrobeFahrlaessigkeit, "@UnterversicherungsverzichtBis", v.UnterversicherungsverzichtBis);
                 // Both child lists are rebuilt under GVID, business types first and then risk
                 // locations, after the main row is updated.
                 RebuildBetriebsarten("versGI", v.GVID, v.Betriebsarten);

@@ -40,7 +40,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 case HRDto hrDto: CreateHR(hrDto); break;
                 case BLVDto blvDto: CreateBLV(blvDto); break;
                 case FRSDto frsDto: CreateFRS(frsDto); break;
-                case VMDto vMDto: CreateVM(vMDto); break;
+                case VMDto vmDto: CreateVM(vmDto); break;
                 case GVDto gvDto: CreateGV(gvDto); break;
                 case GLDto glDto: CreateGL(glDto); break;
                 case KFZDto kfzDto: CreateKFZ(kfzDto); break;
@@ -80,7 +80,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
                 case BETDto betDto: CreateBET(betDto); break;
                 case DEPDto depDto: CreateDEP(depDto); break;
                 case DVMDto dvmDto: CreateDVM(dvmDto); break;
-                case FIZDto finDto: CreateFIZ(finDto); break;
+                case FIZDto fizDto: CreateFIZ(fizDto); break;
                 case FondsDto fondsDto: CreateFonds(fondsDto); break;
                 case ZinsprodukteDto zinsDto: CreateZinsprodukt(zinsDto); break;
                 // An unhandled contract type throws instead of skipping. This way a contract is
@@ -151,7 +151,7 @@ public partial class VertragsService : DataService<VertragsDto>, IVertragsServic
             var sql = "INSERT INTO versFRS (Vertraege,Versicherungssumme,MitarbeiterVollzeit,MitarbeiterTeilzeit,Jahresumsatz,VS_Unbegrenzt,Selbstbehalt,Bedingungswerk,VersichertesRisiko,WeiterePrivatRS_GF,AnzahlPKW,AnzahlLKW,AnzahlAnhaenger,Inkassodienstleistung,RechtsberatungTelefonisch) VALUES (@VID,@Versicherungssumme,@AnzMitarbeiterVollzeit,@AnzMitarbeiterTeilzeit,@Jahresumsatz,@VersicherungssummeUnbegrenzt,@Selbstbehalt,@Bedingungswerk,@VersichertesRisiko,@WeiterePrivatRS_GF,@AnzahlPKW,@AnzahlLKW,@AnzahlAnhaenger,@Inkassodienstleistung,@RechtsberatungTelefonisch); SELECT CAST(SCOPE_IDENTITY() AS int) AS Id";
             // The int key returned from the insert is stored as decimal in FRSID. It is then
             // passed on as the parent key of the business types.
-            v.FRSID = (decimal)InsertDetail(sql, "@VID", v.Id, "@Versicherungssumme", v.Versicherungssumme, "@AnzMitarbeiterVollzeit", v.AnzMitarbeiterVollzeit, "@AnzMitarbeiterTeilzeit", v.AnzMitarbeiterTeilzeit, "@Jahresumsatz", v.Jahresumsatz, "@VersicherungssummeUnbegrenzt", v.VersicherungssummeUnbegrenzt, "@Selbstbehalt", v.Selbstbehalt, "@Bedingungswerk", v.Bedingungswerk, "@VersichertesRisiko", v.VersichertesRisiko, "@WeiterePrivatRS_GF", v.WeiterePrivatRS_GF, "@AnzahlPKW", v.AnzahlPKW, "@AnzahlLKW", v.AnzahlLKW, "@AnzahlAnhaenger", v.AnzahlAnhaenger, "@Inkassodienstleistung", v.Inkassodienstleistung, "@RechtsberatungTelefonisch", v.RechtsberatungTelefonisch);
+            v.FRSID = InsertDetail(sql, "@VID", v.Id, "@Versicherungssumme", v.Versicherungssumme, "@AnzMitarbeiterVollzeit", v.AnzMitarbeiterVollzeit, "@AnzMitarbeiterTeilzeit", v.AnzMitarbeiterTeilzeit, "@Jahresumsatz", v.Jahresumsatz, "@VersicherungssummeUnbegrenzt", v.VersicherungssummeUnbegrenzt, "@Selbstbehalt", v.Selbstbehalt, "@Bedingungswerk", v.Bedingungswerk, "@VersichertesRisiko", v.VersichertesRisiko, "@WeiterePrivatRS_GF", v.WeiterePrivatRS_GF, "@AnzahlPKW", v.AnzahlPKW, "@AnzahlLKW", v.AnzahlLKW, "@AnzahlAnhaenger", v.AnzahlAnhaenger, "@Inkassodienstleistung", v.Inkassodienstleistung, "@RechtsberatungTelefonisch", v.RechtsberatungTelefonisch);
             // The business types hang off the new detail row's key, so this call must follow the
             // insert in the same transaction.
             RebuildBetriebsarten("versFRS", v.FRSID, v.Betriebsarten);
