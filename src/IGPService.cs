@@ -15,7 +15,7 @@ public interface IGPService
     Task<GespraechsprotokollDto> Save(GespraechsprotokollDto dto);
     Task Vorschlag(int beratung, GPVorschlagsaenderung aenderung);
     /// <summary>
-    /// Synchronous: assembles print fields for one appointment without database access.
+    /// Synchronous: assembles print fields for one appointment.
     /// </summary>
     Dictionary<string, object> Druckdaten(GespraechsprotokollDto dto, int termin);
     /// <summary>
