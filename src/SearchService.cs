@@ -15,7 +15,6 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -195,7 +194,7 @@ namespace Alnolin.Agenta.DB
 
                 await Connection.ExecuteNonQueryExAsync(
                     sql
-                    , (DbTransaction)trans
+                    , trans
                     , "@Rel", Relation, "@Id", Id, "@MAID", usvc.Current.MAID, "@Updatedatum", DateTime.Now);
 
                 trans.Commit();

@@ -8,7 +8,6 @@ using Alnolin.Shared;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;
 using System.Data;
-using System.Data.Common;
 using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.InteropServices;
@@ -279,7 +278,7 @@ OPTION (RECOMPILE)";
     var trans = Connection.BeginTransaction();
     try {
       string sql = "INSERT INTO LRU (Relation, RelationsID, Mitarbeiter, Updatedatum) VALUES(@Rel, @Id, @MAID, @Updatedatum)";
-      await Connection.ExecuteNonQueryExAsync(sql, (DbTransaction)trans, "@Rel", Relation, "@Id", Id, "@MAID", usvc.Current.MAID, "@Updatedatum", DateTime.Now);
+      await Connection.ExecuteNonQueryExAsync(sql, trans, "@Rel", Relation, "@Id", Id, "@MAID", usvc.Current.MAID, "@Updatedatum", DateTime.Now);
       trans.Commit();
     } catch {
       trans.Rollback();
