@@ -288,7 +288,7 @@ OPTION (RECOMPILE)";
 
   private static Categories ParseCategories(string? cats) => string.IsNullOrWhiteSpace(cats)
     ? AllCategories
-    : (Categories)ParseFilter(cats, (int)(Categories.Vertraege | Categories.Mitarbeiter | Categories.Haushalte | Categories.Firmen | Categories.Bueros | Categories.Gesellschaften | Categories.Produkte | Categories.Immobilie));
+    : (Categories)ParseFilter(cats, (int)AllCategories);
 
   private static Subcats ParseSubcats(string? subcats) => string.IsNullOrWhiteSpace(subcats)
     ? Subcats.None
