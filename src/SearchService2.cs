@@ -59,14 +59,14 @@ public class SearchService2 : ApiService, ISearchService {
         continue;
       }
 
-      var zuoberst = suchCase.Pattern.Match(q);
-      if (zuoberst.Success) {
+      var match = suchCase.Pattern.Match(q);
+      if (match.Success) {
         // "AGENTUR <nr>" is raised to Spezifisch, so it outranks the number-only patterns that
         // also match the bare digits.
         var angewendeterFall = suchCase.Name == "Agenturnummer" && q.StartsWith("AGENTUR ", StringComparison.OrdinalIgnoreCase)
           ? suchCase with { Strenge = SuchStrenge.Spezifisch }
           : suchCase;
-        matches.Add((angewendeterFall, zuoberst));
+        matches.Add((angewendeterFall, match));
       }
     }
     // A match of higher Strenge hides lower ones only when their categories overlap. Fallback
@@ -81,13 +81,13 @@ public class SearchService2 : ApiService, ISearchService {
     }
     // The remaining matches run strongest first, and each runs only if no result yet covers one of
     // its categories. So a fallback fills in only for categories that are still empty.
-    foreach (var def in matches.Where(m => (m.Case.Strenge > 0 || IstFallback(m)) && !erste.Any(e => e.Case == m.Case)).OrderByDescending(m => m.Case.Strenge)) {
-      if (res.All.Any(dto => (Kategorie(dto) & def.Case.Categories & categories) != 0)) {
+    foreach (var treffer in matches.Where(m => (m.Case.Strenge > 0 || IstFallback(m)) && !erste.Any(e => e.Case == m.Case)).OrderByDescending(m => m.Case.Strenge)) {
+      if (res.All.Any(dto => (Kategorie(dto) & treffer.Case.Categories & categories) != 0)) {
         continue;
       }
 
       var sw = Stopwatch.StartNew();
-      var suche = new Suche(this, def.Case, q, def.Match, categories, subcategories, geladen, res);
+      var suche = new Suche(this, treffer.Case, q, treffer.Match, categories, subcategories, geladen, res);
       var results = await suche.Execute();
       sw.Stop();
       res.AddRange(results);
