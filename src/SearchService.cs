@@ -150,7 +150,7 @@ namespace Alnolin.Agenta.DB
             }
             catch (Exception ex) { await Console.Out.WriteLineAsync(ex.Info(2)); }
 
-            Dictionary<decimal, decimal[]> eInts = lruIDs
+            Dictionary<decimal, decimal[]> idsJeRelation = lruIDs
                 .GroupBy(t => t.Rel)
                 .ToDictionary(g => g.Key, g => g.Select(t => t.ID).ToArray());
 
@@ -162,13 +162,11 @@ namespace Alnolin.Agenta.DB
 
             for (int i = 0; i < svcs.Length; i++)
             {
-                var e = svcs[i];
                 // The dictionary key is decimal and the index is int, and the int is converted
                 // implicitly for the lookup. Relation values with no matching index are skipped.
-                if (eInts.ContainsKey(i))
+                if (idsJeRelation.ContainsKey(i))
                 {
-                    var agenten = await e.GetX(eInts[i]);
-                    erg.AddRange(agenten);
+                    erg.AddRange(await svcs[i].GetX(idsJeRelation[i]));
                 }
             }
 
@@ -343,8 +341,7 @@ namespace Alnolin.Agenta.DB
                     var match = Regex.Match(q);
                     if (match.Success)
                     {
-                        var res = new Qry(q, categories, subcategories, QueryToRun, match, Parent);
-                        yield return res;
+                        yield return new Qry(q, categories, subcategories, QueryToRun, match, Parent);
                     }
                 }
             }
