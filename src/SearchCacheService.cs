@@ -61,16 +61,14 @@ public class SearchCacheService : ISearchCacheService
                 return null;
             }
 
-            var cacheExact = exact;
-
-            var ids = area.Search(norm, cacheExact, maxIds);
+            var ids = area.Search(norm, exact, maxIds);
 
             // Cached ids are checked against the database again, so records that no longer match
             // since the last rebuild drop out.
-            ids = await Validate(area.Def, ids, norm, cacheExact, maxIds);
+            ids = await Validate(area.Def, ids, norm, exact, maxIds);
 
             // Records changed after CacheStand are not in the index yet. This query adds them.
-            var updatedIds = await SearchUpdated(area.Def, norm, cacheExact, snap.CacheStand, maxIds);
+            var updatedIds = await SearchUpdated(area.Def, norm, exact, snap.CacheStand, maxIds);
 
             // Validated cache hits come first, then changed records. Duplicates are removed before
             // the result is cut to maxIds.
@@ -241,9 +239,7 @@ public class SearchCacheService : ISearchCacheService
             cacheEntries.Add(new SearchCacheEntry(id, wert, norm));
         }
 
-        var area = new CacheArea(def, cacheEntries);
-
-        return area;
+        return new CacheArea(def, cacheEntries);
     }
 
     private async Task<decimal[]> Validate(
