@@ -1,7 +1,6 @@
 using System.Data;
 using BJ.DB;
 using BJ.Collections;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 
@@ -185,8 +184,6 @@ public class SearchCacheService : ISearchCacheService
 
         try
         {
-            var sw = Stopwatch.StartNew();
-
             // Taken before any area is loaded, so rows changed while the build runs still count as
             // newer than the stand and SearchUpdated finds them later.
             var cacheStand = DateTime.Now;
@@ -203,7 +200,6 @@ public class SearchCacheService : ISearchCacheService
                 mitarbeiter,
                 policennr);
 
-            sw.Stop();
         }
         finally
         {

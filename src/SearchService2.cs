@@ -8,7 +8,6 @@ using Alnolin.Shared;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Options;
 using System.Data;
-using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
@@ -50,7 +49,6 @@ public class SearchService2 : ApiService, ISearchService {
 
     var res = new Suchergebnis() { Suchtext = q };
     HashSet<(Type DtoType, decimal Id)> geladen = new();
-    #region testAusgabe
     var cases = await GetCases();
     var matches = new List<(SuchDef Case, Match Match)>();
     foreach (var suchCase in cases) {
@@ -73,10 +71,8 @@ public class SearchService2 : ApiService, ISearchService {
     // matches count only if they contain enough real characters.
     var erste = NurStrengsteTreffer(matches);
     foreach (var (def, match) in erste) {
-      var sw = Stopwatch.StartNew();
       var suche = new Suche(this, def, q, match, categories, subcategories, geladen, res);
       var results = await suche.Execute();
-      sw.Stop();
       res.AddRange(results);
     }
     // The remaining matches run strongest first, and each runs only if no result yet covers one of
@@ -86,13 +82,10 @@ public class SearchService2 : ApiService, ISearchService {
         continue;
       }
 
-      var sw = Stopwatch.StartNew();
       var suche = new Suche(this, treffer.Case, q, treffer.Match, categories, subcategories, geladen, res);
       var results = await suche.Execute();
-      sw.Stop();
       res.AddRange(results);
     }
-    #endregion
     res.Sort();
     await AddPersonen(res);
     return res;
