@@ -107,107 +107,107 @@ public class SetupService : ApiService, ISetupService
     /// Except compares case-sensitively and drops duplicates, so "A" twice inserts once, while "a"
     /// next to a stored "A" is inserted. Entries missing from the input stay in the table.
     /// </summary>
-    public List<string> UpdateKundenstatus(List<string> cambiados)
+    public List<string> UpdateKundenstatus(List<string> neu)
     {
         // The current list must be read before the difference is taken, otherwise existing entries
         // would be inserted again.
-        List<string> actuales = GetKundenstatus();
-        IEnumerable<string> faltantes = cambiados.Except(actuales);
+        List<string> vorhandene = GetKundenstatus();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         string Insert = "INSERT INTO Kundenstatus (Art) VALUES (@Art)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
-            Connection.Execute(Insert, "@Art", falta);
+            Connection.Execute(Insert, "@Art", eintrag);
         }
         return GetKundenstatus();
     }
 
-    public List<string> UpdateMitarbeiterstatus(List<string> cambios)
+    public List<string> UpdateMitarbeiterstatus(List<string> neu)
     {
-        List<string> actuales = GetMitarbeiterstatus();
-        IEnumerable<string> faltantes = cambios.Except(actuales);
+        List<string> vorhandene = GetMitarbeiterstatus();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         string Insert = "INSERT INTO Mitarbeiterstatus (Art) VALUES (@Art)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
-            Connection.Execute(Insert, "@Art", falta);
+            Connection.Execute(Insert, "@Art", eintrag);
         }
         return GetMitarbeiterstatus();
     }
 
-    public List<string> UpdateZusaetze(List<string> cambios)
+    public List<string> UpdateZusaetze(List<string> neu)
     {
-        List<string> actuales = GetZusaetze();
-        IEnumerable<string> faltantes = cambios.Except(actuales);
+        List<string> vorhandene = GetZusaetze();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         string Insert = "INSERT INTO MitarbZusaetze (Art) VALUES (@Art)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
-            Connection.Execute(Insert, "@Art", falta);
+            Connection.Execute(Insert, "@Art", eintrag);
         }
         return GetZusaetze();
     }
 
-    public List<string> UpdateBetriebsarten(List<string> cambios)
+    public List<string> UpdateBetriebsarten(List<string> neu)
     {
-        List<string> actuales = GetBetriebsarten();
-        IEnumerable<string> faltantes = cambios.Except(actuales);
+        List<string> vorhandene = GetBetriebsarten();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         // Betriebsarten also records the current user; a null Username is stored as "unbekannt".
         string Insert =
             "INSERT INTO Betriebsarten (Bezeichnung, Username) VALUES (@Bezeichnung, @Username)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
-            Connection.Execute(Insert, "@Bezeichnung", falta, "@Username", usvc.Current.Username ?? "unbekannt");
+            Connection.Execute(Insert, "@Bezeichnung", eintrag, "@Username", usvc.Current.Username ?? "unbekannt");
         }
         return GetBetriebsarten();
     }
 
-    public List<string> UpdateBeruflicheGefahren(List<string> cambios)
+    public List<string> UpdateBeruflicheGefahren(List<string> neu)
     {
-        List<string> actuales = GetBeruflicheGefahren();
-        IEnumerable<string> faltantes = cambios.Except(actuales);
+        List<string> vorhandene = GetBeruflicheGefahren();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         string Insert = "INSERT INTO BeruflicheGefahren (Bezeichnung) VALUES (@Bezeichnung)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
-            Connection.Execute(Insert, "@Bezeichnung", falta);
+            Connection.Execute(Insert, "@Bezeichnung", eintrag);
         }
         return GetBeruflicheGefahren();
     }
 
-    public List<string> UpdateFehlzeitenArten(List<string> cambios)
+    public List<string> UpdateFehlzeitenArten(List<string> neu)
     {
-        List<string> actuales = GetFehlzeitenArten();
-        IEnumerable<string> faltantes = cambios.Except(actuales);
+        List<string> vorhandene = GetFehlzeitenArten();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         string Insert = "INSERT INTO FehlzeitenArten (Art) VALUES (@Art)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
-            Connection.Execute(Insert, "@Art", falta);
+            Connection.Execute(Insert, "@Art", eintrag);
         }
         return GetFehlzeitenArten();
     }
 
-    public List<string> UpdateRabattvereine(List<string> cambios)
+    public List<string> UpdateRabattvereine(List<string> neu)
     {
-        List<string> actuales = GetRabattvereine();
-        IEnumerable<string> faltantes = cambios.Except(actuales);
+        List<string> vorhandene = GetRabattvereine();
+        IEnumerable<string> fehlende = neu.Except(vorhandene);
         // Rabattvereine gets its ID from Util.NewId, one query per row, and uses the name as
         // Kuerzel as well.
         string Insert = "INSERT INTO Rabattvereine (ID, Name, Kuerzel, Username) VALUES (@ID, @Name, @Kuerzel, @Username)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
             // The ID is computed right before each insert, so every new row sees the previous
             // insert. With IDs 1..4 stored, two new names get 5 and 6.
-            Connection.Execute(Insert, "@ID", Util.NewId(Connection, null, "Rabattvereine", "ID"), "@Name", falta, "@Kuerzel", falta, "@Username", usvc.Current.Username ?? "unbekannt");
+            Connection.Execute(Insert, "@ID", Util.NewId(Connection, null, "Rabattvereine", "ID"), "@Name", eintrag, "@Kuerzel", eintrag, "@Username", usvc.Current.Username ?? "unbekannt");
         }
         return GetRabattvereine();
     }
 
     public List<string> UpdateRechtsformen(List<string> Rechtsformen)
     {
-        List<string> actuales = GetRechtsformen();
-        IEnumerable<string> faltantes = Rechtsformen.Except(actuales);
+        List<string> vorhandene = GetRechtsformen();
+        IEnumerable<string> fehlende = Rechtsformen.Except(vorhandene);
         string Insert = "INSERT INTO Rechtsformen (Bezeichnung, JuristischePerson) VALUES (@Bezeichnung, @JuristischePerson)";
-        foreach (var falta in faltantes)
+        foreach (var eintrag in fehlende)
         {
             // New legal forms are always stored as not being a juristic person.
-            Connection.Execute(Insert, "@Bezeichnung", falta, "@JuristischePerson", false);
+            Connection.Execute(Insert, "@Bezeichnung", eintrag, "@JuristischePerson", false);
         }
         return GetRechtsformen();
     }
